@@ -1,0 +1,16 @@
+namespace Quest.LogReader.SqlServer.PL
+{
+	/// <summary>
+	/// Summary description for ReconstructState.
+	/// </summary>
+	public enum ReconstructState
+	{
+		/// <summary>
+		/// NotReconstructed is 0, so a fresh value starts there.
+		/// </summary>
+		NotReconstructed,
+		UnderReconstruction,
+		Reconstructed,
+		NotReconstruable
+	}
+}
