@@ -1,0 +1,82 @@
+// Stand-in for the DevExpress library (namespaces DevExpress.XtraGrid.Registrator, .Scrolling and .Repository),
+// written from the program's use of it.
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using DevExpress.XtraGrid.Columns;
+using DevExpress.XtraGrid.Views.Base;
+
+namespace DevExpress.XtraGrid.Registrator
+{
+	/// <summary>The views registered with a GridControl.</summary>
+	public class BaseViewCollection : List<BaseView>
+	{
+	}
+}
+
+namespace DevExpress.XtraGrid.Scrolling
+{
+	/// <summary>
+	/// Lays out and scrolls the rows of a GridControl's main view: a DataGridView in virtual mode
+	/// whose cells the view paints and edits itself.
+	/// </summary>
+	public class GridRowsControl : DataGridView
+	{
+		public GridRowsControl()
+		{
+			DoubleBuffered = true;
+			VirtualMode = true;
+			ReadOnly = true;
+			AllowUserToAddRows = false;
+			AllowUserToDeleteRows = false;
+			AllowUserToResizeRows = false;
+			AllowUserToOrderColumns = false;
+			EditMode = DataGridViewEditMode.EditProgrammatically;
+			SelectionMode = DataGridViewSelectionMode.FullRowSelect;
+			BorderStyle = BorderStyle.None;
+			BackgroundColor = SystemColors.Window;
+			RowHeadersWidthSizeMode = DataGridViewRowHeadersWidthSizeMode.DisableResizing;
+			StandardTab = true;
+			ShowCellToolTips = true;
+		}
+	}
+}
+
+namespace DevExpress.XtraGrid.Repository
+{
+	/// <summary>The editor a grid view shows over the cell being edited.</summary>
+	public class GridInplaceEditor
+	{
+		public BaseEdit Editor { get; private set; }
+		public int RowHandle { get; private set; }
+		public GridColumn Column { get; private set; }
+		public object InitialValue { get; private set; }
+
+		public bool IsShown
+		{
+			get { return Editor != null; }
+		}
+
+		public void Show(Control host, BaseEdit editor, int rowHandle, GridColumn column, Rectangle bounds)
+		{
+			Editor = editor;
+			RowHandle = rowHandle;
+			Column = column;
+			InitialValue = editor.EditValue;
+			editor.Bounds = bounds;
+			host.Controls.Add(editor);
+			editor.Focus();
+		}
+
+		public void Hide()
+		{
+			BaseEdit editor = Editor;
+			Editor = null;
+			Column = null;
+			if (editor == null) return;
+			if (editor.Parent != null) editor.Parent.Controls.Remove(editor);
+			editor.Dispose();
+		}
+	}
+}
