@@ -8,15 +8,12 @@ using System.IO;
 using System.Runtime.InteropServices;
 
 using Quest.Windows.Utils.Network;
-using QUIL = Quest.Windows.Utils.Logger;
+using QUIL = Quest.Windows.Utils.Logger.Logger;
 using Quest.LogReader.SqlServer.UI.Dialogs;
-using Quest.LogReader.SqlServer.UI.Reports.Reporting;
+using static Quest.LogReader.SqlServer.UI.Reports.Reporting;
 using Quest.LogReader.SqlServer.UI;
 using Quest.Windows.Utils;
 using Quest.LogReader.SqlServer.PL;
-using Quest.LogReader.SqlServer.UI.RemoteServiceSetup;
-using Quest.LogReader.SqlServer.UI.Components.Whiteboard;
-using Quest.LogReader.SqlServer.UI.Views;
 
 using Quest.LogReader.SqlServer.Resources;
 using System.Collections.Specialized;

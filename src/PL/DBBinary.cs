@@ -1,3 +1,4 @@
+using Quest.DatabaseReader.SqlServer.PL;
 namespace Quest.LogReader.SqlServer.PL
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Quest.LogReader.SqlServer.SysTables;
 using Quest.DatabaseReader.SqlServer.PL;
 using System.IO;
 using Quest.LogReader.SqlServer.PL.SystemTables;

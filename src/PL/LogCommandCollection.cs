@@ -1,10 +1,9 @@
 using System;
 using Quest.LogReader.SqlServer.PL.Memory;
 using System.IO;
-using Quest.LogReader.SqlServer.SysTables;
 using Quest.DatabaseReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL.SystemTables;
-using Quest.LogReader.SqlServer.PL.Memory.MemoryPool;
+using static Quest.LogReader.SqlServer.PL.Memory.MemoryPool;
 
 namespace Quest.LogReader.SqlServer.PL
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Quest.LogReader.SqlServer.PL.Memory.MemoryPool;
+using static Quest.LogReader.SqlServer.PL.Memory.MemoryPool;
 using System.IO;
 
 namespace Quest.LogReader.SqlServer.PL

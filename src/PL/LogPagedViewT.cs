@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using Quest.LogReader.SqlServer.PL.Connection;
 using Quest.LogReader.SqlServer.PL.Memory;
 
 namespace Quest.LogReader.SqlServer.PL

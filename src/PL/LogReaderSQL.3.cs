@@ -503,8 +503,8 @@ namespace Quest.LogReader.SqlServer.PL
                     case 0x4C54534D: //MSTL
                     case 0x4D544F45: //EOTM
                     case 0x534C534D: //MSLS
-                    case 0x54534545: //EEST
-                    case 0x54535353: //SSST
+                    case 0x54455345: //ESET
+                    case 0x54455353: //SSET
 
 
                         //Get next stream return back

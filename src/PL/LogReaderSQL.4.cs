@@ -7,8 +7,6 @@ using System.Text;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Views.Grid;
 using Quest.DatabaseReader.SqlServer.PL;
-using Quest.DatabaseReader.Control;
-using Quest.LogReader.SqlServer.PL.Reports;
 using Quest.LogReader.SqlServer.PL.SystemTables;
 
 namespace Quest.LogReader.SqlServer.PL

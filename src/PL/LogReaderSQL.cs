@@ -1,7 +1,6 @@
 using Quest.DatabaseReader.SqlServer.PL;
 using Quest.DatabaseReader.SqlServer.PL.Memory;
 using Quest.LogReader.SqlServer.PL;
-using Quest.LogReader.SqlServer.PL.LogQuery;
 using Quest.LogReader.SqlServer.PL.Memory;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using Quest.LogReader.SqlServer.PL.Memory;
+using Quest.DatabaseReader.SqlServer.PL;
 using System.Runtime.CompilerServices;
 
 namespace Quest.LogReader.SqlServer.PL
@@ -113,17 +114,6 @@ namespace Quest.LogReader.SqlServer.PL
 
 			}
 		}
-		/// <summary>
-		/// The values match HOBT_DDLCommandType. The enum is cast straight from one byte, so an
-		/// undefined byte value passes through without a name.
-		/// </summary>
-		public enum MARK_DDLCommandType : byte
-		{
-			Unknown = 0,
-			CREATE = 1,
-			UPDATE = 2,
-			DELETE = 3,
-		}
 		[LogRecordProperty("DDL Command", LogOperation.LOP_MARK_DDL)]
 		public MARK_DDLCommandType LOP_MARK_DDL_Command
 		{
@@ -220,13 +210,6 @@ namespace Quest.LogReader.SqlServer.PL
 
 				return String.Empty;
 			}
-		}
-		public enum HOBT_DDLCommandType : byte
-		{
-			Unknown = 0,
-			CREATE= 1,
-			UPDATE = 2,
-			DELETE = 3,
 		}
 		[LogRecordProperty("Action", LogOperation.LOP_HOBT_DDL)]
 		public HOBT_DDLCommandType LOP_HOBT_DDL_Action

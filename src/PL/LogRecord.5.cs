@@ -1,6 +1,5 @@
 using System;
 
-using Quest.LogReader.SqlServer.PL.Operations;
 
 namespace Quest.LogReader.SqlServer.PL
 {

@@ -61,7 +61,7 @@ namespace Quest.LogReader.SqlServer.PL
             Undefined,
             DML,
             DDL,
-            Independent
+            System
         }
 
         #endregion Inner Classes
@@ -581,8 +581,8 @@ namespace Quest.LogReader.SqlServer.PL
         {
             get
             {
-                // Unknow commands get an empty name instead of a lookup.
-                if (CommandType == LogCommandType.Unknow)
+                // Unknown commands get an empty name instead of a lookup.
+                if (CommandType == LogCommandType.Unknown)
                     return string.Empty;
                 return LogCommandName.GetCommandName(CommandType);
             }

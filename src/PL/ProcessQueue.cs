@@ -105,8 +105,8 @@ namespace Quest.LogReader.SqlServer.PL
 				lock (m_queue)
 				{
 					// Empty means the last task was taken from the queue, not that it has finished
-					// executing.
-					if (m_queue.Count == 0)
+					// executing. A failed worker takes no more tasks, so its error ends the wait too.
+					if (m_queue.Count == 0 || m_exception != null)
 					{
 						TestError();
 						break;

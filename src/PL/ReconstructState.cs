@@ -11,6 +11,13 @@ namespace Quest.LogReader.SqlServer.PL
 		NotReconstructed,
 		UnderReconstruction,
 		Reconstructed,
-		NotReconstruable
+		NotReconstruable,
+		/// <summary>
+		/// Names the modes use for a record not tried yet.
+		/// </summary>
+		None = NotReconstructed,
+		Unknown = NotReconstructed,
+		CanReconstruct = NotReconstructed,
+		Reconstruct = NotReconstructed
 	}
 }

@@ -5,6 +5,7 @@ using System.Data.SqlClient;
 using System.Threading;
 using System.Collections;
 using System.Text;
+using Quest.DatabaseReader.SqlServer.PL;
 
 namespace Quest.LogReader.SqlServer.PL{
 	

@@ -50,10 +50,6 @@ namespace Quest.LogReader.SqlServer.PL
 	public partial class LogRecord : LRObjectT<LogLSN>, ILRSerializable
 	{
 		/// <summary>
-		/// Defines change type.
-		/// </summary>
-		private enum ChangeType { Unknown, DML, DDL, System }
-		/// <summary>
 		/// Defines HOBL command type.
 		/// </summary>
 		public enum HOBT_DDLCommandType { Unknown, INSERT, UPDATE, DELETE }

@@ -12,7 +12,7 @@ namespace Quest.LogReader.SqlServer.PL
     public class LogTransaction : LRObjectT<SQLXDES>, ILRSerializable
     {
         private bool m_commited = false;
-        private TransactionType m_type = TransactionType.Unknown;
+        private TransactionType m_type = TransactionType.UNKNOWN;
         private int m_spid = 0;
         private SPIDRecord m_spidInfo;
         private int m_recordCount;

@@ -18,16 +18,14 @@ using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Registrator;
 
-using Quest.Windows.UI.ConsoleControls;
 using Quest.LogReader.SqlServer.PL;
-using Quest.LogReader.SqlServer.PL.Audit;
 using Quest.LogReader.SqlServer.PL.Export;
 using Quest.LogReader.SqlServer.UI.Wizards.LoadLogWizard;
 using Quest.LogReader.SqlServer.UI.Wizards.RestoreTableWizard;
 using Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard;
 using Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard;
 using Quest.LogReader.SqlServer.UI.Reports;
-using Quest.LogReader.SqlServer.UI.Reports.Reporting;
+using static Quest.LogReader.SqlServer.UI.Reports.Reporting;
 using Quest.LogReader.SqlServer.UI.Dialogs;
 using Quest.LogReader.SqlServer.UI.Modes;
 using Quest.LogReader.SqlServer.UI.Controls;
@@ -723,6 +721,11 @@ namespace Quest.LogReader.SqlServer.UI
         public BarButtonItem GetToolbarRefresh()
         {
             return m_btnRefresh;
+        }
+
+        public BarButtonItem GetToolbarOptions()
+        {
+            return m_btnOptions;
         }
 
         public BarButtonItem GetToolbarPrint()

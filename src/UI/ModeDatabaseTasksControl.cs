@@ -7,9 +7,7 @@ using DevExpress.XtraEditors;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.UI;
 using Quest.LogReader.SqlServer.UI.Components;
-using Quest.LogReader.SqlServer.UI.Forms;
 
-using Quest.Windows.UI.Wizard.BaseClasses;
 using System.Drawing;
 
 namespace Quest.LogReader.SqlServer.UI {

@@ -8,10 +8,8 @@ using System.Text;
 
 using System.Windows.Forms;
 using System.Xml.Xsl;
-using Quest.GlobalUtils;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL.Export;
-using Quest.LogReader.SqlServer.Reports;
 using Quest.LogReader.SqlServer.UI.Reports;
 using Quest.UI.Controls;
 
@@ -703,6 +701,39 @@ namespace Quest.LogReader.SqlServer.UI
             // Selecting the page goes through BeforeSelectTab, so the shown mode can still refuse
             // the switch.
             m_ctrlModes.SelectedTabPage = (Quest.UI.Controls.QstTabControl.QstTabPage)e.Item.Tag;
+        }
+
+        // A custom painter set in Settings sizes and draws the tabs; without one the control does.
+        private void m_ctrlModes_MeasureTabs(object sender, QstTabControl.MeasureTabsEventArgs e)
+        {
+            TabPainter painter = Settings.CustomTabPainter;
+            if (painter == null)
+                return;
+            int height = e.HeaderHeight;
+            if (painter.MeasureHeader(e.Graphics, ref height))
+                e.HeaderHeight = height;
+            TabPainter.TabInfo[] tabs = getTabInfos(e.Tabs);
+            if (painter.MeasureTabs(e.Graphics, tabs))
+            {
+                for (int i = 0; i < tabs.Length; i++)
+                    e.Tabs[i].TabBounds = tabs[i].Bounds;
+                e.Handled = true;
+            }
+        }
+
+        private void m_ctrlModes_PaintTabs(object sender, QstTabControl.PaintTabsEventArgs e)
+        {
+            TabPainter painter = Settings.CustomTabPainter;
+            if (painter != null)
+                e.Handled = painter.PaintTabs(e.Graphics, e.Bounds, getTabInfos(e.Tabs));
+        }
+
+        private TabPainter.TabInfo[] getTabInfos(QstTabControl.QstTabPage[] pages)
+        {
+            TabPainter.TabInfo[] tabs = new TabPainter.TabInfo[pages.Length];
+            for (int i = 0; i < pages.Length; i++)
+                tabs[i] = new TabPainter.TabInfo(pages[i].Text, pages[i] == m_ctrlModes.SelectedTabPage, pages[i].LeftIdent, pages[i].RightIdent, pages[i].TabBounds);
+            return tabs;
         }
 
         #endregion Обработчики контролов

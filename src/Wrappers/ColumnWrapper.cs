@@ -1,7 +1,7 @@
 using System;
 
 using Quest.LogReader.SqlServer.PL;
-using Quest.LogReader.SqlServer.UI.Dialogs.PickBookmarkDialog;
+using DataReader = Quest.DatabaseReader.SqlServer.PL.DataReader;
 
 namespace Quest.LogReader.SqlServer.Wrappers
 {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using Quest.DatabaseReader.SqlServer.PL;
 
 namespace Quest.LogReader.SqlServer.PL.Memory
 {

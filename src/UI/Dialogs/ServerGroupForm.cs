@@ -7,6 +7,7 @@ using Quest.Windows.Utils.Logger;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.UI.Wizards.ImportRegServersWizard;
 using Quest.LogReader.SqlServer.PL.TreeObjects;
+using RootNode = Quest.LogReader.SqlServer.PL.TreeObjects.RootNode;
 
 namespace Quest.LogReader.SqlServer.UI.Dialogs
 {

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using DevExpress.XtraGrid;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL.Export;
-using Quest.LogReader.SqlServer.UI.Modes.MiningControls;
 using Quest.DatabaseReader.SqlServer.PL;
 namespace Quest.LogReader.SqlServer.UI.Modes
 {

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Drawing;
 
 using Quest.LogReader.SqlServer.UI.Components;
+using Quest.LogReader.SqlServer.PL;
 
 #endregion
 

@@ -15,14 +15,12 @@ namespace Quest.LogReader.SqlServer.UI.Modes
 	using DevExpress.XtraGrid.Views.Base;
 	using DevExpress.XtraGrid.Views.Grid;
 	using DevExpress.XtraGrid.Views.Grid.ViewInfo;
-	using Quest.LogReader.SqlServer.UI.Wizards.TOADWizard;
 	using Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard;
 	using Quest.LogReader.SqlServer.Wrappers;
 	using PL = Quest.LogReader.SqlServer.PL;
 	using Quest.LogReader.SqlServer.UI.Components;
 	using Controls = Quest.LogReader.SqlServer.UI.Controls;
 	using Dialogs = Quest.LogReader.SqlServer.UI.Dialogs;
-	using Quest.LogReader.SqlServer.UI.Wizards.FilterWizard;
 
 	/// <summary>
 	/// Implement the Transaction View Level mode

@@ -2,11 +2,7 @@ using System.Text;
 using System.Windows.Forms;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL.TreeObjects;
-using Quest.LogReader.SqlServer.UI.Engines;
-using Quest.LogReader.SqlServer.UI.ActionForms;
-using Quest.LogReader.SqlServer.UI.ActionForms.AgentActions;
 using Quest.LogReader.SqlServer.UI.Components;
-using Quest.LogReader.SqlServer.UI.Components.TreeNodes;
 using System.ComponentModel;
 using System.Drawing;
 

@@ -3,14 +3,9 @@ using System.Text;
 using System.Windows.Forms;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL.TreeObjects;
-using Quest.LogReader.SqlServer.DB.DAL.Agent;
-using Quest.LogReader.SqlServer.UI.Engines;
-using Quest.LogReader.SqlServer.UI.ActionForms;
-using Quest.LogReader.SqlServer.UI.ActionForms.AgentActions;
 using Quest.LogReader.SqlServer.UI.Controls;
 using Quest.LogReader.SqlServer.UI.Components;
 using Quest.Windows.Utils.Logger;
-using Quest.LogReader.SqlServer.UI.Components.TreeNodes;
 
 namespace Quest.LogReader.SqlServer.UI.Modes
 {

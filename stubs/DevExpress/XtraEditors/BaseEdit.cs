@@ -141,7 +141,7 @@ namespace DevExpress.XtraEditors
 		public override string Text
 		{
 			get { return m_box.Text; }
-			set { SetValueFromInput(value); m_box.Text = value; }
+			set { m_box.Text = value; SetValueFromInput(value); }
 		}
 
 		protected virtual void OnTextInput(string text)

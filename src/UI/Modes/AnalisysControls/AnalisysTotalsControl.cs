@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using Quest.LogReader.SqlServer.PL;
-using Quest.LogReader.SqlServer.UI.Common;
 using Quest.LogReader.SqlServer.UI.Components;
 
 namespace Quest.LogReader.SqlServer.UI.Modes.AnalisysControls {

@@ -5,7 +5,6 @@ using System.Data;
 using DevExpress.XtraReports.UI;
 using DevExpress.XtraCharts;
 using Quest.LogReader.SqlServer.PL;
-using Quest.LogReader.SqlServer.BLL;
 
 namespace Quest.LogReader.SqlServer.UI.Modes.AnalisysControls
 {

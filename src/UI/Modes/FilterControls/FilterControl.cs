@@ -4,9 +4,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Windows.Forms;
 
-using Quest.LogReader.SqlServer.UI.Editors;
 using Quest.LogReader.SqlServer.UI.Components;
-using Quest.LogReader.SqlServer.UI.Descriptions;
 using Quest.LogReader.SqlServer.PL;
 
 

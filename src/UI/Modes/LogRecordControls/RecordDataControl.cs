@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Quest.DatabaseReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL;
+using ColumnInfo = Quest.LogReader.SqlServer.PL.ColumnInfo;
 using DevExpress.XtraBars;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraGrid.Views.Base;

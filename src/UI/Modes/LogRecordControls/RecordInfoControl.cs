@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using DevExpress.XtraGrid.Views.Grid;
 using Quest.LogReader.SqlServer.PL;
+using DataReader = Quest.DatabaseReader.SqlServer.PL.DataReader;
 using Quest.LogReader.SqlServer.UI.Components;
 using System.Text;
 using System.Data;

@@ -65,7 +65,7 @@ namespace Quest.LogReader.SqlServer.UI.Modes.LogRecordControls
               }
               catch(Exception ex)
               {
-                SqlServer.UI.Settings.WriteLog(ex, false);
+                Settings.WriteLog(ex, false);
               }
             }
           }

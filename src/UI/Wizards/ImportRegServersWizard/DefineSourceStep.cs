@@ -6,10 +6,6 @@ using System.Text;
 using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.XtraGrid.Views.Base;
-using Quest.LogReader.Common;
-using Quest.LogReader.Common.WPFControls.CentrallyManagedServerRegister;
-using Quest.ServerRegister;
-using Quest.ServerRegister.Config;
 using Quest.Windows.UI;
 using Quest.Windows.UI.Wizard;
 

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using Quest.Windows.UI;
 using Quest.Windows.UI.Wizard.Controls;
-using Quest.ServerRegister;
 
 using System.Resources;
 

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using ActiproSoftware.SyntaxEditor;
 
 using Quest.Windows.Utils;
+using Quest.LogReader.SqlServer.Wrappers;
 
 
 namespace Quest.LogReader.SqlServer.UI.Wizards.ImportRegServersWizard

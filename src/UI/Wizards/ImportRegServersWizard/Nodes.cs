@@ -1243,7 +1243,7 @@ namespace Quest.LogReader.SqlServer.PL.TreeObjects
                         }
                         catch (Exception ex)
                         {
-                            Quest.LogReader.SqlServer.PL.Settings.WriteLog(ex, false);
+                            Settings.WriteLog(ex, false);
                         }
 
                         // читаем версию сервера

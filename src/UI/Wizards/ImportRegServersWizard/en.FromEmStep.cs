@@ -14,7 +14,6 @@ using System.Drawing.Drawing2D;
 using Quest.Windows.UI;
 using Quest.Windows.UI.Wizard;
 using Quest.Windows.Utils.Network;
-using Quest.LogReader.SqlServer.UI.PropertyPages;
 
 namespace Quest.LogReader.SqlServer.UI.Wizards.ImportRegServersWizard
 {

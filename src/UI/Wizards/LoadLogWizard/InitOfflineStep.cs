@@ -11,6 +11,7 @@ using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraGrid.Repository;
+using DevExpress.XtraEditors.Repository;
 using Quest.Windows.Utils.Logger;
 using DevExpress.XtraGrid;
 

@@ -444,7 +444,18 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.RemoteInstallationWizard
 		{
 			Full,
 			NotLicensed,
-			Expired
+			Expired,
+			/// <summary>Same as Full: the check passed.</summary>
+			Valid = Full
+		}
+
+		/// <summary>
+		/// The status that lets the agent work; CheckLiteSpeedServerLicense returns it only for a
+		/// licensed, unexpired server.
+		/// </summary>
+		public static class LSLicenseStatus
+		{
+			public const LicenseStatus LicenseOK = LicenseStatus.Full;
 		}
 		
 		#endregion

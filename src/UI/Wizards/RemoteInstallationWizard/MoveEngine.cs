@@ -7,6 +7,7 @@ using System.Text;
 using System.Data.SqlClient;
 
 using Quest.LogReader.SqlServer.PL;
+using DataReader = Quest.DatabaseReader.SqlServer.PL.DataReader;
 using Quest.Windows.Utils.Logger;
 
 #endregion

@@ -39,7 +39,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.RestoreTableWizard
 			AddStep(new TableStep());
 			// Online mode has no connection step, so the destination comes from the reader's own
 			// connection settings.
-			if (reader.LoadParameters.LoadMode != LogReaderMode.Online) AddStep(new ConnectionStep());
+			if (reader.LoadParameters.LoadMode != LogLoadMode.Online) AddStep(new ConnectionStep());
 			AddStep(new RestoreStep());
 			AddStep(new FinishStep());
 

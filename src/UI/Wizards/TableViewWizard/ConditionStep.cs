@@ -20,6 +20,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard
     using DevExpress.XtraGrid.Views.Grid.ViewInfo;
     using Quest.DatabaseReader.SqlServer.PL;
     using Quest.LogReader.SqlServer.PL;
+    using ColumnInfo = Quest.LogReader.SqlServer.PL.ColumnInfo;
     using Quest.Windows.UI.Wizard;
     using Quest.Windows.UI;
     using Quest.Windows.UI.Wizard.Controls;

@@ -40,7 +40,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard
 
             StepName = "Finish";
             TopText = string.Empty;
-            LeftBackground = Quest.LogReader.SqlServer.UI.Settings.Images.WizardLeft;
+            LeftBackground = Settings.Images.WizardLeft;
         }
 
         protected TableViewWizard Wizard
@@ -51,7 +51,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard
         public override void OnFirstSelect()
         {
             base.OnFirstSelect();
-            Title = string.Format(Quest.LogReader.SqlServer.UI.Settings.GetString("IsCompleted"), Wizard.Title);
+            Title = string.Format(Settings.GetString("IsCompleted"), Wizard.Title);
             // Disables Cancel, Finish, close, Back and Help and marks the wizard result true, so
             // once here the user cannot return to an earlier step.
             Wizard.FixFinishStep();
@@ -65,28 +65,28 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard
 
         private void loadTotals()
         {
-            TopText = Quest.LogReader.SqlServer.UI.Settings.GetString("Wizard_TabView_FinishTitle");
+            TopText = Settings.GetString("Wizard_TabView_FinishTitle");
 
             StringBuilder sb = new StringBuilder();
-            sb.Append(Quest.LogReader.SqlServer.UI.Settings.GetString("Wizard_LoadLog_FinishLoadTotal", Wizard.Properties.View.Count) + Environment.NewLine);
+            sb.Append(Settings.GetString("Wizard_LoadLog_FinishLoadTotal", Wizard.Properties.View.Count) + Environment.NewLine);
             sb.Append(Environment.NewLine);
             // DateTime.MinValue means no date is known, so an "unknown" line is shown instead of
             // printing the minimum date.
             if (Wizard.Properties.View.FirstDate != DateTime.MinValue)
             {
-                sb.Append(Quest.LogReader.SqlServer.UI.Settings.GetString("Wizard_LoadLog_FinishFirstDate", Wizard.Properties.View.FirstDate) + Environment.NewLine);
+                sb.Append(Settings.GetString("Wizard_LoadLog_FinishFirstDate", Wizard.Properties.View.FirstDate) + Environment.NewLine);
             }
             else
             {
-                sb.Append(Quest.LogReader.SqlServer.UI.Settings.GetString("Wizard_LoadLog_FinishFirstDateUnknown") + Environment.NewLine);
+                sb.Append(Settings.GetString("Wizard_LoadLog_FinishFirstDateUnknown") + Environment.NewLine);
             }
             if (Wizard.Properties.View.LastDate != DateTime.MinValue)
             {
-                sb.Append(Quest.LogReader.SqlServer.UI.Settings.GetString("Wizard_LoadLog_FinishLastDate", Wizard.Properties.View.LastDate) + Environment.NewLine);
+                sb.Append(Settings.GetString("Wizard_LoadLog_FinishLastDate", Wizard.Properties.View.LastDate) + Environment.NewLine);
             }
             else
             {
-                sb.Append(Quest.LogReader.SqlServer.UI.Settings.GetString("Wizard_LoadLog_FinishLastDateUnknown") + Environment.NewLine);
+                sb.Append(Settings.GetString("Wizard_LoadLog_FinishLastDateUnknown") + Environment.NewLine);
             }
 
             Summary = sb.ToString();

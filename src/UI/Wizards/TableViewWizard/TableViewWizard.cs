@@ -19,10 +19,10 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard
         {
             m_properties = new WizardProperties(reader);
 
-            Title = Quest.LogReader.SqlServer.UI.Settings.GetString("Wizard_TabView_Title");
-            if (Quest.LogReader.SqlServer.UI.Settings.ShowConfirmations)
+            Title = Settings.GetString("Wizard_TabView_Title");
+            if (Settings.ShowConfirmations)
             {
-                ExitMessage = Quest.LogReader.SqlServer.UI.Settings.GetString("DoYouWantToExitFrom") + " " + Title + "?";
+                ExitMessage = Settings.GetString("DoYouWantToExitFrom") + " " + Title + "?";
                 AlwaysAskExitMessage = true;
             }
             else
@@ -53,7 +53,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard
             // same page.
             if (path == string.Empty)
             {
-                if (Quest.LogReader.SqlServer.UI.Settings.IsPlugin)
+                if (Settings.IsPlugin)
                 {
                     path = "Advanced_Search.htm";
                 }
@@ -62,7 +62,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard
                     path = "Advanced_Search.htm";
                 }
             }
-            Quest.LogReader.SqlServer.UI.Settings.ShowHelp(path);
+            Settings.ShowHelp(path);
         }
 
         virtual public bool WizardResult

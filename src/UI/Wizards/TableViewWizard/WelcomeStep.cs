@@ -13,7 +13,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard
         {
             StepName = "Welcome";
             Description = Settings.GetString("Wizard_TabView_WelcomeDesc");
-            LeftBackground = Quest.LogReader.SqlServer.UI.Settings.Images.WizardLeft;
+            LeftBackground = Settings.Images.WizardLeft;
         }
 
         private void InitializeComponent()
@@ -37,7 +37,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard
         {
             base.OnFirstSelect();
 
-            this.Title = Quest.LogReader.SqlServer.UI.Settings.GetString("WelcomeToThe")
+            this.Title = Settings.GetString("WelcomeToThe")
                 + " " + WizardForm.Title;
         }
 

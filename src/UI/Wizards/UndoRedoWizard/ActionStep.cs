@@ -112,7 +112,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard
             {
               // Running needs a server, so a log not loaded from a database first goes to the
               // Connection step.
-              if (Wizard.Properties.LogReader.LoadParameters.LoadMode != LoadMode.Database)
+              if (Wizard.Properties.LogReader.LoadParameters.LoadMode != LogLoadMode.Online)
                 Wizard.SelectStep("Connection");
               else
                 Wizard.SelectStep("Execute");
@@ -195,7 +195,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard
         string args = string.Empty;
         // Server and login options are added only for a log loaded from a database; a blank login
         // means Windows authentication (-E).
-        if (Wizard.Properties.LogReader.LoadParameters.LoadMode == LoadMode.Database)
+        if (Wizard.Properties.LogReader.LoadParameters.LoadMode == LogLoadMode.Online)
         {
           args += " -S " + quoteArgument("[" + Wizard.Properties.LogReader.ConnectParams.Server + "]");
           if (Wizard.Properties.LogReader.ConnectParams.Login.Trim() != string.Empty)

@@ -254,7 +254,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard
 				ArrayList errors = new ArrayList();
 				foreach (WizardParams.LogRecordDescriptor r in Wizard.Properties.Records)
 				{
-					if (r.ScriptStatus != ScriptStatus.Ok)
+					if (r.ScriptStatus != (int)ScriptStatus.Ok)
 					{
 						errors.Add(r);
 					}

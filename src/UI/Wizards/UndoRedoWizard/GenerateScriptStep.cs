@@ -206,7 +206,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard
 						// With IgnoreUncommited set, uncommitted records get no script.
 						if (!Wizard.Properties.IgnoreUncommited || desc.Record.Commited)
 						{
-							if (Wizard.Properties.Direction == UndoRedoDirection.Redo)
+							if (Wizard.Properties.Direction == Direction.Redo)
 							{
 								desc.Script = ScriptGenerator.GetRedoSQL(record, info, true);
 								desc.ScriptWarning = ScriptGenerator.GetRedoWarnings(record, ref info);
