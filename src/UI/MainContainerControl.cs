@@ -294,8 +294,10 @@ namespace Quest.LogReader.SqlServer.UI
             public string szTypeName;
         };
 
-        [DllImport("user32.dll", CallingConvention = CallingConvention.Winapi)]
-        public static extern bool PostMessage(IntPtr hWnd, uint Msg, uint wParam, uint lParam);
+        public static bool PostMessage(IntPtr hWnd, uint Msg, uint wParam, uint lParam)
+        {
+            return Base.BaseForm.PostMessage(hWnd, Msg, wParam, lParam);
+        }
 
         [DllImport("user32.dll", CallingConvention = CallingConvention.Winapi)]
         public static extern uint SendMessage(IntPtr hWnd, uint Msg, uint wParam, uint lParam);

@@ -35,12 +35,23 @@ namespace Quest.LogReader.SqlServer.UI.Base
         /// message-specific information.</param>
         /// <returns>Nonzero if the function succeeds or zero if the
         /// function fails.</returns>
-        [DllImport("user32.dll")]
-        public static extern bool PostMessage(
+        public static bool PostMessage(
                         IntPtr hWnd,
                         uint Msg,
                         uint wParam,
-                        uint lParam);
+                        uint lParam)
+        {
+            // queued through the window's own thread, so it runs where Mono has no user32 too
+            Control control = Control.FromHandle(hWnd);
+            if (control == null)
+                return false;
+            control.BeginInvoke(new MethodInvoker(delegate
+            {
+                typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(control, new object[] { Message.Create(hWnd, (int)Msg, (IntPtr)wParam, (IntPtr)lParam) });
+            }));
+            return true;
+        }
 
         /// <summary>
         /// Sends the specified message to a window or windows. The
