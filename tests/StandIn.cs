@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
@@ -65,13 +66,15 @@ namespace Quest.LogReader.SqlServer.Tests
 			return cp;
 		}
 
-		public object Scalar(string sql)
+		public DataTable Select(string sql)
 		{
 			using (SqlConnection cn = new SqlConnection(Connect(Database).GetConnectionString()))
 			{
 				cn.Open();
 				cn.ChangeDatabase(Database);
-				return new SqlCommand(sql, cn).ExecuteScalar();
+				DataTable rows = new DataTable();
+				new SqlDataAdapter(sql, cn).Fill(rows);
+				return rows;
 			}
 		}
 
