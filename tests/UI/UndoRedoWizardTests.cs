@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Quest.LogReader.SqlServer.PL;
+using Quest.LogReader.SqlServer.UI;
 using Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard;
 using Xunit;
 
@@ -32,6 +33,16 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				Ui.Find<ComboBox>(wizard, "m_dbList").Text = StandIn.Database;
 				next(wizard, "FinishStep");
 				Assert.Contains("DELETE FROM [dbo].[Dinners] WHERE  [DinnerID] = 4", server.Journal);
+			}
+		}
+
+		[Fact]
+		public void UndoWithNoRowCheckedOpensNoWizard()
+		{
+			using (Form form = MainWindow.ShowLog())
+			{
+				Type shown = MainWindow.CloseModal(form, () => MainWindow.Container(form).ExecuteAction(ActionCode.UndoRedo));
+				Assert.NotEqual(typeof(UndoRedoWizard), shown);
 			}
 		}
 
