@@ -967,6 +967,8 @@ namespace Quest.LogReader.SqlServer.PL
                 {
                     data = (byte[])r.GetValue(0);
                     LOG_BLOCK_HEADER hdr = (LOG_BLOCK_HEADER)DataReader.ReadStruct(data, 0, typeof(LOG_BLOCK_HEADER));
+                    // As for a block read from the file: the version is in the restored first bytes.
+                    hdr.ServerVersion = DataReader.ReadInt16(data, 0);
                     // When a parse queue exists, blocks are handed to it and parsed later; without
                     // one, each block is parsed right here, in read order.
                     if (m_loadQueue != null)

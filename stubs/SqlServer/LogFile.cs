@@ -122,16 +122,26 @@ namespace SqlServerStandIn
 		}
 
 		/// <summary>
+		/// The block's bytes with the first byte of each sector back in place (sector s from the
+		/// array at the block's end, size - 1 - s), as the agent hands blocks on.
+		/// </summary>
+		public static byte[] Restored(LogBlock blk)
+		{
+			byte[] d = (byte[])blk.Raw.Clone();
+			for (int s = 0; s < d.Length / 512; s++)
+				d[s * 512] = d[d.Length - 1 - s];
+			return d;
+		}
+
+		/// <summary>
 		/// Records of a block: the first byte of each sector after the first goes back from the array
 		/// at the block's end (sector s at size - 1 - s); the slot array ends at the offset in bytes 4-5
 		/// and holds one offset per record, the first record last.
 		/// </summary>
 		public static List<LogRecordInfo> Records(LogBlock blk)
 		{
-			byte[] d = (byte[])blk.Raw.Clone();
-			int size = d.Length, sectors = size / 512;
-			for (int s = 1; s < sectors; s++)
-				d[s * 512] = d[size - 1 - s];
+			byte[] d = Restored(blk);
+			int size = d.Length;
 			int count = BitConverter.ToUInt16(d, 2), slotEnd = BitConverter.ToUInt16(d, 4);
 			int slotStart = slotEnd - 2 * count;
 			List<LogRecordInfo> list = new List<LogRecordInfo>();

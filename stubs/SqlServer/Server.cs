@@ -98,16 +98,30 @@ namespace SqlServerStandIn
 			Folder = folder;
 			Databases.Add(new Database { Id = 1, Name = "master" });
 			string[] logs = Directory.GetFiles(folder, "*.ldf");
-			int id = 5;
 			foreach (string mdf in Directory.GetFiles(folder, "*.mdf").OrderBy(f => f))
 			{
 				string name = Path.GetFileNameWithoutExtension(mdf);
 				string log = logs.FirstOrDefault(l => Path.GetFileName(l).StartsWith(name, StringComparison.OrdinalIgnoreCase))
 					?? (logs.Length == 1 ? logs[0] : null);
-				Databases.Add(new Database { Id = id++, Name = name, DataFile = mdf, LogFile = log });
+				// the id the database had on its server (boot page), as the program reads it from the file
+				int dbid = bootDbId(mdf);
+				if (dbid < 5 || FindDb(dbid) != null)
+					for (dbid = 5; FindDb(dbid) != null; dbid++) { }
+				Databases.Add(new Database { Id = dbid, Name = name, DataFile = mdf, LogFile = log });
 			}
 			foreach (string opt in new[] { "show advanced options", "Ole Automation Procedures", "xp_cmdshell" })
 				Config[opt] = 0;
+		}
+
+		private static int bootDbId(string mdf)
+		{
+			byte[] b = new byte[2];
+			using (FileStream fs = new FileStream(mdf, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			{
+				fs.Position = 9 * 8192 + 96 + 312;
+				fs.Read(b, 0, 2);
+			}
+			return BitConverter.ToInt16(b, 0);
 		}
 
 		public Database FindDb(string name)

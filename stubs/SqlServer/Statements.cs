@@ -957,7 +957,7 @@ namespace SqlServerStandIn
 
 		/// <summary>
 		/// xp_qlr_logread handle, offset, 1: the log blocks of the virtual log file at offset, one row
-		/// each (bytes as on disk). Without the 1: one row per record (LSN, length, part 0, bytes).
+		/// each (sector bytes restored). Without the 1: one row per record (LSN, length, part 0, bytes).
 		/// </summary>
 		private void logRead(List<Arg> args)
 		{
@@ -979,7 +979,7 @@ namespace SqlServerStandIn
 				: new Result("LSN", SqlType.VarBinary(10), "Length", SqlType.Int, "Part", SqlType.Int, "Data", SqlType.VarBinary(-1));
 			foreach (LogBlock b in LogFile.ReadBlocks(path, vlf))
 			{
-				if (blocks) r.Add(b.Raw);
+				if (blocks) r.Add(LogFile.Restored(b));
 				else
 					foreach (LogRecordInfo rec in LogFile.Records(b))
 						r.Add(rec.LsnBytes, rec.Data.Length, 0, rec.Data);
