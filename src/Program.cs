@@ -52,7 +52,6 @@ namespace Quest.LogReader.SqlServer
 			form.Load += delegate { container.LoadVision(); };
 			form.FormClosed += delegate
 			{
-				container.SaveVision();
 				foreach (ServerWrapper server in stored)
 					if (!Settings.RegisteredServers.Contains(server.Connect))
 						config.UnregisterServer(server);
@@ -60,6 +59,8 @@ namespace Quest.LogReader.SqlServer
 					if (!stored.Exists(delegate(ServerWrapper server) { return server.Connect == connect; }))
 						config.RegisterServer(new ServerWrapper(connect, string.Empty));
 				config.Save();
+				// Last, so the tree's servers and groups are what the configuration file keeps.
+				container.SaveVision();
 				container.Dispose();
 			};
 			Application.Run(form);

@@ -356,7 +356,7 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 					target.Nodes.Add(group);
 					copyNodes(node.Nodes, group);
 				}
-				else if (node is Irs.ServerNode && !(node is FavoriteNode))
+				else if (node is Irs.ServerNode && !(node is FavoriteNode) && !hasServer(m_rootNode, node.Text))
 				{
 					ServerNode server = new ServerNode(node.Text);
 					ServerNode old = node as ServerNode;
@@ -365,9 +365,34 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 						server.ConnParam = old.ConnParam;
 						server.Promt = old.Promt;
 					}
+					else if (old == null && ((Irs.ServerNode)node).ConnectionParams != null)
+					{
+						// A server read by the wizard: its connection as the source gave it.
+						Irs.ConnectParams imported = ((Irs.ServerNode)node).ConnectionParams;
+						ConnectParams cp = new ConnectParams();
+						cp.Server = node.Text;
+						cp.NTAuth = imported.NTAuth;
+						cp.Login = imported.Login;
+						cp.Password = imported.Password;
+						server.ConnParam = cp;
+					}
 					target.Nodes.Add(server);
+					updateRegistered(server);
 				}
 			}
+		}
+
+		/// <summary>
+		/// A server is registered once: an imported server already in the tree is not added again.
+		/// </summary>
+		private static bool hasServer(TreeNode parent, string name)
+		{
+			foreach (TreeNode node in parent.Nodes)
+			{
+				if (node is ServerNode && string.Compare(node.Text, name, true) == 0 || hasServer(node, name))
+					return true;
+			}
+			return false;
 		}
 
 		private bool addFavorite(TreeNode node)
