@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Windows.Forms;
+using Quest.LogReader.SqlServer.PL;
+using Quest.LogReader.SqlServer.UI.Dialogs;
+using Xunit;
+
+namespace Quest.LogReader.SqlServer.Tests.Server
+{
+	public class AgentAndTraceTests
+	{
+		/// <summary>
+		/// Answers the next dialog of type T that opens with the given result.
+		/// </summary>
+		private static void answer<T>(DialogResult result) where T : Form
+		{
+			Timer timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (form is T && form.Visible)
+					{
+						timer.Dispose();
+						form.DialogResult = result;
+						return;
+					}
+				}
+			};
+			timer.Start();
+		}
+
+		private static bool agentRegistered(SqlServerStandIn server)
+		{
+			using (SqlConnection c = new SqlConnection(OnlineLoadTests.Connect(server, "master").GetConnectionString()))
+			{
+				c.Open();
+				return !(new SqlCommand("SELECT OBJECT_ID('master..xp_qlr_version')", c).ExecuteScalar() is DBNull);
+			}
+		}
+
+		[Fact]
+		public void InstallAgentFormInstallsAndUninstallsTheAgent()
+		{
+			using (SqlServerStandIn server = SqlServerStandIn.Start(OnlineLoadTests.Folder()))
+			using (InstallAgentForm form = new InstallAgentForm(OnlineLoadTests.Connect(server, "master")))
+			{
+				form.Show();
+				Button install = Ui.Find<Button>(form, "btnInstall");
+				Assert.False(install.Enabled);
+				Ui.Find<Button>(form, "buttonCheckStatus").PerformClick();
+				Ui.WaitFor(() => install.Enabled);
+
+				// The server is this machine: the current Windows account is offered.
+				answer<RemoteCredentialForm>(DialogResult.Ignore);
+				install.PerformClick();
+				Ui.WaitFor(() => agentRegistered(server));
+				Assert.Equal("1.10", Ui.Find<Label>(form, "m_lblVersionText").Text);
+				Assert.True(Ui.Find<Button>(form, "btnRepair").Enabled);
+
+				// Uninstalling asks for no account.
+				install.PerformClick();
+				Ui.WaitFor(() => !agentRegistered(server));
+			}
+		}
+
+		[Fact]
+		public void InstallAskedForNoAccountDoesNothing()
+		{
+			using (SqlServerStandIn server = SqlServerStandIn.Start(OnlineLoadTests.Folder()))
+			using (InstallAgentForm form = new InstallAgentForm(OnlineLoadTests.Connect(server, "master")))
+			{
+				form.Show();
+				Button install = Ui.Find<Button>(form, "btnInstall");
+				Ui.Find<Button>(form, "buttonCheckStatus").PerformClick();
+				Ui.WaitFor(() => install.Enabled);
+				answer<RemoteCredentialForm>(DialogResult.Cancel);
+				install.PerformClick();
+				Ui.Pump(300);
+				Assert.False(agentRegistered(server));
+			}
+		}
+
+		[Fact]
+		public void TracerReportsTheBatchesOfOtherSessions()
+		{
+			using (SqlServerStandIn server = SqlServerStandIn.Start(OnlineLoadTests.Folder()))
+			{
+				Tracer tracer = new Tracer();
+				List<string> seen = new List<string>();
+				tracer.RecordAppend += delegate(object sender, TracerEventArgs e) { lock (seen) seen.Add(e.Record.TextData); };
+				ConnectParams cp = OnlineLoadTests.Connect(server, "sample2008");
+				tracer.Initialize(cp);
+				tracer.Start();
+				Assert.True(tracer.Started);
+				using (SqlConnection c = new SqlConnection(cp.GetConnectionString()))
+				{
+					c.Open();
+					new SqlCommand("SELECT DB_ID(N'sample2008')", c).ExecuteScalar();
+				}
+				Ui.WaitFor(() => { lock (seen) return seen.Exists(t => t.Contains("DB_ID(N'sample2008')")); });
+				tracer.Stop();
+				Assert.False(tracer.Started);
+				tracer.UnInitialize();
+			}
+		}
+
+		[Fact]
+		public void TracerNeedsAnExistingDatabase()
+		{
+			using (SqlServerStandIn server = SqlServerStandIn.Start(OnlineLoadTests.Folder()))
+			{
+				Tracer tracer = new Tracer();
+				Exception ex = Assert.ThrowsAny<Exception>(() => tracer.Initialize(OnlineLoadTests.Connect(server, "nosuchdb")));
+				Assert.Contains("nosuchdb", ex.Message);
+			}
+		}
+	}
+}
