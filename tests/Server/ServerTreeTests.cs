@@ -1,0 +1,153 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Quest.LogReader.SqlServer.PL;
+using Quest.LogReader.SqlServer.PL.TreeObjects;
+using Quest.LogReader.SqlServer.UI;
+using Quest.LogReader.SqlServer.UI.Dialogs;
+using Quest.LogReader.SqlServer.UI.Wizards.ImportRegServersWizard;
+using Quest.LogReader.SqlServer.Wrappers;
+using Xunit;
+
+namespace Quest.LogReader.SqlServer.Tests.Server
+{
+	// The enterprise container with its server tree, on a configuration file of the test's own
+	// (the user's file is put back afterwards).
+	public class ServerTreeTests : IDisposable
+	{
+		private readonly string m_saved;
+		private readonly SqlServerStandIn m_server = SqlServerStandIn.Start(OnlineLoadTests.Folder());
+		private Form m_form;
+		private MainContainerControlEnterprise m_container;
+		private TreeView m_tree;
+
+		public ServerTreeTests()
+		{
+			m_saved = File.Exists(Settings.ConfigFileName) ? File.ReadAllText(Settings.ConfigFileName) : null;
+			File.Delete(Settings.ConfigFileName);
+			ConfigWrapper config = new ConfigWrapper(null);
+			try { config.EnumServers(delegate { return true; }); } catch (Exception) { }
+			config.RegisterServer(new ServerWrapper(OnlineLoadTests.Connect(m_server, ""), ""));
+			config.Save();
+		}
+
+		public void Dispose()
+		{
+			if (m_form != null)
+				m_form.Dispose();
+			m_server.Dispose();
+			if (m_saved != null)
+				File.WriteAllText(Settings.ConfigFileName, m_saved);
+			else
+				File.Delete(Settings.ConfigFileName);
+		}
+
+		private void show()
+		{
+			m_form = new Form();
+			m_form.Size = new System.Drawing.Size(1000, 700);
+			m_container = new MainContainerControlEnterprise();
+			m_container.Dock = DockStyle.Fill;
+			m_form.Controls.Add(m_container);
+			m_form.Show();
+			m_tree = (TreeView)Ui.Find<Control>(m_container, "m_pnlServers").Controls[0].Controls[0];
+			Ui.Pump();
+		}
+
+		private static bool hasLabel(Control root, string text)
+		{
+			foreach (Control c in root.Controls)
+				if (c.Visible && c.Text == text || hasLabel(c, text))
+					return true;
+			return false;
+		}
+
+		private static void answer<T>(Action<T> fill) where T : Form
+		{
+			Timer timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (form is T && form.Visible)
+					{
+						timer.Dispose();
+						fill((T)form);
+						return;
+					}
+				}
+			};
+			timer.Start();
+		}
+
+		[Fact]
+		public void ConnectedServerListsItsDatabasesAndShowsItsVersion()
+		{
+			show();
+			TreeNode server = m_tree.Nodes[0].Nodes[0];
+			Assert.Equal(m_server.Server, server.Text);
+			m_tree.SelectedNode = server;
+			// The server page's connect link; the connection dialog comes with the stored login.
+			answer<ConnectionForm>(delegate(ConnectionForm dlg) { ((Button)dlg.AcceptButton).PerformClick(); });
+			m_container.ExecuteAction(ActionCode.ServerConnect);
+			Ui.WaitFor(() => server.Nodes.Count > 0);
+			Assert.Equal(new[] { "master", "sample2008" }, new[] { server.Nodes[0].Text, server.Nodes[1].Text });
+			Ui.Pump();
+			Assert.True(hasLabel(m_container, "10.0.1600.22"));
+			Assert.True(hasLabel(m_container, Settings.GetString("Info_AgentNotInstalled")));
+			m_tree.SelectedNode = server.Nodes[1];
+			Assert.Equal("sample2008", ((Quest.LogReader.SqlServer.UI.Controls.ServerTreeControl)m_tree.Parent).GetConnectParams().Database);
+		}
+
+		[Fact]
+		public void CreatedGroupIsKeptInTheConfigurationFile()
+		{
+			show();
+			answer<ServerGroupForm>(delegate(ServerGroupForm dlg)
+			{
+				Ui.Find<TextBox>(dlg, "txtGroupName").Text = "Prod";
+				Ui.Find<Button>(dlg, "btnOk").PerformClick();
+			});
+			m_container.ExecuteAction(ActionCode.GroupCreate);
+			Ui.WaitFor(() => m_tree.Nodes[0].Nodes.Count == 2);
+			Assert.Contains("<ServerGroup Name=\"Prod\"", File.ReadAllText(Settings.ConfigFileName));
+		}
+
+		[Fact]
+		public void ImportedFileAddsItsServersOnce()
+		{
+			string file = Path.GetTempFileName();
+			File.WriteAllText(file, "<ToadStudio><ConnectionHierarchy><DbPlatform name=\"SQL Server\"><Connections>"
+				+ "<Connection><Host>" + m_server.Server + "</Host><User>sa</User><WinAuth>False</WinAuth></Connection></Connections>"
+				+ "<Groups><Group name=\"G1\"><Connections><Connection><Host>other</Host><WinAuth>True</WinAuth></Connection></Connections></Group></Groups>"
+				+ "</DbPlatform></ConnectionHierarchy></ToadStudio>");
+			show();
+			answer<IRSWizard>(delegate(IRSWizard wizard)
+			{
+				Ui.Find<Button>(wizard, "btnNext").PerformClick();
+				Ui.Find<RadioButton>(wizard, "m_rdbFromFile").PerformClick();
+				Ui.Find<TextBox>(wizard, "m_txtFileName").Text = file;
+				Ui.Find<Button>(wizard, "btnNext").PerformClick();
+				Ui.Pump(300);
+				Ui.Find<Button>(wizard, "btnToAll").PerformClick();
+				Ui.Find<Button>(wizard, "btnNext").PerformClick();
+				Ui.Find<Button>(wizard, "btnOk").PerformClick();
+			});
+			m_container.ExecuteAction(ActionCode.GroupImport);
+			Ui.WaitFor(() => File.ReadAllText(Settings.ConfigFileName).Contains("G1"));
+			ConfigWrapper config = new ConfigWrapper(null);
+			int servers = 0;
+			config.EnumServers(delegate(object data)
+			{
+				ServerWrapper server = (ServerWrapper)data;
+				servers++;
+				if (server.Name == "other")
+					Assert.True(server.Connect.NTAuth);
+				return true;
+			});
+			Assert.Equal(2, servers);
+			File.Delete(file);
+		}
+	}
+}
