@@ -45,7 +45,9 @@ namespace Quest.Windows.UI
 	public enum ImportTypeList
 	{
 		EnterpriseManager,
-		FromRegistry,
+		/// <summary>Same as EnterpriseManager: the source step names the choice so, the server
+		/// list step loads it (Management Studio's file and Enterprise Manager's registry keys).</summary>
+		FromRegistry = EnterpriseManager,
 		FromFile,
 		QuestCentral
 	}
