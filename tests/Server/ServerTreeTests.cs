@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL.TreeObjects;
 using Quest.LogReader.SqlServer.UI;
@@ -114,6 +115,29 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			Assert.Contains("<ServerGroup Name=\"Prod\"", File.ReadAllText(Settings.ConfigFileName));
 		}
 
+		/// <summary>
+		/// Runs the import wizard from the tree's Import link: from the file, or from the first
+		/// source (Enterprise Manager) when file is null; all servers found are taken.
+		/// </summary>
+		private void import(string file)
+		{
+			answer<IRSWizard>(delegate(IRSWizard wizard)
+			{
+				Ui.Find<Button>(wizard, "btnNext").PerformClick();
+				if (file != null)
+				{
+					Ui.Find<RadioButton>(wizard, "m_rdbFromFile").PerformClick();
+					Ui.Find<TextBox>(wizard, "m_txtFileName").Text = file;
+				}
+				Ui.Find<Button>(wizard, "btnNext").PerformClick();
+				Ui.Pump(300);
+				Ui.Find<Button>(wizard, "btnToAll").PerformClick();
+				Ui.Find<Button>(wizard, "btnNext").PerformClick();
+				Ui.Find<Button>(wizard, "btnOk").PerformClick();
+			});
+			m_container.ExecuteAction(ActionCode.GroupImport);
+		}
+
 		[Fact]
 		public void ImportedFileAddsItsServersOnce()
 		{
@@ -123,18 +147,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 				+ "<Groups><Group name=\"G1\"><Connections><Connection><Host>other</Host><WinAuth>True</WinAuth></Connection></Connections></Group></Groups>"
 				+ "</DbPlatform></ConnectionHierarchy></ToadStudio>");
 			show();
-			answer<IRSWizard>(delegate(IRSWizard wizard)
-			{
-				Ui.Find<Button>(wizard, "btnNext").PerformClick();
-				Ui.Find<RadioButton>(wizard, "m_rdbFromFile").PerformClick();
-				Ui.Find<TextBox>(wizard, "m_txtFileName").Text = file;
-				Ui.Find<Button>(wizard, "btnNext").PerformClick();
-				Ui.Pump(300);
-				Ui.Find<Button>(wizard, "btnToAll").PerformClick();
-				Ui.Find<Button>(wizard, "btnNext").PerformClick();
-				Ui.Find<Button>(wizard, "btnOk").PerformClick();
-			});
-			m_container.ExecuteAction(ActionCode.GroupImport);
+			import(file);
 			Ui.WaitFor(() => File.ReadAllText(Settings.ConfigFileName).Contains("G1"));
 			ConfigWrapper config = new ConfigWrapper(null);
 			int servers = 0;
@@ -148,6 +161,25 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			});
 			Assert.Equal(2, servers);
 			File.Delete(file);
+		}
+
+		[Fact]
+		public void ImportFromEnterpriseManagerReadsItsRegistryGroups()
+		{
+			const string key = @"Software\Microsoft\MSSQLServer\SQLEW\Registered Servers X";
+			bool existed = Registry.CurrentUser.OpenSubKey(key) != null;
+			using (RegistryKey group = Registry.CurrentUser.CreateSubKey(key + @"\emgroup"))
+				group.SetValue("emserver", new byte[] { 1 });
+			try
+			{
+				show();
+				import(null);
+				Ui.WaitFor(() => File.ReadAllText(Settings.ConfigFileName).Contains("emserver"));
+			}
+			finally
+			{
+				Registry.CurrentUser.DeleteSubKeyTree(existed ? key + @"\emgroup" : key);
+			}
 		}
 	}
 }
