@@ -32,9 +32,9 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			timer.Start();
 		}
 
-		private static bool agentRegistered(SqlServerStandIn server)
+		private static bool agentRegistered(StandIn server)
 		{
-			using (SqlConnection c = new SqlConnection(OnlineLoadTests.Connect(server, "master").GetConnectionString()))
+			using (SqlConnection c = new SqlConnection(server.Connect("master").GetConnectionString()))
 			{
 				c.Open();
 				return !(new SqlCommand("SELECT OBJECT_ID('master..xp_qlr_version')", c).ExecuteScalar() is DBNull);
@@ -44,8 +44,8 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		[Fact]
 		public void InstallAgentFormInstallsAndUninstallsTheAgent()
 		{
-			using (SqlServerStandIn server = SqlServerStandIn.Start(OnlineLoadTests.Folder()))
-			using (InstallAgentForm form = new InstallAgentForm(OnlineLoadTests.Connect(server, "master")))
+			using (StandIn server = new StandIn())
+			using (InstallAgentForm form = new InstallAgentForm(server.Connect("master")))
 			{
 				form.Show();
 				Button install = Ui.Find<Button>(form, "btnInstall");
@@ -69,8 +69,8 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		[Fact]
 		public void InstallAskedForNoAccountDoesNothing()
 		{
-			using (SqlServerStandIn server = SqlServerStandIn.Start(OnlineLoadTests.Folder()))
-			using (InstallAgentForm form = new InstallAgentForm(OnlineLoadTests.Connect(server, "master")))
+			using (StandIn server = new StandIn())
+			using (InstallAgentForm form = new InstallAgentForm(server.Connect("master")))
 			{
 				form.Show();
 				Button install = Ui.Find<Button>(form, "btnInstall");
@@ -86,12 +86,12 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		[Fact]
 		public void TracerReportsTheBatchesOfOtherSessions()
 		{
-			using (SqlServerStandIn server = SqlServerStandIn.Start(OnlineLoadTests.Folder()))
+			using (StandIn server = new StandIn())
 			{
 				Tracer tracer = new Tracer();
 				List<string> seen = new List<string>();
 				tracer.RecordAppend += delegate(object sender, TracerEventArgs e) { lock (seen) seen.Add(e.Record.TextData); };
-				ConnectParams cp = OnlineLoadTests.Connect(server, "sample2008");
+				ConnectParams cp = server.Connect("sample2008");
 				tracer.Initialize(cp);
 				tracer.Start();
 				Assert.True(tracer.Started);
@@ -110,10 +110,10 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		[Fact]
 		public void TracerNeedsAnExistingDatabase()
 		{
-			using (SqlServerStandIn server = SqlServerStandIn.Start(OnlineLoadTests.Folder()))
+			using (StandIn server = new StandIn())
 			{
 				Tracer tracer = new Tracer();
-				Exception ex = Assert.ThrowsAny<Exception>(() => tracer.Initialize(OnlineLoadTests.Connect(server, "nosuchdb")));
+				Exception ex = Assert.ThrowsAny<Exception>(() => tracer.Initialize(server.Connect("nosuchdb")));
 				Assert.Contains("nosuchdb", ex.Message);
 			}
 		}

@@ -11,29 +11,12 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 	// load step reads it.
 	public class OnlineLoadTests
 	{
-		internal static string Folder()
-		{
-			SampleData.GetFile("sample2008_log.ldf");
-			return Path.GetDirectoryName(SampleData.GetFile("sample2008.mdf"));
-		}
-
-		internal static ConnectParams Connect(SqlServerStandIn server, string db)
-		{
-			ConnectParams cp = new ConnectParams();
-			cp.Server = server.Server;
-			cp.NTAuth = false;
-			cp.Login = "sa";
-			cp.Password = "x";
-			cp.Database = db;
-			return cp;
-		}
-
 		/// <summary>
 		/// Registers the agent's procedures in master, as its installation does.
 		/// </summary>
-		internal static void AddAgent(SqlServerStandIn server)
+		internal static void AddAgent(StandIn server)
 		{
-			using (SqlConnection c = new SqlConnection(Connect(server, "master").GetConnectionString()))
+			using (SqlConnection c = new SqlConnection(server.Connect("master").GetConnectionString()))
 			{
 				c.Open();
 				foreach (string name in new[] { "version", "logfile", "loginfo", "logread" })
@@ -41,10 +24,10 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			}
 		}
 
-		internal static LogReaderSQL Load(SqlServerStandIn server, bool agent)
+		internal static LogReaderSQL Load(StandIn server, bool agent)
 		{
 			OnlineParameters p = new OnlineParameters();
-			p.ConnectParams = Connect(server, "sample2008");
+			p.ConnectParams = server.Connect("sample2008");
 			p.IsAgentInstalled = agent;
 			LogReaderSQL reader = new LogReaderSQL();
 			reader.LoadOnline(p, null);
@@ -64,7 +47,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		[Fact]
 		public void OnlineReadShowsTheOfflineRecordsWithAndWithoutTheAgent()
 		{
-			using (SqlServerStandIn server = SqlServerStandIn.Start(Folder()))
+			using (StandIn server = new StandIn())
 			{
 				assertSameAsOffline(Load(server, false));
 				AddAgent(server);
@@ -75,7 +58,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		[Fact]
 		public void AgentReadFailsWhenTheAgentIsMissing()
 		{
-			using (SqlServerStandIn server = SqlServerStandIn.Start(Folder()))
+			using (StandIn server = new StandIn())
 				Assert.ThrowsAny<System.Exception>(() => Load(server, true));
 		}
 
@@ -83,7 +66,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		public void LiveRefreshAddsOnlyNewRecords()
 		{
 			// Job 8: the tracer thread appends what DBCC LOG gives after the last record read.
-			using (SqlServerStandIn server = SqlServerStandIn.Start(Folder()))
+			using (StandIn server = new StandIn())
 			{
 				LogReaderSQL reader = Load(server, false);
 				long count = reader.Records.Count;
@@ -96,13 +79,13 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		public void DatabaseDataReaderGivesTheFilePages()
 		{
 			byte[] file = File.ReadAllBytes(SampleData.GetFile("sample2008.mdf"));
-			using (SqlServerStandIn server = SqlServerStandIn.Start(Folder()))
+			using (StandIn server = new StandIn())
 			{
 				for (int agent = 0; agent < 2; agent++)
 				{
 					if (agent == 1)
 						AddAgent(server);
-					using (SqlConnection c = new SqlConnection(Connect(server, "sample2008").GetConnectionString()))
+					using (SqlConnection c = new SqlConnection(server.Connect("sample2008").GetConnectionString()))
 					{
 						c.Open();
 						DatabaseDataReader reader = new DatabaseDataReader();

@@ -17,7 +17,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 	public class ServerTreeTests : IDisposable
 	{
 		private readonly string m_saved;
-		private readonly SqlServerStandIn m_server = SqlServerStandIn.Start(OnlineLoadTests.Folder());
+		private readonly StandIn m_server = new StandIn();
 		private Form m_form;
 		private MainContainerControlEnterprise m_container;
 		private TreeView m_tree;
@@ -28,7 +28,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			File.Delete(Settings.ConfigFileName);
 			ConfigWrapper config = new ConfigWrapper(null);
 			try { config.EnumServers(delegate { return true; }); } catch (Exception) { }
-			config.RegisterServer(new ServerWrapper(OnlineLoadTests.Connect(m_server, ""), ""));
+			config.RegisterServer(new ServerWrapper(m_server.Connect(""), ""));
 			config.Save();
 		}
 
