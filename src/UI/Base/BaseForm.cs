@@ -35,12 +35,21 @@ namespace Quest.LogReader.SqlServer.UI.Base
         /// message-specific information.</param>
         /// <returns>Nonzero if the function succeeds or zero if the
         /// function fails.</returns>
-        [DllImport("user32.dll")]
-        public static extern bool PostMessage(
+        /// <remarks>The message is queued through the control's BeginInvoke and handed to its
+        /// window procedure, so it works where user32 is not there (Mono).</remarks>
+        public static bool PostMessage(
                         IntPtr hWnd,
                         uint Msg,
                         uint wParam,
-                        uint lParam);
+                        uint lParam)
+        {
+            Control control = Control.FromHandle(hWnd);
+            if (control == null)
+                return false;
+            Message m = Message.Create(hWnd, (int)Msg, (IntPtr)wParam, (IntPtr)lParam);
+            control.BeginInvoke(new MethodInvoker(delegate { control.WindowTarget.OnMessage(ref m); }));
+            return true;
+        }
 
         /// <summary>
         /// Sends the specified message to a window or windows. The

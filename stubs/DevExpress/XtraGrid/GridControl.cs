@@ -86,9 +86,25 @@ namespace DevExpress.XtraGrid
 			get { return m_dataSource; }
 			set
 			{
+				IBindingList list = bindingList(m_dataSource);
+				if (list != null) list.ListChanged -= dataSource_ListChanged;
 				m_dataSource = value;
+				list = bindingList(value);
+				if (list != null) list.ListChanged += dataSource_ListChanged;
 				RefreshDataSource();
 			}
+		}
+
+		private static IBindingList bindingList(object source)
+		{
+			IListSource listSource = source as IListSource;
+			return (listSource != null ? listSource.GetList() : source) as IBindingList;
+		}
+
+		/// <summary>Rows added to, removed from or reset in a bound list show at once.</summary>
+		private void dataSource_ListChanged(object sender, ListChangedEventArgs e)
+		{
+			if (e.ListChangedType != ListChangedType.ItemChanged) RefreshDataSource();
 		}
 
 		public virtual BaseView MainView
