@@ -398,6 +398,8 @@ namespace DevExpress.XtraBars
 				m_updating = false;
 			}
 			view.Width = m_width;
+			// Mono lays a tool strip text box out at its minimum width, which is otherwise none.
+			view.TextBox.MinimumSize = new Size(m_width, 0);
 			view.ToolTipText = string.IsNullOrEmpty(Hint) ? Caption : Hint;
 			view.Enabled = Enabled;
 			view.Available = Visibility != BarItemVisibility.Never;
