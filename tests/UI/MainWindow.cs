@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using DevExpress.XtraBars;
+using Quest.LogReader.SqlServer.UI;
+using Quest.LogReader.SqlServer.UI.Wizards.LoadLogWizard;
+using Quest.Windows.UI;
+using Xunit;
+
+namespace Quest.LogReader.SqlServer.Tests.UI
+{
+	/// <summary>
+	/// The program's main window as its start builds it: the enterprise container in a form, with
+	/// the container's toolbar plus the Refresh button on a bar.
+	/// </summary>
+	internal sealed class MainWindow : IDisposable
+	{
+		public readonly Form Form = new Form();
+		public readonly MainContainerControlEnterprise Container = new MainContainerControlEnterprise();
+		public readonly Bar Bar;
+
+		public MainWindow()
+		{
+			Form.Size = new Size(1024, 768);
+			Container.Dock = DockStyle.Fill;
+			Form.Controls.Add(Container);
+			BarManager manager = new BarManager(new System.ComponentModel.Container());
+			manager.Form = Form;
+			Bar = new Bar(manager, "Tools");
+			Container.InitializeToolbar(Bar);
+			Bar.ItemLinks.Add(Container.GetToolbarRefresh(), true);
+			Form.Show();
+			Ui.Pump();
+		}
+
+		/// <summary>
+		/// Clicks the bar's button of the item.
+		/// </summary>
+		public void Click(BarItem item)
+		{
+			string tip = string.IsNullOrEmpty(item.Hint) ? item.Caption : item.Hint;
+			foreach (ToolStripItem view in Bar.Items)
+			{
+				if (view.Text == item.Caption && view.ToolTipText == tip)
+				{
+					view.PerformClick();
+					return;
+				}
+			}
+			Assert.True(false, item.Caption + " is not on the bar");
+		}
+
+		/// <summary>
+		/// Presses Read log; the wizard is driven by the action.
+		/// </summary>
+		public void ReadLog(Action<LoadLogWizard> drive)
+		{
+			Modal.When(drive);
+			Click(Bar.ItemLinks[0].Item);
+			Ui.WaitFor(delegate { return Modal.Done; });
+			Modal.Check();
+		}
+
+		public void Dispose()
+		{
+			Form.Close();
+			Form.Dispose();
+			Ui.Pump();
+		}
+	}
+
+	/// <summary>
+	/// Drives modal dialogs: an action runs from a timer once a matching form is shown, inside the
+	/// dialog's own message loop. A failure in it closes the dialog and is thrown again by Check.
+	/// </summary>
+	internal static class Modal
+	{
+		private static readonly List<Exception> s_errors = new List<Exception>();
+		private static int s_pending;
+
+		/// <summary>
+		/// True when every action asked for has run.
+		/// </summary>
+		public static bool Done
+		{
+			get { return s_pending == 0; }
+		}
+
+		public static void When<T>(Action<T> action) where T : Form
+		{
+			When(delegate(Form form) { return form is T; }, delegate(Form form) { action((T)form); });
+		}
+
+		public static void When(Predicate<Form> match, Action<Form> action)
+		{
+			s_pending++;
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (!form.Visible || !match(form))
+						continue;
+					timer.Dispose();
+					try
+					{
+						action(form);
+					}
+					catch (Exception ex)
+					{
+						s_errors.Add(ex);
+						Cancel(form);
+					}
+					s_pending--;
+					return;
+				}
+			};
+			timer.Start();
+		}
+
+		/// <summary>
+		/// Closes the dialog as its Cancel does, without a wizard's question whether to exit.
+		/// </summary>
+		public static void Cancel(Form form)
+		{
+			if (form is WizardForm)
+				((WizardForm)form).ExitMessage = string.Empty;
+			form.DialogResult = DialogResult.Cancel;
+		}
+
+		/// <summary>
+		/// A message box: Mono shows it as a form of its own class.
+		/// </summary>
+		public static bool IsMessageBox(Form form)
+		{
+			return form.GetType().FullName.StartsWith(typeof(MessageBox).FullName);
+		}
+
+		/// <summary>
+		/// Closes a message box and gives its text (a field of Mono's message box form).
+		/// </summary>
+		public static string CloseMessageBox(Form box)
+		{
+			string text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+			box.DialogResult = DialogResult.OK;
+			return text;
+		}
+
+		/// <summary>
+		/// Answers the next file dialog with the file: Mono's dialog form takes the name typed in
+		/// its file name box on its accept button.
+		/// </summary>
+		public static void ChooseFile(string path)
+		{
+			When(delegate(Form form) { return form.GetType().Name == "DialogForm"; }, delegate(Form form)
+			{
+				foreach (ComboBox box in controls<ComboBox>(form))
+				{
+					if (box.DropDownStyle == ComboBoxStyle.DropDown)
+						box.Text = path;
+				}
+				((Button)form.AcceptButton).PerformClick();
+			});
+		}
+
+		private static IEnumerable<T> controls<T>(Control root) where T : Control
+		{
+			foreach (Control control in root.Controls)
+			{
+				if (control is T)
+					yield return (T)control;
+				foreach (T inner in controls<T>(control))
+					yield return inner;
+			}
+		}
+
+		public static void Check()
+		{
+			if (s_errors.Count > 0)
+			{
+				Exception ex = s_errors[0];
+				s_errors.Clear();
+				throw new Exception("in a dialog: " + ex.Message, ex);
+			}
+		}
+	}
+}
