@@ -15,7 +15,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 	/// The program's main window as its start builds it: the enterprise container in a form, with
 	/// the container's toolbar plus the Refresh button on a bar.
 	/// </summary>
-	internal sealed class MainWindow : IDisposable
+	public sealed class MainWindow : IDisposable
 	{
 		public readonly Form Form = new Form();
 		public readonly MainContainerControlEnterprise Container = new MainContainerControlEnterprise();

@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Grid;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.UI;
 using Quest.LogReader.SqlServer.UI.Wizards.LoadLogWizard;
@@ -196,8 +197,9 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				primary.PerformClick(primary.Properties.Buttons[0]);
 				// The log file is found where it was when the database was detached; the user
 				// gives its place here.
-				DataTable files = (DataTable)Ui.Find<GridControl>(step, "m_grid").DataSource;
-				files.Rows[0]["FileName"] = logFile;
+				GridControl grid = Ui.Find<GridControl>(step, "m_grid");
+				Assert.Equal(1, ((GridView)grid.MainView).DataRowCount);
+				((DataTable)grid.DataSource).Rows[0]["FileName"] = logFile;
 				Press(wizard, "btnNext");
 				Press(wizard, "btnNext");
 				Finish(wizard);
