@@ -15,11 +15,11 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		public void ExportsTheShownOperationsToANewTable()
 		{
 			using (StandIn server = new StandIn())
-			using (Form form = MainWindow.ShowLog())
+			using (MainWindow window = MainWindow.WithSampleLog())
 			using (ExportToDbDialog dialog = new ExportToDbDialog())
 			{
 				// as the toolbar's Export to > Database sets the dialog up and uses what it gives
-				MainContainerControl container = MainWindow.Container(form);
+				MainContainerControl container = window.Container;
 				dialog.ConnectParams = server.Connect(String.Empty);
 				dialog.TableName = container.ModeCaption.Replace("/", "_").Replace(" ", "_");
 				dialog.Show();
@@ -44,7 +44,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				dialog.ConnectParams = target;
 				dialog.TableName = " ";
 				dialog.Show();
-				MainWindow.CloseModal(dialog, () => Ui.Find<Button>(dialog, "m_btnOk").PerformClick());
+				Modal.CloseFirst(() => Ui.Find<Button>(dialog, "m_btnOk").PerformClick());
 				Assert.Equal(DialogResult.None, dialog.DialogResult);
 				dialog.TableName = "T";
 				Ui.Find<Button>(dialog, "m_btnOk").PerformClick();
@@ -56,10 +56,10 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		public void ATableWithNoColumnOfTheExportGetsNoRows()
 		{
 			using (StandIn server = new StandIn())
-			using (Form form = MainWindow.ShowLog())
+			using (MainWindow window = MainWindow.WithSampleLog())
 			{
 				server.Select("CREATE TABLE Other (x int)");
-				MainContainerControl container = MainWindow.Container(form);
+				MainContainerControl container = window.Container;
 				Exception error = Assert.ThrowsAny<Exception>(() => container.Export(new ExporterToDB(false, server.Connect(StandIn.Database), "Other"), null));
 				Assert.Equal(Settings.GetString("Error_EmptyColumnMapping", "Other"), error.Message);
 				Assert.Equal(0, server.Select("SELECT * FROM Other").Rows.Count);

@@ -39,9 +39,9 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		[Fact]
 		public void UndoWithNoRowCheckedOpensNoWizard()
 		{
-			using (Form form = MainWindow.ShowLog())
+			using (MainWindow window = MainWindow.WithSampleLog())
 			{
-				Type shown = MainWindow.CloseModal(form, () => MainWindow.Container(form).ExecuteAction(ActionCode.UndoRedo));
+				Type shown = Modal.CloseFirst(() => window.Container.ExecuteAction(ActionCode.UndoRedo));
 				Assert.NotEqual(typeof(UndoRedoWizard), shown);
 			}
 		}

@@ -35,21 +35,19 @@ namespace Quest.LogReader.SqlServer.UI.Base
         /// message-specific information.</param>
         /// <returns>Nonzero if the function succeeds or zero if the
         /// function fails.</returns>
+        /// <remarks>The message is queued through the control's BeginInvoke and handed to its
+        /// window procedure, so it works where user32 is not there (Mono).</remarks>
         public static bool PostMessage(
                         IntPtr hWnd,
                         uint Msg,
                         uint wParam,
                         uint lParam)
         {
-            // queued through the window's own thread, so it runs where Mono has no user32 too
             Control control = Control.FromHandle(hWnd);
             if (control == null)
                 return false;
-            control.BeginInvoke(new MethodInvoker(delegate
-            {
-                typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .Invoke(control, new object[] { Message.Create(hWnd, (int)Msg, (IntPtr)wParam, (IntPtr)lParam) });
-            }));
+            Message m = Message.Create(hWnd, (int)Msg, (IntPtr)wParam, (IntPtr)lParam);
+            control.BeginInvoke(new MethodInvoker(delegate { control.WindowTarget.OnMessage(ref m); }));
             return true;
         }
 
