@@ -46,12 +46,12 @@ namespace Quest.Windows.UI.Wizard.Controls
 			lblDescription.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 			lblDescriptionBottom.Name = "lblDescriptionBottom";
 			lblDescriptionBottom.Text = "To continue, click Next.";
-			lblDescriptionBottom.Location = new Point(12, 240);
+			lblDescriptionBottom.Location = new Point(12, 264);
 			lblDescriptionBottom.Size = new Size(360, 20);
 			lblDescriptionBottom.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 			m_chkDontShow.Text = "&Do not show this page again";
 			m_chkDontShow.FlatStyle = FlatStyle.System;
-			m_chkDontShow.Location = new Point(12, 266);
+			m_chkDontShow.Location = new Point(12, 290);
 			m_chkDontShow.Size = new Size(360, 24);
 			m_chkDontShow.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 			m_chkDontShow.Visible = false;
@@ -59,10 +59,10 @@ namespace Quest.Windows.UI.Wizard.Controls
 			rightPanel.Name = "rightPanel";
 			rightPanel.BackColor = Color.White;
 			rightPanel.Dock = DockStyle.Fill;
-			rightPanel.Size = new Size(388, 296);
+			rightPanel.Size = new Size(388, 320);
 			rightPanel.Controls.AddRange(new Control[] { lblCaption, lblDescription, lblDescriptionBottom, m_chkDontShow });
 
-			Size = new Size(552, 296);
+			Size = new Size(552, 320);
 			Controls.Add(rightPanel);
 			Controls.Add(leftPanel);
 			Name = "Welcome";
