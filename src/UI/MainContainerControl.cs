@@ -42,6 +42,7 @@ namespace Quest.LogReader.SqlServer.UI
 		{
 			// This call is required by the Windows.Forms Designer.
 			InitializeComponent();
+			this.HelpRequested += new HelpEventHandler(this.MainContainerControl_HelpRequested);
 
 			// Options are loaded before anything else reads Settings.
 			Settings.LoadOptions();
