@@ -932,6 +932,7 @@ namespace Quest.LogReader.SqlServer.UI
                         return null;
                 }
                 if (ext != string.Empty)
+                try
                 {
                     const uint FILE_ATTRIBUTE_NORMAL = 0x80;
                     const uint SHGFI_USEFILEATTRIBUTES = 0x10;
@@ -950,6 +951,11 @@ namespace Quest.LogReader.SqlServer.UI
                     image = icon.ToBitmap();
                     DestroyIcon(shfi.hIcon);
                     description = shfi.szTypeName;
+                }
+                catch (DllNotFoundException)
+                {
+                    // No Windows shell (Mono): the item goes without the file type's icon.
+                    description = caption;
                 }
 
                 BarButtonItem bbi;
