@@ -42,6 +42,7 @@ namespace Quest.LogReader.SqlServer.UI
 		{
 			// This call is required by the Windows.Forms Designer.
 			InitializeComponent();
+			this.HelpRequested += new HelpEventHandler(this.MainContainerControl_HelpRequested);
 
 			// Options are loaded before anything else reads Settings.
 			Settings.LoadOptions();
@@ -929,6 +930,7 @@ namespace Quest.LogReader.SqlServer.UI
                         return null;
                 }
                 if (ext != string.Empty)
+                try
                 {
                     const uint FILE_ATTRIBUTE_NORMAL = 0x80;
                     const uint SHGFI_USEFILEATTRIBUTES = 0x10;
@@ -947,6 +949,11 @@ namespace Quest.LogReader.SqlServer.UI
                     image = icon.ToBitmap();
                     DestroyIcon(shfi.hIcon);
                     description = shfi.szTypeName;
+                }
+                catch (DllNotFoundException)
+                {
+                    // No Windows shell (Mono): the item goes without the file type's icon.
+                    description = caption;
                 }
 
                 BarButtonItem bbi;
