@@ -407,7 +407,7 @@ namespace Quest.LogReader.SqlServer.UI
             // click returns at once and the work runs later from WndProc on the UI thread. The
             // result is always true because it only reports that the message was queued, not that
             // the action ran or succeeded.
-            PostMessage(this.Handle, UM_ACTION, (uint)action, 0);
+            BeginInvoke((MethodInvoker)delegate { executeAction(action); });
 			return true;
 		}
 

@@ -26,7 +26,7 @@ namespace Quest.LogReader.SqlServer.UI.Components
 
 			int x = r.X + 3;
 			int imageIndex = page.ImageIndex;
-			if (imageIndex < 0 && ImageList != null && page.ImageKey.Length > 0)
+			if (imageIndex < 0 && ImageList != null && !string.IsNullOrEmpty(page.ImageKey))
 				imageIndex = ImageList.Images.IndexOfKey(page.ImageKey);
 			if (ImageList != null && imageIndex >= 0 && imageIndex < ImageList.Images.Count)
 			{

@@ -94,6 +94,7 @@ namespace DevExpress.XtraGrid.Columns
 		private FixedStyle m_fixed;
 		private ColumnFilterInfo m_filterInfo;
 		private ColumnSortOrder m_sortOrder;
+		private int m_groupIndex = -1;
 		private RepositoryItem m_columnEdit;
 
 		public GridColumn()
@@ -182,6 +183,13 @@ namespace DevExpress.XtraGrid.Columns
 		{
 			get { return m_sortOrder; }
 			set { m_sortOrder = value; if (m_view != null) m_view.RefreshData(); }
+		}
+
+		/// <summary>Level of the grouping by this column; -1 when the rows are not grouped by it.</summary>
+		public int GroupIndex
+		{
+			get { return m_groupIndex; }
+			set { m_groupIndex = value; if (m_view != null) m_view.RefreshData(); }
 		}
 
 		public RepositoryItem ColumnEdit

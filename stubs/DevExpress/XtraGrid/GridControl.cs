@@ -24,6 +24,7 @@ namespace DevExpress.XtraGrid
 		public const int InvalidRowHandle = int.MinValue;
 
 		private readonly GridRowsControl m_rows = new GridRowsControl();
+		private readonly Panel m_groupPanel = new Panel();
 		private readonly Panel m_filterPanel = new Panel();
 		private readonly Label m_filterText = new Label();
 		private readonly BaseViewCollection m_views = new BaseViewCollection();
@@ -53,6 +54,14 @@ namespace DevExpress.XtraGrid
 			m_filterPanel.Height = 22;
 			m_filterPanel.Visible = false;
 			Controls.Add(m_filterPanel);
+
+			// the view paints the group panel and takes its clicks
+			m_groupPanel.Dock = DockStyle.Top;
+			m_groupPanel.Height = 34;
+			m_groupPanel.Visible = false;
+			m_groupPanel.Paint += delegate(object sender, PaintEventArgs e) { GridView view = m_mainView as GridView; if (view != null) view.DrawGroupPanel(e.Graphics, m_groupPanel.ClientRectangle); };
+			m_groupPanel.MouseClick += delegate(object sender, MouseEventArgs e) { GridView view = m_mainView as GridView; if (view != null) view.GroupPanelClick(e.Location); };
+			Controls.Add(m_groupPanel);
 
 			m_navigator = CreateEmbeddedNavigator();
 			m_navigator.Dock = DockStyle.Bottom;
@@ -170,6 +179,12 @@ namespace DevExpress.XtraGrid
 			if (view != m_mainView) return;
 			m_filterText.Text = caption;
 			m_filterPanel.Visible = allowed && !string.IsNullOrEmpty(caption);
+		}
+
+		/// <summary>The panel above the rows a column header is dragged to, to group the rows by it.</summary>
+		public Control GroupPanel
+		{
+			get { return m_groupPanel; }
 		}
 
 		public void UpdateNavigator()

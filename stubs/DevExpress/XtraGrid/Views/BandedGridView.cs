@@ -281,7 +281,7 @@ namespace DevExpress.XtraGrid.Views.BandedGrid
 			if (bc == null || bc.OwnerBand == null) return Rectangle.Empty;
 			int index = LayoutIndexOf(column);
 			if (index < 0) return Rectangle.Empty;
-			Rectangle bounds = RowsControl.GetCellDisplayRectangle(index, rowHandle, false);
+			Rectangle bounds = RowsControl.GetCellDisplayRectangle(index, DisplayIndexOf(rowHandle), false);
 			foreach (KeyValuePair<BandedGridColumn, Rectangle> p in columnRects(bc.OwnerBand, bounds, RowLineCount))
 			{
 				if (p.Key == column) return p.Value;

@@ -359,11 +359,11 @@ namespace DevExpress.XtraGrid.Views.Base
 		{
 			if (m_list == null) return null;
 			List<GridColumn> filters = new List<GridColumn>();
-			List<GridColumn> sorts = new List<GridColumn>();
+			List<GridColumn> sorts = GroupedColumns;
 			foreach (GridColumn c in m_columns)
 			{
 				if (c.FilterInfo != null) filters.Add(c);
-				if (c.SortOrder != ColumnSortOrder.None) sorts.Add(c);
+				if (c.SortOrder != ColumnSortOrder.None && c.GroupIndex < 0) sorts.Add(c);
 			}
 			if (filters.Count == 0 && sorts.Count == 0) return null;
 
@@ -404,6 +404,21 @@ namespace DevExpress.XtraGrid.Views.Base
 				});
 			}
 			return rows.ToArray();
+		}
+
+		/// <summary>The columns the rows are grouped by, by level; the rows are sorted by them first.</summary>
+		public List<GridColumn> GroupedColumns
+		{
+			get
+			{
+				List<GridColumn> grouped = new List<GridColumn>();
+				foreach (GridColumn c in m_columns)
+				{
+					if (c.GroupIndex >= 0) grouped.Add(c);
+				}
+				grouped.Sort(delegate(GridColumn a, GridColumn b) { return a.GroupIndex.CompareTo(b.GroupIndex); });
+				return grouped;
+			}
 		}
 
 		private static int compareValues(object a, object b)

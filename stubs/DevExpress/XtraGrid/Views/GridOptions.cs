@@ -18,7 +18,16 @@ namespace DevExpress.XtraGrid.Views.Grid
 			ColumnAutoWidth = true;
 		}
 
-		public bool ShowGroupPanel { get; set; }
+		private bool m_showGroupPanel;
+
+		/// <summary>Raised when the group panel is shown or hidden.</summary>
+		internal event System.EventHandler GroupPanelChanged;
+
+		public bool ShowGroupPanel
+		{
+			get { return m_showGroupPanel; }
+			set { m_showGroupPanel = value; if (GroupPanelChanged != null) GroupPanelChanged(this, System.EventArgs.Empty); }
+		}
 		public bool ShowGroupedColumns { get; set; }
 		public bool ShowIndicator { get; set; }
 		public bool ShowColumnHeaders { get; set; }

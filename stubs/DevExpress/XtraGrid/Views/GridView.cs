@@ -43,9 +43,24 @@ namespace DevExpress.XtraGrid.Views.Grid
 		private int m_focusedRowHandle = GridControl.InvalidRowHandle;
 		private GridColumn m_focusedColumn;
 		private bool m_syncing;
+		// with grouping: the shown rows in order, a data row's handle or ~index of a group row in m_groups
+		private List<int> m_display;
+		private readonly List<GroupRow> m_groups = new List<GroupRow>();
+		private readonly List<string> m_expanded = new List<string>();
+		private GridColumn m_dragColumn;
+
+		/// <summary>A group row: the rows from FirstHandle on whose grouped columns up to Level hold the same values.</summary>
+		private class GroupRow
+		{
+			public int Level;
+			public GridColumn Column;
+			public int FirstHandle;
+			public string Key;
+		}
 
 		public GridView()
 		{
+			m_optionsView.GroupPanelChanged += delegate { if (m_rows != null) GridControl.GroupPanel.Visible = m_optionsView.ShowGroupPanel; };
 			FocusRectStyle = DrawFocusRectStyle.CellFocus;
 			ColumnPanelRowHeight = -1;
 			RowHeight = -1;
@@ -113,6 +128,10 @@ namespace DevExpress.XtraGrid.Views.Grid
 				m_rows.KeyDown += onKeyDown;
 				m_rows.Enter += onFocusChanged;
 				m_rows.Leave += onFocusChanged;
+				m_rows.MouseDown += onMouseDown;
+				m_rows.MouseUp += onMouseUp;
+				m_rows.RowPostPaint += onRowPostPaint;
+				GridControl.GroupPanel.Visible = OptionsView.ShowGroupPanel;
 				LayoutChanged();
 				RefreshData();
 			}
@@ -130,6 +149,9 @@ namespace DevExpress.XtraGrid.Views.Grid
 				m_rows.KeyDown -= onKeyDown;
 				m_rows.Enter -= onFocusChanged;
 				m_rows.Leave -= onFocusChanged;
+				m_rows.MouseDown -= onMouseDown;
+				m_rows.MouseUp -= onMouseUp;
+				m_rows.RowPostPaint -= onRowPostPaint;
 				m_rows = null;
 			}
 		}
@@ -257,11 +279,12 @@ namespace DevExpress.XtraGrid.Views.Grid
 		{
 			if (m_rows == null) return;
 			int focused = m_focusedRowHandle;
-			int count = m_rows.Columns.Count == 0 ? 0 : DataRowCount;
+			buildGroups();
+			int count = m_rows.Columns.Count == 0 ? 0 : m_display != null ? m_display.Count : DataRowCount;
 			m_syncing = true;
 			try
 			{
-				if (m_rows.RowCount != count)
+				if (m_display != null || m_rows.RowCount != count)
 				{
 					m_rows.RowCount = 0;
 					m_rows.RowCount = count;
@@ -275,6 +298,63 @@ namespace DevExpress.XtraGrid.Views.Grid
 			else FocusedRowHandle = Math.Max(0, Math.Min(focused, DataRowCount - 1));
 			m_rows.Invalidate();
 			GridControl.UpdateNavigator();
+		}
+
+		/// <summary>Lays out the group rows and the data rows of expanded groups; without grouping, no layout.</summary>
+		private void buildGroups()
+		{
+			m_groups.Clear();
+			List<GridColumn> grouped = GroupedColumns;
+			if (grouped.Count == 0)
+			{
+				m_display = null;
+				return;
+			}
+			m_display = new List<int>();
+			object[] last = null;
+			string[] keys = new string[grouped.Count];
+			for (int handle = 0; handle < DataRowCount; handle++)
+			{
+				object[] values = new object[grouped.Count];
+				for (int i = 0; i < grouped.Count; i++) values[i] = GetRowCellValue(handle, grouped[i]);
+				int level = 0;
+				while (last != null && level < grouped.Count && Equals(last[level], values[level])) level++;
+				for (; level < grouped.Count; level++)
+				{
+					keys[level] = (level > 0 ? keys[level - 1] : "") + "\n" + grouped[level].FieldName + "=" + Convert.ToString(values[level]);
+					GroupRow group = new GroupRow();
+					group.Level = level;
+					group.Column = grouped[level];
+					group.FirstHandle = handle;
+					group.Key = keys[level];
+					if (shown(keys, level)) m_display.Add(~m_groups.Count);
+					m_groups.Add(group);
+				}
+				last = values;
+				if (shown(keys, grouped.Count)) m_display.Add(handle);
+			}
+		}
+
+		/// <summary>Whether the groups above <paramref name="level"/> are all expanded.</summary>
+		private bool shown(string[] keys, int level)
+		{
+			for (int i = 0; i < level; i++)
+			{
+				if (!m_expanded.Contains(keys[i])) return false;
+			}
+			return true;
+		}
+
+		/// <summary>Index of the shown row of a data row, or -1 when its group is collapsed.</summary>
+		protected int DisplayIndexOf(int rowHandle)
+		{
+			return m_display == null ? rowHandle : m_display.IndexOf(rowHandle);
+		}
+
+		/// <summary>Handle of the data row shown at <paramref name="index"/>; negative for a group row.</summary>
+		private int handleAt(int index)
+		{
+			return m_display == null || index < 0 || index >= m_display.Count ? index : m_display[index];
 		}
 
 		#endregion
@@ -292,10 +372,11 @@ namespace DevExpress.XtraGrid.Views.Grid
 				if (m_rows != null && !m_syncing && m_rows.Columns.Count > 0)
 				{
 					int col = m_rows.CurrentCell != null ? m_rows.CurrentCell.ColumnIndex : firstVisibleColumn();
-					if (col >= 0 && (m_rows.CurrentCell == null || m_rows.CurrentCell.RowIndex != value || m_rows.CurrentCell.ColumnIndex != col))
+					int index = DisplayIndexOf(value);
+					if (col >= 0 && index >= 0 && (m_rows.CurrentCell == null || m_rows.CurrentCell.RowIndex != index || m_rows.CurrentCell.ColumnIndex != col))
 					{
 						m_syncing = true;
-						try { m_rows.CurrentCell = m_rows[col, value]; }
+						try { m_rows.CurrentCell = m_rows[col, index]; }
 						finally { m_syncing = false; }
 					}
 					GridControl.UpdateNavigator();
@@ -319,8 +400,8 @@ namespace DevExpress.XtraGrid.Views.Grid
 			{
 				m_focusedColumn = value;
 				if (m_rows == null || value == null || !IsValidRowHandle(m_focusedRowHandle)) return;
-				int index = LayoutIndexOf(value);
-				if (index >= 0) m_rows.CurrentCell = m_rows[index, m_focusedRowHandle];
+				int index = LayoutIndexOf(value), row = DisplayIndexOf(m_focusedRowHandle);
+				if (index >= 0 && row >= 0) m_rows.CurrentCell = m_rows[index, row];
 			}
 		}
 
@@ -341,8 +422,9 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 		public virtual void MakeRowVisible(int rowHandle, bool invalidate)
 		{
-			if (m_rows == null || !IsValidRowHandle(rowHandle) || m_rows.Columns.Count == 0) return;
-			if (!m_rows.Rows[rowHandle].Displayed) m_rows.FirstDisplayedScrollingRowIndex = rowHandle;
+			int index = DisplayIndexOf(rowHandle);
+			if (m_rows == null || !IsValidRowHandle(rowHandle) || m_rows.Columns.Count == 0 || index < 0) return;
+			if (!m_rows.Rows[index].Displayed) m_rows.FirstDisplayedScrollingRowIndex = index;
 			if (invalidate) InvalidateRow(rowHandle);
 		}
 
@@ -352,7 +434,10 @@ namespace DevExpress.XtraGrid.Views.Grid
 			List<int> rows = new List<int>();
 			if (m_rows != null)
 			{
-				foreach (DataGridViewRow r in m_rows.SelectedRows) rows.Add(r.Index);
+				foreach (DataGridViewRow r in m_rows.SelectedRows)
+				{
+					if (handleAt(r.Index) >= 0) rows.Add(handleAt(r.Index));
+				}
 			}
 			if (rows.Count == 0 && IsValidRowHandle(m_focusedRowHandle)) rows.Add(m_focusedRowHandle);
 			rows.Sort();
@@ -366,13 +451,15 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 		public bool IsRowSelected(int rowHandle)
 		{
-			if (m_rows == null || !IsValidRowHandle(rowHandle) || rowHandle >= m_rows.RowCount) return rowHandle == m_focusedRowHandle;
-			return (m_rows.Rows.GetRowState(rowHandle) & DataGridViewElementStates.Selected) != 0;
+			int index = DisplayIndexOf(rowHandle);
+			if (m_rows == null || !IsValidRowHandle(rowHandle) || index < 0 || index >= m_rows.RowCount) return rowHandle == m_focusedRowHandle;
+			return (m_rows.Rows.GetRowState(index) & DataGridViewElementStates.Selected) != 0;
 		}
 
 		public override void InvalidateRow(int rowHandle)
 		{
-			if (m_rows != null && rowHandle >= 0 && rowHandle < m_rows.RowCount) m_rows.InvalidateRow(rowHandle);
+			int index = rowHandle >= 0 ? DisplayIndexOf(rowHandle) : -1;
+			if (m_rows != null && index >= 0 && index < m_rows.RowCount) m_rows.InvalidateRow(index);
 		}
 
 		public override void Invalidate()
@@ -380,16 +467,62 @@ namespace DevExpress.XtraGrid.Views.Grid
 			if (m_rows != null) m_rows.Invalidate();
 		}
 
-		/// <summary>Rows are not grouped in this view, so there are no groups to expand.</summary>
+		/// <summary>Shows the rows of every group.</summary>
 		public void ExpandAllGroups()
 		{
-			Invalidate();
+			buildGroups();
+			foreach (GroupRow g in m_groups)
+			{
+				if (!m_expanded.Contains(g.Key)) m_expanded.Add(g.Key);
+			}
+			if (m_rows != null) updateRowCount();
 		}
 
-		/// <summary>Rows are not grouped in this view; the rows are shown ungrouped as before.</summary>
+		/// <summary>Ungroups the rows.</summary>
 		public virtual void ClearGrouping()
 		{
-			Invalidate();
+			BeginUpdate();
+			foreach (GridColumn c in Columns) c.GroupIndex = -1;
+			EndUpdate();
+			m_expanded.Clear();
+			RefreshData();
+		}
+
+		/// <summary>Paints the group panel: a hint, or the grouped columns' headers from left to right.</summary>
+		public void DrawGroupPanel(Graphics graphics, Rectangle bounds)
+		{
+			using (GraphicsCache cache = new GraphicsCache(graphics))
+			{
+				AppearanceObject a = GetHeaderAppearance(m_appearance.GroupPanel);
+				a.DrawBackground(cache, bounds);
+				List<GridColumn> grouped = GroupedColumns;
+				if (grouped.Count == 0)
+					TextRenderer.DrawText(graphics, "Drag a column header here to group by that column", GridControl.Font, bounds, SystemColors.ControlLightLight, TextFormatFlags.VerticalCenter | TextFormatFlags.Left);
+				for (int i = 0; i < grouped.Count; i++)
+					DrawColumnHeader(cache, grouped[i], groupHeaderBounds(i));
+			}
+		}
+
+		private Rectangle groupHeaderBounds(int level)
+		{
+			return new Rectangle(6 + level * 130, 6, 120, GridControl.GroupPanel.Height - 12);
+		}
+
+		/// <summary>A click on a grouped column's header in the group panel ungroups by that column.</summary>
+		public void GroupPanelClick(Point pt)
+		{
+			List<GridColumn> grouped = GroupedColumns;
+			for (int i = 0; i < grouped.Count; i++)
+			{
+				if (!groupHeaderBounds(i).Contains(pt)) continue;
+				BeginUpdate();
+				grouped[i].GroupIndex = -1;
+				for (int j = i + 1; j < grouped.Count; j++) grouped[j].GroupIndex = j - 1;
+				EndUpdate();
+				RefreshData();
+				GridControl.GroupPanel.Invalidate();
+				return;
+			}
 		}
 
 		public void SetFocusedRowCellValue(GridColumn column, object value)
@@ -482,8 +615,8 @@ namespace DevExpress.XtraGrid.Views.Grid
 		/// <summary>Bounds of a cell in the control's coordinates.</summary>
 		protected virtual Rectangle GetCellBounds(int rowHandle, GridColumn column)
 		{
-			int index = LayoutIndexOf(column);
-			return index < 0 ? Rectangle.Empty : m_rows.GetCellDisplayRectangle(index, rowHandle, false);
+			int index = LayoutIndexOf(column), row = DisplayIndexOf(rowHandle);
+			return index < 0 || row < 0 ? Rectangle.Empty : m_rows.GetCellDisplayRectangle(index, row, false);
 		}
 
 		#endregion
@@ -505,8 +638,9 @@ namespace DevExpress.XtraGrid.Views.Grid
 			switch (hit.Type)
 			{
 				case DataGridViewHitTestType.Cell:
+					info.RowHandle = handleAt(hit.RowIndex);
+					if (info.RowHandle < 0) break;
 					info.HitTest = GridHitTest.RowCell;
-					info.RowHandle = hit.RowIndex;
 					info.Column = ColumnAt(hit.ColumnIndex, hit.RowIndex, pt, info);
 					break;
 				case DataGridViewHitTestType.ColumnHeader:
@@ -515,7 +649,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 					break;
 				case DataGridViewHitTestType.RowHeader:
 					info.HitTest = GridHitTest.RowIndicator;
-					info.RowHandle = hit.RowIndex;
+					info.RowHandle = handleAt(hit.RowIndex);
 					break;
 			}
 			return info;
@@ -674,7 +808,8 @@ namespace DevExpress.XtraGrid.Views.Grid
 		private void onCellValueNeeded(object sender, DataGridViewCellValueEventArgs e)
 		{
 			GridColumn column = m_rows.Columns[e.ColumnIndex].Tag as GridColumn;
-			if (column != null && IsValidRowHandle(e.RowIndex)) e.Value = GetRowCellDisplayText(e.RowIndex, column);
+			int handle = handleAt(e.RowIndex);
+			if (column != null && IsValidRowHandle(handle)) e.Value = GetRowCellDisplayText(handle, column);
 		}
 
 		private void onCellPainting(object sender, DataGridViewCellPaintingEventArgs e)
@@ -683,18 +818,22 @@ namespace DevExpress.XtraGrid.Views.Grid
 			using (GraphicsCache cache = new GraphicsCache(e.Graphics))
 			{
 				Rectangle bounds = e.CellBounds;
-				if (e.RowIndex >= 0 && e.ColumnIndex >= 0)
+				int handle = handleAt(e.RowIndex);
+				if (e.RowIndex >= 0 && handle < 0)
+					// the group row's text is drawn over its whole width after its cells
+					cache.Graphics.FillRectangle(cache.GetSolidBrush(SystemColors.Control), bounds);
+				else if (e.RowIndex >= 0 && e.ColumnIndex >= 0)
 				{
-					if (!IsValidRowHandle(e.RowIndex)) return;
+					if (!IsValidRowHandle(handle)) return;
 					// frozen divider stays outside the painted cell
 					if (m_rows.Columns[e.ColumnIndex].DividerWidth > 0) bounds.Width -= m_rows.Columns[e.ColumnIndex].DividerWidth;
-					DrawLayoutCell(cache, e.RowIndex, e.ColumnIndex, bounds);
+					DrawLayoutCell(cache, handle, e.ColumnIndex, bounds);
 					drawGridLines(cache, bounds);
 				}
 				else if (e.RowIndex == -1 && e.ColumnIndex >= 0)
 					DrawLayoutHeader(cache, e.ColumnIndex, bounds);
 				else if (e.ColumnIndex == -1 && e.RowIndex >= 0)
-					drawIndicator(cache, e.RowIndex, bounds);
+					drawIndicator(cache, handle, bounds);
 				else
 					DrawHeaderBackground(cache, GetHeaderAppearance(new AppearanceObject()), bounds);
 			}
@@ -704,6 +843,14 @@ namespace DevExpress.XtraGrid.Views.Grid
 		private void onCellMouseClick(object sender, DataGridViewCellMouseEventArgs e)
 		{
 			if (e.Button != MouseButtons.Left || e.RowIndex < 0 || e.ColumnIndex < 0) return;
+			if (handleAt(e.RowIndex) < 0)
+			{
+				// a click on a group row expands or collapses it
+				string key = m_groups[~handleAt(e.RowIndex)].Key;
+				if (!m_expanded.Remove(key)) m_expanded.Add(key);
+				updateRowCount();
+				return;
+			}
 			Point pt = m_rows.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false).Location;
 			pt.Offset(e.X, e.Y);
 			GridHitInfo hit = CalcHitInfo(pt);
@@ -748,12 +895,45 @@ namespace DevExpress.XtraGrid.Views.Grid
 			if (m_syncing || m_rows.CurrentCell == null) return;
 			CloseEditor();
 			int previous = m_focusedRowHandle;
-			m_focusedRowHandle = m_rows.CurrentCell.RowIndex;
+			m_focusedRowHandle = handleAt(m_rows.CurrentCell.RowIndex);
 			GridColumn column = m_rows.Columns[m_rows.CurrentCell.ColumnIndex].Tag as GridColumn;
 			if (column != null) m_focusedColumn = column;
 			if (previous != m_focusedRowHandle) InvalidateRow(previous);
 			InvalidateRow(m_focusedRowHandle);
 			GridControl.UpdateNavigator();
+		}
+
+		private void onMouseDown(object sender, MouseEventArgs e)
+		{
+			m_dragColumn = null;
+			if (e.Button != MouseButtons.Left || !OptionsCustomization.AllowGroup || !OptionsView.ShowGroupPanel) return;
+			GridColumn column = CalcHitInfo(e.Location).InColumnPanel ? CalcHitInfo(e.Location).Column : null;
+			if (column != null && column.OptionsColumn.AllowGroup != DefaultBoolean.False && column.GroupIndex < 0) m_dragColumn = column;
+		}
+
+		/// <summary>A column header let go over the group panel groups the rows by that column.</summary>
+		private void onMouseUp(object sender, MouseEventArgs e)
+		{
+			GridColumn column = m_dragColumn;
+			m_dragColumn = null;
+			Control panel = GridControl.GroupPanel;
+			if (column == null || !panel.ClientRectangle.Contains(panel.PointToClient(m_rows.PointToScreen(e.Location)))) return;
+			column.GroupIndex = GroupedColumns.Count;
+			panel.Invalidate();
+		}
+
+		private void onRowPostPaint(object sender, DataGridViewRowPostPaintEventArgs e)
+		{
+			int handle = handleAt(e.RowIndex);
+			if (handle >= 0 || m_display == null) return;
+			GroupRow group = m_groups[~handle];
+			Rectangle r = e.RowBounds;
+			r.X += (m_rows.RowHeadersVisible ? m_rows.RowHeadersWidth : 0) + group.Level * 16 + 4;
+			r.Width = Math.Max(0, e.RowBounds.Right - r.X);
+			string sign = m_expanded.Contains(group.Key) ? "[-] " : "[+] ";
+			string text = sign + group.Column.Caption + ": " + GetRowCellDisplayText(group.FirstHandle, group.Column);
+			using (Font bold = new Font(GridControl.Font, FontStyle.Bold))
+				TextRenderer.DrawText(e.Graphics, text, bold, r, SystemColors.ControlText, TextFormatFlags.VerticalCenter | TextFormatFlags.Left);
 		}
 
 		private void onColumnWidthChanged(object sender, DataGridViewColumnEventArgs e)
