@@ -239,6 +239,7 @@ namespace DevExpress.XtraEditors
 		public LookUpEdit(RepositoryItem properties) : base(properties)
 		{
 			Host.DropDownStyle = ComboBoxStyle.DropDownList;
+			Host.FormattingEnabled = true;
 			Host.Format += delegate(object sender, ListControlConvertEventArgs e) { e.Value = Properties.GetDisplayText(e.ListItem); };
 			Host.SelectedIndexChanged += delegate { if (Host.SelectedIndex >= 0) SetValueFromInput(Host.SelectedItem); };
 		}
