@@ -35,12 +35,23 @@ namespace Quest.LogReader.SqlServer.UI.Base
         /// message-specific information.</param>
         /// <returns>Nonzero if the function succeeds or zero if the
         /// function fails.</returns>
-        [DllImport("user32.dll")]
-        public static extern bool PostMessage(
+        [DllImport("user32.dll", EntryPoint = "PostMessage")]
+        private static extern bool postMessage(
                         IntPtr hWnd,
                         uint Msg,
                         uint wParam,
                         uint lParam);
+
+        public static bool PostMessage(IntPtr hWnd, uint Msg, uint wParam, uint lParam)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                return postMessage(hWnd, Msg, wParam, lParam);
+            // Elsewhere (Mono) there is no user32: the Windows Forms driver queues the message itself.
+            System.Reflection.MethodInfo post = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage",
+                System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic, null,
+                new Type[] { typeof(IntPtr), typeof(Control).Assembly.GetType("System.Windows.Forms.Msg"), typeof(IntPtr), typeof(IntPtr) }, null);
+            return (bool)post.Invoke(null, new object[] { hWnd, Enum.ToObject(post.GetParameters()[1].ParameterType, (int)Msg), (IntPtr)(int)wParam, (IntPtr)(int)lParam });
+        }
 
         /// <summary>
         /// Sends the specified message to a window or windows. The
