@@ -1,14 +1,23 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Columns;
+using DevExpress.XtraGrid.Views.Grid;
 using Quest.LogReader.SqlServer.PL.Export;
 using Quest.LogReader.SqlServer.UI;
 using Quest.LogReader.SqlServer.UI.Modes;
+using Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard;
 using Xunit;
 
 namespace Quest.LogReader.SqlServer.Tests.UI
 {
 	/// <summary>
-	/// Exporting the loaded sample log, the way the toolbar runs them.
+	/// Filtering, grouping, table views and exports of the loaded sample log, run from the
+	/// container the way its toolbar and the mode's panes run them.
 	/// </summary>
 	public class AnalyseJobsTests
 	{
@@ -16,24 +25,188 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		{
 			MainContainerControlEnterprise container = new MainContainerControlEnterprise();
 			container.Dock = DockStyle.Fill;
+			form.Size = new System.Drawing.Size(1024, 768);
 			form.Controls.Add(container);
 			form.Show();
 			container.ResetData(null, ResetDataReason.Close);
-			container.ResetData(SampleLog.Reader, ResetDataReason.Open);
+			// the container lets go of its reader when it is disposed, so each test has a reader of its own
+			container.ResetData(SampleLog.Load(), ResetDataReason.Open);
 			container.SetMode("LogDML");
 			Ui.Pump();
 			return container;
 		}
 
-		private static ModeLogDMLControl findMode(Control root)
+		private static T find<T>(Control root) where T : Control
 		{
 			foreach (Control c in root.Controls)
 			{
-				if (c is ModeLogDMLControl) return (ModeLogDMLControl)c;
-				ModeLogDMLControl inner = findMode(c);
-				if (inner != null) return inner;
+				T found = c as T ?? find<T>(c);
+				if (found != null) return found;
 			}
 			return null;
+		}
+
+		private static GridView dmlGrid(Control container)
+		{
+			return (GridView)Ui.Find<GridControl>(find<ModeLogDMLControl>(container), "m_grid").MainView;
+		}
+
+		/// <summary>
+		/// Runs <paramref name="act"/> once a shown form passes <paramref name="match"/>, also inside a modal loop.
+		/// </summary>
+		private static void whenOpen(Func<Form, bool> match, Action<Form> act)
+		{
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms)
+				{
+					if (!f.Visible || !match(f)) continue;
+					timer.Dispose();
+					act(f);
+					return;
+				}
+			};
+			timer.Start();
+		}
+
+		private static void next(Form wizard)
+		{
+			Ui.Find<Button>(wizard, "btnNext").PerformClick();
+			Ui.Pump();
+		}
+
+		/// <summary>Into the condition step of the table history wizard, with a value for the key column.</summary>
+		private static void chooseRsvp(Form wizard, string key)
+		{
+			next(wizard);
+			LookUpEdit table = Ui.Find<LookUpEdit>(wizard, "m_boxTable");
+			foreach (object item in (IEnumerable)table.Properties.DataSource)
+			{
+				if ((string)TypeDescriptor.GetProperties(item)["TableName"].GetValue(item) == "dbo.RSVP")
+					table.EditValue = item;
+			}
+			next(wizard);
+			GridView conditions = (GridView)Ui.Find<GridControl>(wizard, "m_grid").MainView;
+			conditions.SetRowCellValue(0, conditions.Columns["Value"], key);
+		}
+
+		[Fact]
+		public void FilterPanelKeepsTheCheckedTablesCommands()
+		{
+			using (Form form = new Form())
+			{
+				MainContainerControlEnterprise container = open(form);
+				container.ShowFilter = true;
+				Ui.Find<CheckBox>(container, "m_chkTables").Checked = true;
+				CheckedListBox tables = Ui.Find<CheckedListBox>(container, "m_boxTables");
+				for (int i = 0; i < tables.Items.Count; i++)
+					tables.SetItemChecked(i, tables.Items[i].ToString() == "dbo.RSVP");
+				Ui.Find<Button>(container, "m_btnApply").PerformClick();
+				Ui.Pump();
+
+				GridView grid = dmlGrid(container);
+				Assert.InRange(grid.DataRowCount, 1, 128);
+				for (int i = 0; i < grid.DataRowCount; i++)
+					Assert.Equal("dbo.RSVP", grid.GetRowCellValue(i, grid.Columns["Table"]));
+			}
+		}
+
+		private static void clickMenu(ModeLogDMLControl mode, string item)
+		{
+			((DevExpress.XtraBars.BarItem)typeof(ModeLogDMLControl).GetField(item, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(mode)).PerformClick();
+		}
+
+		[Fact]
+		public void QuickFiltersKeepTheFocusedRowsTransactionOrRow()
+		{
+			using (Form form = new Form())
+			{
+				MainContainerControlEnterprise container = open(form);
+				ModeLogDMLControl mode = find<ModeLogDMLControl>(container);
+				GridView grid = dmlGrid(container);
+				// the fourth command inserts a Dinners row that a later command deletes
+				grid.FocusedRowHandle = 3;
+				object transaction = grid.GetRowCellValue(3, grid.Columns["Transaction"]);
+
+				clickMenu(mode, "m_btnFilterTransaction");
+				Ui.WaitFor(delegate { return grid.DataRowCount < 129; });
+				for (int i = 0; i < grid.DataRowCount; i++)
+					Assert.Equal(transaction, grid.GetRowCellValue(i, grid.Columns["Transaction"]));
+
+				grid.ClearColumnsFilter();
+				grid.FocusedRowHandle = 3;
+				clickMenu(mode, "m_btnFilterRowChanges");
+				Ui.WaitFor(delegate { return grid.DataRowCount < 129; });
+				Assert.Equal(2, grid.DataRowCount);
+			}
+		}
+
+		[Fact]
+		public void GroupingOffUngroupsTheRows()
+		{
+			using (Form form = new Form())
+			{
+				MainContainerControlEnterprise container = open(form);
+				GridView grid = dmlGrid(container);
+				container.ShowGrouping = true;
+				Assert.True(grid.GridControl.GroupPanel.Visible);
+				grid.Columns["Table"].GroupIndex = 0;
+				Assert.NotEqual(grid.DataRowCount, grid.GridControl.RowsControl.RowCount);
+
+				container.ShowGrouping = false;
+				Assert.False(grid.GridControl.GroupPanel.Visible);
+				Assert.Empty(grid.GroupedColumns);
+				Assert.Equal(grid.DataRowCount, grid.GridControl.RowsControl.RowCount);
+			}
+		}
+
+		[Fact]
+		public void TableHistoryOpensAViewOfTheRowsChanges()
+		{
+			using (Form form = new Form())
+			{
+				MainContainerControlEnterprise container = open(form);
+				whenOpen(delegate(Form f) { return f is TableViewWizard; }, delegate(Form wizard)
+				{
+					chooseRsvp(wizard, "1");
+					next(wizard);
+					Ui.WaitFor(delegate { return Ui.Find<Button>(wizard, "btnBack").Visible == false; });
+					next(wizard);
+				});
+				container.ExecuteAction(ActionCode.CreateTableView);
+				ModesContainerControl modes = (ModesContainerControl)container.RealMode;
+				Ui.WaitFor(delegate { return modes.ShowMode is ModeLogTVControl; });
+
+				Assert.StartsWith("#VIEW", modes.ShowMode.ModeName);
+				// the row with key 1 was inserted and deleted
+				GridView rows = (GridView)find<GridControl>(find<ModeLogTVControl>(container)).MainView;
+				Assert.Equal(2, rows.DataRowCount);
+			}
+		}
+
+		[Fact]
+		public void TableHistoryKeepsTheConditionStepOnAValueThatDoesNotParse()
+		{
+			using (Form form = new Form())
+			{
+				MainContainerControlEnterprise container = open(form);
+				bool error = false;
+				using (TableViewWizard wizard = new TableViewWizard(container.LogReader))
+				{
+					wizard.Show();
+					whenOpen(delegate(Form f) { return f.Text == Settings.AppName && !(f is TableViewWizard) && f != form; },
+						delegate(Form box) { error = true; box.Close(); });
+					chooseRsvp(wizard, "one");
+					object filter = wizard.Properties.Filter;
+					next(wizard);
+
+					Assert.True(error);
+					Assert.True(Ui.Find<GridControl>(wizard, "m_grid").Visible);
+					Assert.Same(filter, wizard.Properties.Filter);
+				}
+			}
 		}
 
 		[Fact]
@@ -41,8 +214,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		{
 			using (Form form = new Form())
 			{
-				ModeLogDMLControl mode = findMode(open(form));
-				Assert.NotNull(mode);
+				ModeLogDMLControl mode = find<ModeLogDMLControl>(open(form));
 				string file = Path.GetTempFileName();
 				try
 				{

@@ -283,7 +283,7 @@ namespace DevExpress.XtraBars
 		}
 
 		/// <summary>Raises ItemClick on the item, then on its manager.</summary>
-		internal virtual void PerformClick()
+		public virtual void PerformClick()
 		{
 			ItemClickEventArgs e = new ItemClickEventArgs(this);
 			if (ItemClick != null)
@@ -336,7 +336,7 @@ namespace DevExpress.XtraBars
 				menuItem.Checked = m_checked;
 		}
 
-		internal override void PerformClick()
+		public override void PerformClick()
 		{
 			Checked = !m_checked;
 			base.PerformClick();
