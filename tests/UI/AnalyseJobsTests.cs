@@ -7,8 +7,10 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
+using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL.Export;
 using Quest.LogReader.SqlServer.UI;
+using Quest.LogReader.SqlServer.UI.Dialogs;
 using Quest.LogReader.SqlServer.UI.Modes;
 using Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard;
 using Xunit;
@@ -16,7 +18,7 @@ using Xunit;
 namespace Quest.LogReader.SqlServer.Tests.UI
 {
 	/// <summary>
-	/// Filtering, grouping, table views and exports of the loaded sample log, run from the
+	/// Filtering, grouping, reconstructing, table views, printing and exports of the loaded sample log, run from the
 	/// container the way its toolbar and the mode's panes run them.
 	/// </summary>
 	public class AnalyseJobsTests
@@ -52,23 +54,29 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		}
 
 		/// <summary>
-		/// Runs <paramref name="act"/> once a shown form passes <paramref name="match"/>, also inside a modal loop.
+		/// Runs <paramref name="act"/> on a shown form that passes <paramref name="match"/>, also when
+		/// it is modal: a watcher thread hands the form to the UI thread through its own window.
 		/// </summary>
 		private static void whenOpen(Func<Form, bool> match, Action<Form> act)
 		{
-			Timer timer = new Timer();
-			timer.Interval = 50;
-			timer.Tick += delegate
+			System.Threading.Thread watcher = new System.Threading.Thread(delegate()
 			{
-				foreach (Form f in Application.OpenForms)
+				for (int i = 0; i < 600; i++)
 				{
-					if (!f.Visible || !match(f)) continue;
-					timer.Dispose();
-					act(f);
-					return;
+					System.Threading.Thread.Sleep(50);
+					Form[] forms;
+					try { forms = new Form[Application.OpenForms.Count]; ((System.Collections.ICollection)Application.OpenForms).CopyTo(forms, 0); }
+					catch (Exception) { continue; }
+					foreach (Form f in forms)
+					{
+						if (f == null || !f.IsHandleCreated || !f.Visible || !match(f)) continue;
+						f.BeginInvoke((MethodInvoker)delegate { act(f); });
+						return;
+					}
 				}
-			};
-			timer.Start();
+			});
+			watcher.IsBackground = true;
+			watcher.Start();
 		}
 
 		private static void next(Form wizard)
@@ -206,6 +214,71 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 					Assert.True(Ui.Find<GridControl>(wizard, "m_grid").Visible);
 					Assert.Same(filter, wizard.Properties.Filter);
 				}
+			}
+		}
+
+		[Fact]
+		public void ReconstructAllFillsTheCheckedRowsImages()
+		{
+			using (Form form = new Form())
+			{
+				MainContainerControlEnterprise container = open(form);
+				ModeLogDMLControl mode = find<ModeLogDMLControl>(container);
+				GridView grid = dmlGrid(container);
+				// the second command updates a Dinners row: its images come from the data file's pages
+				LogRecord update = ((LogCommand)TypeDescriptor.GetProperties(grid.GetRow(1))["Command"].GetValue(grid.GetRow(1))).Record;
+				Assert.Equal(ReconstructState.NotReconstructed, update.ReconstructState);
+
+				clickMenu(mode, "m_btnCheckAll");
+				Ui.Pump();
+				clickMenu(mode, "m_btnReconstructAll");
+				Ui.WaitFor(delegate { return update.ReconstructState != ReconstructState.NotReconstructed; });
+
+				Assert.Equal(ReconstructState.Reconstructed, update.ReconstructState);
+				Assert.NotNull(update.DataOld);
+				Assert.NotNull(update.DataNew);
+			}
+		}
+
+		[Fact]
+		public void ABackupOfAnotherDatabaseIsNotAttached()
+		{
+			using (Form form = new Form())
+			{
+				MainContainerControlEnterprise container = open(form);
+				bool error = false;
+				using (QueryBackupDialog dialog = new QueryBackupDialog())
+				{
+					dialog.Reader = container.LogReader;
+					dialog.Show();
+					find<TextBox>(dialog).Text = SampleData.GetFile("sample2008r2_dbareports.bak");
+					whenOpen(delegate(Form f) { return f.Text == Settings.AppName && f != form; },
+						delegate(Form box) { error = true; box.Close(); });
+					((Button)dialog.AcceptButton).PerformClick();
+
+					Assert.True(error);
+					Assert.NotEqual(DialogResult.OK, dialog.DialogResult);
+					Assert.False(container.LogReader.IsAttachedBackward);
+				}
+			}
+		}
+
+		[Fact]
+		public void PrintShowsThePagesOfTheModesGrid()
+		{
+			using (Form form = new Form())
+			{
+				MainContainerControlEnterprise container = open(form);
+				int pages = -1;
+				whenOpen(delegate(Form f) { return f != form && f.Controls.Count == 1 && f.Controls[0] is FlowLayoutPanel; }, delegate(Form preview)
+				{
+					pages = preview.Controls[0].Controls.Count;
+					preview.Close();
+				});
+				container.ExecuteAction(ActionCode.Print);
+				Ui.WaitFor(delegate { return pages >= 0; });
+
+				Assert.True(pages > 1);
 			}
 		}
 
