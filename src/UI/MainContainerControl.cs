@@ -928,7 +928,8 @@ namespace Quest.LogReader.SqlServer.UI
                     default:
                         return null;
                 }
-                if (ext != string.Empty)
+                // Without the Windows shell (under Mono) the item goes without the icon and type name.
+                if (ext != string.Empty && Environment.OSVersion.Platform == PlatformID.Win32NT)
                 {
                     const uint FILE_ATTRIBUTE_NORMAL = 0x80;
                     const uint SHGFI_USEFILEATTRIBUTES = 0x10;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.ComponentModel;
+using System.Linq;
 using System.IO;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
@@ -12,6 +13,7 @@ using Quest.LogReader.SqlServer.PL.Export;
 using Quest.LogReader.SqlServer.UI;
 using Quest.LogReader.SqlServer.UI.Dialogs;
 using Quest.LogReader.SqlServer.UI.Modes;
+using Quest.LogReader.SqlServer.UI.Reports;
 using Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard;
 using Xunit;
 
@@ -279,6 +281,28 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				Ui.WaitFor(delegate { return pages >= 0; });
 
 				Assert.True(pages > 1);
+			}
+		}
+
+		[Fact]
+		public void ExportMenuOffersEachFileFormat()
+		{
+			using (Form form = new Form())
+			{
+				MainContainerControlEnterprise container = open(form);
+				DevExpress.XtraBars.BarManager manager = new DevExpress.XtraBars.BarManager(new Container());
+				manager.Form = form;
+				DevExpress.XtraBars.Bar bar = new DevExpress.XtraBars.Bar(manager, "Tools");
+				container.InitializeToolbar(bar);
+
+				DevExpress.XtraBars.PopupMenu menu = null;
+				foreach (DevExpress.XtraBars.BarItemLink link in bar.ItemLinks)
+				{
+					DevExpress.XtraBars.BarButtonItem button = link.Item as DevExpress.XtraBars.BarButtonItem;
+					if (button != null && button.DropDownControl != null) menu = button.DropDownControl;
+				}
+				Assert.Equal(new object[] { Reporting.ExportFormat.Csv, Reporting.ExportFormat.Html, Reporting.ExportFormat.Xml, Reporting.ExportFormat.Database },
+					menu.ItemLinks.Cast<DevExpress.XtraBars.BarItemLink>().Select(delegate(DevExpress.XtraBars.BarItemLink l) { return l.Item.Tag; }).ToArray());
 			}
 		}
 
