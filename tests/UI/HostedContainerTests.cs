@@ -25,7 +25,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			registered.Server = "registered";
 			ConnectParams host = new ConnectParams();
 			host.Server = "127.0.0.1,14335";
-			Settings.RegisteredServers.Add(registered);
+			Settings.RegisteredServers.Insert(0, registered);
 			try
 			{
 				using (DiscHost disc = new DiscHost())

@@ -1,0 +1,317 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Linq;
+using System.IO;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Columns;
+using DevExpress.XtraGrid.Views.Grid;
+using Quest.LogReader.SqlServer.PL;
+using Quest.LogReader.SqlServer.PL.Export;
+using Quest.LogReader.SqlServer.UI;
+using Quest.LogReader.SqlServer.UI.Dialogs;
+using Quest.LogReader.SqlServer.UI.Modes;
+using Quest.LogReader.SqlServer.UI.Reports;
+using Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard;
+using Xunit;
+
+namespace Quest.LogReader.SqlServer.Tests.UI
+{
+	/// <summary>
+	/// Filtering, grouping, reconstructing, table views, printing and exports of the loaded sample log, run from the
+	/// container the way its toolbar and the mode's panes run them.
+	/// </summary>
+	public class AnalyseJobsTests
+	{
+		private static T find<T>(Control root) where T : Control
+		{
+			foreach (Control c in root.Controls)
+			{
+				T found = c as T ?? find<T>(c);
+				if (found != null) return found;
+			}
+			return null;
+		}
+
+		private static GridView dmlGrid(Control container)
+		{
+			return (GridView)Ui.Find<GridControl>(find<ModeLogDMLControl>(container), "m_grid").MainView;
+		}
+
+		/// <summary>
+		/// Runs <paramref name="act"/> on a shown form that passes <paramref name="match"/>, also when
+		/// it is modal: a watcher thread hands the form to the UI thread through its own window.
+		/// </summary>
+		private static void whenOpen(Func<Form, bool> match, Action<Form> act)
+		{
+			System.Threading.Thread watcher = new System.Threading.Thread(delegate()
+			{
+				for (int i = 0; i < 600; i++)
+				{
+					System.Threading.Thread.Sleep(50);
+					Form[] forms;
+					try { forms = new Form[Application.OpenForms.Count]; ((System.Collections.ICollection)Application.OpenForms).CopyTo(forms, 0); }
+					catch (Exception) { continue; }
+					foreach (Form f in forms)
+					{
+						if (f == null || !f.IsHandleCreated || !f.Visible || !match(f)) continue;
+						f.BeginInvoke((MethodInvoker)delegate { act(f); });
+						return;
+					}
+				}
+			});
+			watcher.IsBackground = true;
+			watcher.Start();
+		}
+
+		private static void next(Form wizard)
+		{
+			Ui.Find<Button>(wizard, "btnNext").PerformClick();
+			Ui.Pump();
+		}
+
+		/// <summary>Into the condition step of the table history wizard, with a value for the key column.</summary>
+		private static void chooseRsvp(Form wizard, string key)
+		{
+			next(wizard);
+			LookUpEdit table = Ui.Find<LookUpEdit>(wizard, "m_boxTable");
+			foreach (object item in (IEnumerable)table.Properties.DataSource)
+			{
+				if ((string)TypeDescriptor.GetProperties(item)["TableName"].GetValue(item) == "dbo.RSVP")
+					table.EditValue = item;
+			}
+			next(wizard);
+			GridView conditions = (GridView)Ui.Find<GridControl>(wizard, "m_grid").MainView;
+			conditions.SetRowCellValue(0, conditions.Columns["Value"], key);
+		}
+
+		[Fact]
+		public void FilterPanelKeepsTheCheckedTablesCommands()
+		{
+			using (MainWindow window = MainWindow.WithSampleLog())
+			{
+				MainContainerControlEnterprise container = window.Container;
+				container.ShowFilter = true;
+				Ui.Find<CheckBox>(container, "m_chkTables").Checked = true;
+				CheckedListBox tables = Ui.Find<CheckedListBox>(container, "m_boxTables");
+				for (int i = 0; i < tables.Items.Count; i++)
+					tables.SetItemChecked(i, tables.Items[i].ToString() == "dbo.RSVP");
+				Ui.Find<Button>(container, "m_btnApply").PerformClick();
+				Ui.Pump();
+
+				GridView grid = dmlGrid(container);
+				Assert.InRange(grid.DataRowCount, 1, 128);
+				for (int i = 0; i < grid.DataRowCount; i++)
+					Assert.Equal("dbo.RSVP", grid.GetRowCellValue(i, grid.Columns["Table"]));
+			}
+		}
+
+		private static void clickMenu(ModeLogDMLControl mode, string item)
+		{
+			((DevExpress.XtraBars.BarItem)typeof(ModeLogDMLControl).GetField(item, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(mode)).PerformClick();
+		}
+
+		[Fact]
+		public void QuickFiltersKeepTheFocusedRowsTransactionOrRow()
+		{
+			using (MainWindow window = MainWindow.WithSampleLog())
+			{
+				MainContainerControlEnterprise container = window.Container;
+				ModeLogDMLControl mode = find<ModeLogDMLControl>(container);
+				GridView grid = dmlGrid(container);
+				// the fourth command inserts a Dinners row that a later command deletes
+				grid.FocusedRowHandle = 3;
+				object transaction = grid.GetRowCellValue(3, grid.Columns["Transaction"]);
+
+				clickMenu(mode, "m_btnFilterTransaction");
+				Ui.WaitFor(delegate { return grid.DataRowCount < 129; });
+				for (int i = 0; i < grid.DataRowCount; i++)
+					Assert.Equal(transaction, grid.GetRowCellValue(i, grid.Columns["Transaction"]));
+
+				grid.ClearColumnsFilter();
+				grid.FocusedRowHandle = 3;
+				clickMenu(mode, "m_btnFilterRowChanges");
+				Ui.WaitFor(delegate { return grid.DataRowCount < 129; });
+				Assert.Equal(2, grid.DataRowCount);
+			}
+		}
+
+		[Fact]
+		public void GroupingOffUngroupsTheRows()
+		{
+			using (MainWindow window = MainWindow.WithSampleLog())
+			{
+				MainContainerControlEnterprise container = window.Container;
+				GridView grid = dmlGrid(container);
+				container.ShowGrouping = true;
+				Assert.True(grid.GridControl.GroupPanel.Visible);
+				grid.Columns["Table"].GroupIndex = 0;
+				Assert.NotEqual(grid.DataRowCount, grid.GridControl.RowsControl.RowCount);
+
+				container.ShowGrouping = false;
+				Assert.False(grid.GridControl.GroupPanel.Visible);
+				Assert.Empty(grid.GroupedColumns);
+				Assert.Equal(grid.DataRowCount, grid.GridControl.RowsControl.RowCount);
+			}
+		}
+
+		[Fact]
+		public void TableHistoryOpensAViewOfTheRowsChanges()
+		{
+			using (MainWindow window = MainWindow.WithSampleLog())
+			{
+				MainContainerControlEnterprise container = window.Container;
+				whenOpen(delegate(Form f) { return f is TableViewWizard; }, delegate(Form wizard)
+				{
+					chooseRsvp(wizard, "1");
+					next(wizard);
+					Ui.WaitFor(delegate { return Ui.Find<Button>(wizard, "btnBack").Visible == false; });
+					next(wizard);
+				});
+				container.ExecuteAction(ActionCode.CreateTableView);
+				ModesContainerControl modes = (ModesContainerControl)container.RealMode;
+				Ui.WaitFor(delegate { return modes.ShowMode is ModeLogTVControl; });
+
+				Assert.StartsWith("#VIEW", modes.ShowMode.ModeName);
+				// the row with key 1 was inserted and deleted
+				GridView rows = (GridView)find<GridControl>(find<ModeLogTVControl>(container)).MainView;
+				Assert.Equal(2, rows.DataRowCount);
+			}
+		}
+
+		[Fact]
+		public void TableHistoryKeepsTheConditionStepOnAValueThatDoesNotParse()
+		{
+			using (MainWindow window = MainWindow.WithSampleLog())
+			{
+				MainContainerControlEnterprise container = window.Container;
+				bool error = false;
+				using (TableViewWizard wizard = new TableViewWizard(container.LogReader))
+				{
+					wizard.Show();
+					whenOpen(delegate(Form f) { return f.Text == Settings.AppName && !(f is TableViewWizard) && f != window.Form; },
+						delegate(Form box) { error = true; box.Close(); });
+					chooseRsvp(wizard, "one");
+					object filter = wizard.Properties.Filter;
+					next(wizard);
+
+					Assert.True(error);
+					Assert.True(Ui.Find<GridControl>(wizard, "m_grid").Visible);
+					Assert.Same(filter, wizard.Properties.Filter);
+				}
+			}
+		}
+
+		[Fact]
+		public void ReconstructAllFillsTheCheckedRowsImages()
+		{
+			using (MainWindow window = MainWindow.WithSampleLog())
+			{
+				MainContainerControlEnterprise container = window.Container;
+				ModeLogDMLControl mode = find<ModeLogDMLControl>(container);
+				GridView grid = dmlGrid(container);
+				// the second command updates a Dinners row: its images come from the data file's pages
+				LogRecord update = ((LogCommand)TypeDescriptor.GetProperties(grid.GetRow(1))["Command"].GetValue(grid.GetRow(1))).Record;
+				Assert.Equal(ReconstructState.NotReconstructed, update.ReconstructState);
+
+				clickMenu(mode, "m_btnCheckAll");
+				Ui.Pump();
+				clickMenu(mode, "m_btnReconstructAll");
+				Ui.WaitFor(delegate { return update.ReconstructState != ReconstructState.NotReconstructed; });
+
+				Assert.Equal(ReconstructState.Reconstructed, update.ReconstructState);
+				Assert.NotNull(update.DataOld);
+				Assert.NotNull(update.DataNew);
+			}
+		}
+
+		[Fact]
+		public void ABackupOfAnotherDatabaseIsNotAttached()
+		{
+			using (MainWindow window = MainWindow.WithSampleLog())
+			{
+				MainContainerControlEnterprise container = window.Container;
+				bool error = false;
+				using (QueryBackupDialog dialog = new QueryBackupDialog())
+				{
+					dialog.Reader = container.LogReader;
+					dialog.Show();
+					find<TextBox>(dialog).Text = SampleData.GetFile("sample2008r2_dbareports.bak");
+					whenOpen(delegate(Form f) { return f.Text == Settings.AppName && f != window.Form; },
+						delegate(Form box) { error = true; box.Close(); });
+					((Button)dialog.AcceptButton).PerformClick();
+
+					Assert.True(error);
+					Assert.NotEqual(DialogResult.OK, dialog.DialogResult);
+					Assert.False(container.LogReader.IsAttachedBackward);
+				}
+			}
+		}
+
+		[Fact]
+		public void PrintShowsThePagesOfTheModesGrid()
+		{
+			using (MainWindow window = MainWindow.WithSampleLog())
+			{
+				MainContainerControlEnterprise container = window.Container;
+				int pages = -1;
+				whenOpen(delegate(Form f) { return f != window.Form && f.Controls.Count == 1 && f.Controls[0] is FlowLayoutPanel; }, delegate(Form preview)
+				{
+					pages = preview.Controls[0].Controls.Count;
+					preview.Close();
+				});
+				container.ExecuteAction(ActionCode.Print);
+				Ui.WaitFor(delegate { return pages >= 0; });
+
+				Assert.True(pages > 1);
+			}
+		}
+
+		[Fact]
+		public void ExportMenuOffersEachFileFormat()
+		{
+			using (MainWindow window = MainWindow.WithSampleLog())
+			{
+				MainContainerControlEnterprise container = window.Container;
+				DevExpress.XtraBars.BarManager manager = new DevExpress.XtraBars.BarManager(new Container());
+				manager.Form = window.Form;
+				DevExpress.XtraBars.Bar bar = new DevExpress.XtraBars.Bar(manager, "Tools");
+				container.InitializeToolbar(bar);
+
+				DevExpress.XtraBars.PopupMenu menu = null;
+				foreach (DevExpress.XtraBars.BarItemLink link in bar.ItemLinks)
+				{
+					DevExpress.XtraBars.BarButtonItem button = link.Item as DevExpress.XtraBars.BarButtonItem;
+					if (button != null && button.DropDownControl != null) menu = button.DropDownControl;
+				}
+				Assert.Equal(new object[] { Reporting.ExportFormat.Csv, Reporting.ExportFormat.Html, Reporting.ExportFormat.Xml, Reporting.ExportFormat.Database },
+					menu.ItemLinks.Cast<DevExpress.XtraBars.BarItemLink>().Select(delegate(DevExpress.XtraBars.BarItemLink l) { return l.Item.Tag; }).ToArray());
+			}
+		}
+
+		[Fact]
+		public void ExportWritesEachFormatOfTheShownCommands()
+		{
+			using (MainWindow window = MainWindow.WithSampleLog())
+			{
+				ModeLogDMLControl mode = find<ModeLogDMLControl>(window.Container);
+				string file = Path.GetTempFileName();
+				try
+				{
+					mode.Export(new ExporterToCsv(false, File.Create(file)), null);
+					Assert.Contains("dbo.RSVP", File.ReadAllText(file));
+					mode.Export(new ExporterToHtm(false, File.Create(file)), null);
+					Assert.Contains("<table", File.ReadAllText(file).ToLowerInvariant());
+					mode.Export(new ExporterToXml(false, File.Create(file)), null);
+					Assert.Contains("dbo.RSVP", File.ReadAllText(file));
+				}
+				finally
+				{
+					File.Delete(file);
+				}
+			}
+		}
+	}
+}
