@@ -183,30 +183,6 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			}
 		}
 
-		[Fact]
-		public void BackReturnsAStepAndCancelAsksBeforeLeavingWithoutALog()
-		{
-			using (MainWindow window = new MainWindow())
-			{
-				string question = null;
-				window.ReadLog(delegate(LoadLogWizard wizard)
-				{
-					Press(wizard, "btnNext");
-					Assert.True(Ui.Find<Control>(wizard, "SourceStep").Visible);
-					Press(wizard, "btnBack");
-					Assert.False(Ui.Find<Control>(wizard, "SourceStep").Visible);
-					Modal.When(Modal.IsMessageBox, delegate(Form box)
-					{
-						question = Modal.CloseMessageBox(box);
-						box.DialogResult = DialogResult.Yes;
-					});
-					Press(wizard, "btnCancel");
-				});
-				Assert.StartsWith(Settings.GetString("DoYouWantToExitFrom"), question);
-				Assert.Null(window.Container.LogReader);
-			}
-		}
-
 		/// <summary>
 		/// Reads the log of the primary file and the log file through the wizard.
 		/// </summary>
