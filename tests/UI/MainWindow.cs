@@ -163,8 +163,9 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		}
 
 		/// <summary>
-		/// Answers the next file dialog with the file: Mono's dialog form takes the name typed in
-		/// its file name box on its accept button.
+		/// Answers the next file dialog with the file: its folder is typed in the dialog's file name
+		/// box and accepted, which opens it (the folder the dialog remembers may be gone), then the
+		/// file's full name.
 		/// </summary>
 		public static void ChooseFile(string path)
 		{
@@ -172,10 +173,13 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			{
 				foreach (ComboBox box in controls<ComboBox>(form))
 				{
-					if (box.DropDownStyle == ComboBoxStyle.DropDown)
-						box.Text = path;
+					if (box.GetType() != typeof(ComboBox) || box.DropDownStyle != ComboBoxStyle.DropDown)
+						continue;
+					box.Text = System.IO.Path.GetDirectoryName(path);
+					((Button)form.AcceptButton).PerformClick();
+					box.Text = path;
+					((Button)form.AcceptButton).PerformClick();
 				}
-				((Button)form.AcceptButton).PerformClick();
 			});
 		}
 
