@@ -3,6 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Linq;
 using System.IO;
+using System.Text;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
@@ -16,6 +17,7 @@ using Quest.LogReader.SqlServer.UI.Modes;
 using Quest.LogReader.SqlServer.UI.Reports;
 using Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard;
 using Xunit;
+using SQL_LSN = Quest.DatabaseReader.SqlServer.PL.SQL_LSN;
 
 namespace Quest.LogReader.SqlServer.Tests.UI
 {
@@ -248,6 +250,101 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 					Assert.False(container.LogReader.IsAttachedBackward);
 				}
 			}
+		}
+
+		[Fact]
+		public void ABackupOfTheDatabaseIsAttachedAndTheRowsAreRebuiltFromIt()
+		{
+			using (MainWindow window = MainWindow.WithSampleLog())
+			{
+				LogReaderSQL reader = window.Container.LogReader;
+				string backup = backupOf(SampleData.GetFile("sample2008.mdf"), reader.DBInfo.DatabaseFamilyID, reader.Records.LastKey.ToSqlLsn());
+				try
+				{
+					using (QueryBackupDialog dialog = new QueryBackupDialog())
+					{
+						dialog.Reader = reader;
+						dialog.Show();
+						find<TextBox>(dialog).Text = backup;
+						((Button)dialog.AcceptButton).PerformClick();
+						Assert.Equal(DialogResult.OK, dialog.DialogResult);
+					}
+					Assert.True(reader.IsAttachedBackward);
+
+					// the update of dinner 1, rebuilt from the backup's pages and from the data file's
+					string[] undo = new string[2];
+					LogReaderSQL[] readers = { reader, SampleLog.Reader };
+					for (int i = 0; i < readers.Length; i++)
+					{
+						LogRecord record = readers[i].Records[readers[i].Commands[1].RecordIndex];
+						ObjectInfo info = record.GetObjectInfo(false);
+						readers[i].ParseRecordData(ref record, ref info);
+						readers[i].ReconstructRecord(ref record, ref info, null);
+						Assert.Equal(ReconstructState.Reconstructed, record.ReconstructState);
+						undo[i] = ScriptGenerator.GetUndoSQL(record, info, true);
+					}
+					Assert.Contains("N'Talak about MVC'", undo[0]);
+					Assert.Equal(undo[1], undo[0]);
+				}
+				finally
+				{
+					File.Delete(backup);
+				}
+			}
+		}
+
+		/// <summary>
+		/// A full backup in tape format of the data file as it stands, taken at the log position
+		/// given: the tape, backup set and configuration blocks, then a data block with the file's
+		/// pages.
+		/// </summary>
+		private static string backupOf(string dataFile, Guid family, SQL_LSN last)
+		{
+			string path = Path.GetTempFileName();
+			byte[] config = new byte[8 + 0xE8];
+			Encoding.ASCII.GetBytes("SCIN").CopyTo(config, 0);
+			BitConverter.GetBytes(config.Length).CopyTo(config, 4);
+			config[8 + 0x08] = 1;
+			BitConverter.GetBytes((ushort)1600).CopyTo(config, 8 + 0x10);
+			config[8 + 0x13] = 10;
+			BitConverter.GetBytes(last.FileId).CopyTo(config, 8 + 0x22);
+			BitConverter.GetBytes(last.BlockOffset).CopyTo(config, 8 + 0x26);
+			BitConverter.GetBytes(last.SlotId).CopyTo(config, 8 + 0x2A);
+			family.ToByteArray().CopyTo(config, 8 + 0xD8);
+			using (FileStream file = File.Create(path))
+			{
+				mtfBlock(file, "TAPE", 96);
+				mtfBlock(file, "SSET", 52);
+				mtfBlock(file, "MSCI", 52);
+				mtfStream(file, "MQCI", config);
+				mtfBlock(file, "MSDA", 52);
+				mtfStream(file, "MQDA", File.ReadAllBytes(dataFile));
+			}
+			return path;
+		}
+
+		/// <summary>
+		/// A descriptor block: its id and a common header whose streams start at its end.
+		/// </summary>
+		private static void mtfBlock(Stream file, string id, int length)
+		{
+			byte[] block = new byte[length];
+			Encoding.ASCII.GetBytes(id).CopyTo(block, 0);
+			BitConverter.GetBytes((ushort)length).CopyTo(block, 8);
+			file.Write(block, 0, block.Length);
+		}
+
+		/// <summary>
+		/// A stream: its id, a header with the data's length, the data, then up to a 4-byte boundary.
+		/// </summary>
+		private static void mtfStream(Stream file, string id, byte[] data)
+		{
+			byte[] header = new byte[22];
+			Encoding.ASCII.GetBytes(id).CopyTo(header, 0);
+			BitConverter.GetBytes((long)data.Length).CopyTo(header, 8);
+			file.Write(header, 0, header.Length);
+			file.Write(data, 0, data.Length);
+			file.Write(new byte[3], 0, (int)(-file.Position & 3));
 		}
 
 		[Fact]
