@@ -304,12 +304,10 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			byte[] config = new byte[8 + 0xE8];
 			Encoding.ASCII.GetBytes("SCIN").CopyTo(config, 0);
 			BitConverter.GetBytes(config.Length).CopyTo(config, 4);
-			config[8 + 0x08] = 1;
+			config[8 + 0x08] = Quest.DatabaseReader.SqlServer.PL.SQL_BACKUP_TYPE.Full;
 			BitConverter.GetBytes((ushort)1600).CopyTo(config, 8 + 0x10);
 			config[8 + 0x13] = 10;
-			BitConverter.GetBytes(last.FileId).CopyTo(config, 8 + 0x22);
-			BitConverter.GetBytes(last.BlockOffset).CopyTo(config, 8 + 0x26);
-			BitConverter.GetBytes(last.SlotId).CopyTo(config, 8 + 0x2A);
+			Quest.DatabaseReader.SqlServer.PL.DataReader.WriteStruct(config, 8 + 0x22, last);
 			family.ToByteArray().CopyTo(config, 8 + 0xD8);
 			using (FileStream file = File.Create(path))
 			{
