@@ -1,15 +1,22 @@
 using System;
 using System.Data;
+using System.IO;
+using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraCharts;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
+using Quest.DatabaseReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.UI;
 using Quest.LogReader.SqlServer.UI.Controls;
+using Quest.LogReader.SqlServer.UI.Dialogs;
 using Quest.LogReader.SqlServer.UI.Modes;
+using Quest.LogReader.SqlServer.UI.Modes.LogRecordControls;
 using Quest.LogReader.SqlServer.UI.Modes.LogSummaryControls;
 using Xunit;
 
@@ -163,6 +170,264 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			Ui.WaitFor(delegate { return Modal.Done; });
 			Assert.Equal(Settings.GetString("Info_FindNoMoreFound"), message);
 			Assert.Equal(2, rows.FocusedRowHandle);
+		}
+
+		[Fact]
+		public void TextKeptOutOfItsRowIsShownFromItsNodeAndThroughTheRowsPointerShownAndSaved()
+		{
+			LogRecord node = null, row = null;
+			LogRecordCollection records = SampleLog.Reader.Records;
+			for (long i = 0; row == null && i < records.Count; i++)
+			{
+				if (records[i].Operation != LogOperation.LOP_INSERT_ROWS || records[i].ObjectName != "Dinners")
+					continue;
+				if (node != null)
+					row = records[i];
+				else if (records[i].LOP_MODIFY_GetElementArea(0).Length % 2 == 0)
+					node = records[i];
+			}
+			int size = node.LOP_MODIFY_GetElementArea(0).Length - 14;
+			string text = "Menu: soup, fish and cake. ";
+			while (text.Length < size / 2)
+				text += text;
+			text = text.Substring(0, size / 2);
+			byte[] value = Encoding.Unicode.GetBytes(text);
+
+			using (MainWindow window = new MainWindow())
+			{
+				ReadLogTests.ReadFiles(window, SampleData.GetFile("sample2008.mdf"), writeOverflowLog(node, row, value));
+				LogRecordCollection read = window.Container.LogReader.Records;
+				Assert.Equal(LogContext.LCX_TEXT_MIX, read[node.Index].Context);
+
+				// The node's own record shows its fields, and its data cell's menu opens the text.
+				DataTable fields = showData(window, "LogFull", read[node.Index]);
+				Assert.Equal("Data8", fields.Select("name = 'Node Type'")[0]["new_value"]);
+				Assert.Equal(size.ToString(), fields.Select("name = 'Data Size'")[0]["new_value"]);
+				Assert.Equal(text, openCell(window, fields.Select("name = 'Data'")[0], "m_menuBlobData", "m_btnBlobNText"));
+
+				// The row's column shows where its value is; the value is read from the node.
+				fields = showData(window, "LogDML", read[row.Index]);
+				DataRow pointer = fields.Select("CONVERT(new_value, 'System.String') LIKE '[[]BLOB%'")[0];
+				Assert.Equal(text, openCell(window, pointer, "m_menuImage", "m_btnShowImage"));
+				string saved = Path.Combine(Path.GetDirectoryName(SampleData.GetFile("sample2008.mdf")), "saved_value.bin");
+				Modal.ChooseFile(saved);
+				openCell(window, pointer, "m_menuImage", "m_btnSaveImage");
+				Assert.Equal(value, File.ReadAllBytes(saved));
+			}
+		}
+
+		[Fact]
+		public void ALogOfMoreRecordsThanAPageHoldsIsBrowsedPageByPage()
+		{
+			int searchDepth = Settings.SearchDepth;
+			try
+			{
+				using (MainWindow window = new MainWindow())
+				{
+					// All of the log is read, not only its last records: with 92 copies of the
+					// virtual log file's records, more than the 175,000 a page holds.
+					Settings.SearchDepth = 0;
+					ReadLogTests.ReadFiles(window, SampleData.GetFile("sample2008.mdf"), writeLongLog(92));
+					LogRecordCollection records = window.Container.LogReader.Records;
+					Assert.Equal(2, records.PagesCount);
+					window.Container.SetMode("LogFull");
+					Ui.Pump();
+					GridControl grid = Ui.Find<GridControl>((Control)((ModesContainerControl)window.Container.RealMode).RealMode, "m_grid");
+					int other = 1 - records.ActivePageIndex;
+					LinkLabel link = null;
+					foreach (Control control in grid.EmbeddedNavigator.Controls)
+						link = control as LinkLabel ?? link;
+					Assert.True(link.Visible);
+
+					Modal.When(delegate(SelectPageDlg dialog)
+					{
+						ListView pages = null;
+						foreach (Control control in dialog.Controls)
+							pages = control as ListView ?? pages;
+						Assert.Equal(2, pages.Items.Count);
+						pages.Items[other].Selected = true;
+						((Button)dialog.AcceptButton).PerformClick();
+					});
+					typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+					Ui.WaitFor(delegate { return Modal.Done; });
+					Modal.Check();
+					Assert.Equal(other, records.ActivePageIndex);
+					Assert.Equal(records.Pages[other].RecordCount, ((GridView)grid.MainView).DataRowCount);
+				}
+			}
+			finally
+			{
+				Settings.SearchDepth = searchDepth;
+			}
+		}
+
+		/// <summary>
+		/// The sample log with copies of its last virtual log file added after it, each with the next
+		/// sequence number, as if the log had gone on the same way.
+		/// </summary>
+		private static string writeLongLog(int copies)
+		{
+			string original = SampleData.GetFile("sample2008_log.ldf");
+			byte[] file = File.ReadAllBytes(original);
+			LOG_FILE_HEADER last = null;
+			uint sequence = 0;
+			for (long next = 8192; next < file.Length; next += last.FileSize)
+			{
+				last = (LOG_FILE_HEADER)DataReader.ReadStruct(file, (int)next, typeof(LOG_FILE_HEADER));
+				sequence = Math.Max(sequence, last.FileSeqNo);
+			}
+			MemoryStream log = new MemoryStream();
+			log.Write(file, 0, file.Length);
+			for (int i = 0; i < copies; i++)
+			{
+				byte[] copy = DataReader.ExtractBytes(file, (int)last.StartOffset, (int)last.FileSize);
+				sequence++;
+				BitConverter.GetBytes(sequence).CopyTo(copy, 4);
+				BitConverter.GetBytes(log.Length).CopyTo(copy, 24);
+				// A block's first sector holds flag 0x10, its size at 6 and its LSN's file at 12.
+				for (int block = 8192; block < copy.Length; )
+				{
+					int size = BitConverter.ToUInt16(copy, block + 6);
+					if ((copy[block] & 0x10) == 0 || size == 0 || BitConverter.ToUInt32(copy, block + 12) != last.FileSeqNo)
+					{
+						block += 512;
+						continue;
+					}
+					BitConverter.GetBytes(sequence).CopyTo(copy, block + 12);
+					block += size;
+				}
+				log.Write(copy, 0, copy.Length);
+			}
+			string path = Path.Combine(Path.GetDirectoryName(original), "long_log.ldf");
+			File.WriteAllBytes(path, log.ToArray());
+			return path;
+		}
+
+		/// <summary>
+		/// The fields of the record's data tab in the mode.
+		/// </summary>
+		private static DataTable showData(MainWindow window, string modeName, LogRecord record)
+		{
+			window.Container.SetMode(modeName);
+			Ui.Pump();
+			Assert.True(window.Container.SetActiveRecord(record));
+			Control mode = (Control)((ModesContainerControl)window.Container.RealMode).RealMode;
+			RecordDataControl control = Ui.Find<RecordDataControl>(mode, "m_ctrlData");
+			GridControl data = Ui.Find<GridControl>(control, "m_grid");
+			Ui.WaitFor(delegate { return control.LogRecord != null && control.LogRecord.CurrentLSN == record.CurrentLSN && data.DataSource != null; });
+			return (DataTable)data.DataSource;
+		}
+
+		/// <summary>
+		/// Clicks the item of the menu that the new value's cell of the field's row gives, and the
+		/// text of the window that it opens, if any.
+		/// </summary>
+		private static string openCell(MainWindow window, DataRow field, string menuName, string itemName)
+		{
+			RecordDataControl control = Ui.Find<RecordDataControl>((Control)((ModesContainerControl)window.Container.RealMode).RealMode, "m_ctrlData");
+			GridView view = (GridView)Ui.Find<GridControl>(control, "m_grid").MainView;
+			view.FocusedRowHandle = field.Table.Rows.IndexOf(field);
+			view.FocusedColumn = (GridColumn)member(control, "m_colNewValue");
+			Assert.Same(member(control, menuName), typeof(RecordDataControl).GetMethod("getCellPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { view.FocusedColumn, view.FocusedRowHandle }));
+			string shown = null;
+			if (itemName != "m_btnSaveImage")
+				Modal.When(delegate(DataViewForm form) { shown = Ui.Find<Control>(form, "m_boxText").Text; Modal.Cancel(form); });
+			((BarItem)member(control, itemName)).PerformClick();
+			Ui.WaitFor(delegate { return Modal.Done; });
+			Modal.Check();
+			return shown;
+		}
+
+		private static object member(Control control, string name)
+		{
+			return control.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+		}
+
+		/// <summary>
+		/// A copy of the sample log in which, as SQL Server logs a value kept out of its row, the
+		/// node's insert becomes the insert of a text page's data node (context LCX_TEXT_MIX) that
+		/// holds the value, and the row's insert has its longest variable column point to that node.
+		/// </summary>
+		private static string writeOverflowLog(LogRecord node, LogRecord row, byte[] value)
+		{
+			string original = SampleData.GetFile("sample2008_log.ldf");
+			byte[] file = File.ReadAllBytes(original);
+
+			DataArea area = node.LOP_MODIFY_GetElementArea(0);
+			byte[] image = new byte[area.Length];
+			image[0] = 0x08;
+			BitConverter.GetBytes((ushort)area.Length).CopyTo(image, 2);
+			BitConverter.GetBytes(1L).CopyTo(image, 4);
+			BitConverter.GetBytes((short)BlobNodeType.Data8).CopyTo(image, 12);
+			value.CopyTo(image, 14);
+			patch(file, node, 23, new byte[] { (byte)LogContext.LCX_TEXT_MIX });
+			patch(file, node, area.Offset, image);
+
+			// A row-overflow pointer: type 2, the value's size at 12 and the node's row at 16.
+			byte[] link = new byte[24];
+			link[0] = 2;
+			BitConverter.GetBytes(value.Length).CopyTo(link, 12);
+			BitConverter.GetBytes(node.PageID.PageNo).CopyTo(link, 16);
+			BitConverter.GetBytes(node.PageID.FileID).CopyTo(link, 20);
+			BitConverter.GetBytes(node.SlotID).CopyTo(link, 22);
+
+			// The row: status, fixed part, column count and null bitmap, then the ends of the
+			// variable columns and their data.
+			area = row.LOP_MODIFY_GetElementArea(0);
+			byte[] old = DataReader.ExtractBytes(row.Data, area.Offset, area.Length);
+			int vars = BitConverter.ToInt16(old, 2);
+			vars += 2 + (BitConverter.ToInt16(old, vars) + 7) / 8;
+			int count = BitConverter.ToInt16(old, vars);
+			int[] ends = new int[count + 1];
+			ends[0] = vars + 2 + 2 * count;
+			int longest = 0;
+			for (int i = 1; i <= count; i++)
+			{
+				ends[i] = BitConverter.ToInt16(old, vars + 2 * i) & 0x7FFF;
+				if (ends[i] - ends[i - 1] > ends[longest + 1] - ends[longest])
+					longest = i - 1;
+			}
+			MemoryStream rebuilt = new MemoryStream();
+			rebuilt.Write(old, 0, ends[0]);
+			for (int i = 0; i < count; i++)
+			{
+				if (i == longest)
+					rebuilt.Write(link, 0, link.Length);
+				else
+					rebuilt.Write(old, ends[i], ends[i + 1] - ends[i]);
+				int end = (int)rebuilt.Length | (i == longest ? 0x8000 : 0);
+				rebuilt.Position = vars + 2 + 2 * i;
+				rebuilt.Write(BitConverter.GetBytes((ushort)end), 0, 2);
+				rebuilt.Seek(0, SeekOrigin.End);
+			}
+			Assert.True(rebuilt.Length <= area.Length);
+			patch(file, row, area.Offset, rebuilt.ToArray());
+
+			string path = Path.Combine(Path.GetDirectoryName(original), "overflow_log.ldf");
+			File.WriteAllBytes(path, file);
+			return path;
+		}
+
+		/// <summary>
+		/// Writes the bytes at the offset in the record where the log file holds it.
+		/// </summary>
+		private static void patch(byte[] file, LogRecord record, int offset, byte[] bytes)
+		{
+			SQL_LSN lsn = record.CurrentLSN.ToSqlLsn();
+			// Virtual log files follow each other from the file's first page; a block's offset is
+			// counted in sectors from the start of its own.
+			LOG_FILE_HEADER vlf = null;
+			for (long next = 8192; vlf == null || vlf.FileSeqNo != lsn.FileId; next += vlf.FileSize)
+				vlf = (LOG_FILE_HEADER)DataReader.ReadStruct(file, (int)next, typeof(LOG_FILE_HEADER));
+			int block = (int)(vlf.StartOffset + lsn.BlockOffset * 512);
+			LOG_BLOCK_HEADER header = (LOG_BLOCK_HEADER)DataReader.ReadStruct(file, block, typeof(LOG_BLOCK_HEADER));
+			// The first byte of each sector holds its parity; the byte it stands for is kept at the
+			// end of the block.
+			Func<int, int> place = delegate(int at) { return at % 512 == 0 ? block + header.TotalSize - 1 - at / 512 : block + at; };
+			int slot = header.OffsetSlotArray - (lsn.SlotId - header.StartLsn.SlotId + 1) * 2;
+			int start = file[place(slot)] | file[place(slot + 1)] << 8;
+			for (int i = 0; i < bytes.Length; i++)
+				file[place(start + offset + i)] = bytes[i];
 		}
 
 		/// <summary>

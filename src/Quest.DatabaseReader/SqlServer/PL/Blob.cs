@@ -201,6 +201,14 @@ namespace Quest.DatabaseReader.SqlServer.PL
 		}
 
 		/// <summary>
+		/// Where the value is stored, as a grid shows the pointer itself.
+		/// </summary>
+		public override string ToString()
+		{
+			return PointerInfo;
+		}
+
+		/// <summary>
 		/// The value: a string for character types, else the bytes; null when a node is missing.
 		/// </summary>
 		public object ReadByType(IRowReader rowReader)

@@ -286,7 +286,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 			{
 				if (m_display != null || m_rows.RowCount != count)
 				{
-					m_rows.RowCount = 0;
+					m_rows.Rows.Clear();
 					m_rows.RowCount = count;
 				}
 			}
