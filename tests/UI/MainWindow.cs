@@ -163,14 +163,20 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		}
 
 		/// <summary>
-		/// Answers the next file dialog with the file: its folder is typed in the dialog's file name
-		/// box and accepted, which opens it (the folder the dialog remembers may be gone), then the
-		/// file's full name.
+		/// Answers the next file dialog with the file: the home folder is opened from the places bar
+		/// (the folder the dialog remembers may be gone, and a save dialog refuses to leave a folder
+		/// that is), the file's folder is typed in the file name box and accepted, which opens it,
+		/// then the file's full name.
 		/// </summary>
 		public static void ChooseFile(string path)
 		{
 			When(delegate(Form form) { return form.GetType().Name == "DialogForm"; }, delegate(Form form)
 			{
+				foreach (Control place in controls<Control>(form))
+				{
+					if (place.GetType().Name == "PopupButton" && place.Text == "Personal")
+						typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(place, new object[] { EventArgs.Empty });
+				}
 				foreach (ComboBox box in controls<ComboBox>(form))
 				{
 					if (box.GetType() != typeof(ComboBox) || box.DropDownStyle != ComboBoxStyle.DropDown)

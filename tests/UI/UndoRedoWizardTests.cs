@@ -1,7 +1,11 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Grid;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.UI;
+using Quest.LogReader.SqlServer.UI.Modes;
 using Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard;
 using Xunit;
 
@@ -12,17 +16,9 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		[Fact]
 		public void UndoOfAnInsertRunsItsDeleteOnTheServer()
 		{
-			LogReaderSQL reader = SampleLog.Reader;
 			using (StandIn server = new StandIn())
-			using (UndoRedoWizard wizard = new UndoRedoWizard())
+			using (UndoRedoWizard wizard = undoOfInsert())
 			{
-				// as the DML mode hands over its checked rows
-				wizard.Properties.LogReader = reader;
-				wizard.Properties.SetRecords(new LogRecord[] { reader.Records[reader.Commands[3].RecordIndex] });
-				wizard.Show();
-				next(wizard, "DirectionStep");
-				Ui.Find<RadioButton>(wizard, "radioUndo").Checked = true;
-				next(wizard, "CheckScriptStep");
 				next(wizard, "ActionStep");
 				Assert.True(Ui.Find<RadioButton>(wizard, "m_chkRun").Checked);
 				next(wizard, "ConnectionStep");
@@ -44,6 +40,85 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				Type shown = Modal.CloseFirst(() => window.Container.ExecuteAction(ActionCode.UndoRedo));
 				Assert.NotEqual(typeof(UndoRedoWizard), shown);
 			}
+		}
+
+		[Fact]
+		public void ScriptIsSavedAndWrittenForTheQueryEditor()
+		{
+			using (UndoRedoWizard wizard = undoOfInsert())
+			{
+				string saved = Path.Combine(Path.GetDirectoryName(SampleData.GetFile("sample2008.mdf")), "undo.sql");
+				Modal.ChooseFile(saved);
+				Ui.Find<Button>(wizard, "btnSaveScript").PerformClick();
+				Ui.WaitFor(() => Modal.Done);
+				Modal.Check();
+				Assert.Contains("DELETE FROM [dbo].[Dinners] WHERE  [DinnerID] = 4", File.ReadAllText(saved));
+
+				// The script is written to the file handed to Query Analyzer (isqlw.exe), which is
+				// not on this machine: that error is shown and the wizard goes on to its end.
+				next(wizard, "ActionStep");
+				Ui.Find<RadioButton>(wizard, "m_chkOpen").Checked = true;
+				string message = null;
+				Modal.When(Modal.IsMessageBox, delegate(Form box) { message = Modal.CloseMessageBox(box); });
+				next(wizard, "FinishStep");
+				Assert.NotNull(message);
+				Assert.Contains("DELETE FROM [dbo].[Dinners] WHERE  [DinnerID] = 4", File.ReadAllText(wizard.Properties.TempFileName));
+			}
+		}
+
+		[Fact]
+		public void InAHostTheScriptOfTheCheckedRowsIsHandedToTheHost()
+		{
+			Settings.IsPlugin = true;
+			try
+			{
+				using (MainWindow window = MainWindow.WithSampleLog())
+				{
+					string script = null;
+					window.Container.ShowGeneratedSql += delegate(object sender, ShowGeneratedSqlEventArgs e) { script = e.Script; };
+					Control mode = (Control)((ModesContainerControl)window.Container.RealMode).RealMode;
+					((GridView)Ui.Find<GridControl>(mode, "m_grid").MainView).FocusedRowHandle = 3;
+					window.Container.ExecuteAction(ActionCode.Check);
+					Modal.When(delegate(UndoRedoWizard wizard)
+					{
+						undo(wizard);
+						next(wizard, "ActionStep");
+						Assert.True(Ui.Find<RadioButton>(wizard, "m_chkPlugin").Checked);
+						next(wizard, "FinishStep");
+						Ui.Find<Button>(wizard, "btnOk").PerformClick();
+					});
+					window.Container.ExecuteAction(ActionCode.UndoRedo);
+					Ui.WaitFor(() => Modal.Done);
+					Modal.Check();
+					Assert.Contains("DELETE FROM [dbo].[Dinners] WHERE  [DinnerID] = 4", script);
+				}
+			}
+			finally
+			{
+				Settings.IsPlugin = false;
+			}
+		}
+
+		/// <summary>
+		/// The wizard shown for the insert of dinner 4, as the DML mode hands over its checked rows,
+		/// at the script of its undo.
+		/// </summary>
+		private static UndoRedoWizard undoOfInsert()
+		{
+			LogReaderSQL reader = SampleLog.Reader;
+			UndoRedoWizard wizard = new UndoRedoWizard();
+			wizard.Properties.LogReader = reader;
+			wizard.Properties.SetRecords(new LogRecord[] { reader.Records[reader.Commands[3].RecordIndex] });
+			wizard.Show();
+			undo(wizard);
+			return wizard;
+		}
+
+		private static void undo(UndoRedoWizard wizard)
+		{
+			next(wizard, "DirectionStep");
+			Ui.Find<RadioButton>(wizard, "radioUndo").Checked = true;
+			next(wizard, "CheckScriptStep");
 		}
 
 		/// <summary>
