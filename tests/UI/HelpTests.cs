@@ -1,11 +1,13 @@
 using System.Linq;
 using System.Windows.Forms;
 using Quest.LogReader.SqlServer.UI;
+using Quest.LogReader.SqlServer.UI.Dialogs;
 using Xunit;
 
 namespace Quest.LogReader.SqlServer.Tests.UI
 {
-	// Job 23: help for the shown mode goes to a host that takes it, else to the help file, whose absence is told in a message box.
+	// Job 23: help for the shown mode goes to a host that takes it, else to the help file, whose absence is told in a message box;
+	// ShowAbout, which a host issues, shows the About window.
 	public class HelpTests
 	{
 		[Fact]
@@ -43,6 +45,27 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			Settings.ShowHelp("Log_Reader_Options.htm");
 			closer.Stop();
 			Assert.NotNull(told);
+		}
+
+		[Fact]
+		public void AboutShowsTheProgramsNameAndVersion()
+		{
+			using (MainWindow window = new MainWindow())
+			{
+				MainContainerControl container = window.Container;
+				Assert.True(container.ValidateAction(ActionCode.ShowAbout));
+				string shown = null;
+				Modal.When(delegate(AboutDialog about)
+				{
+					shown = string.Join("|", about.Controls.Cast<Control>().Select(delegate(Control control) { return control.Text; }));
+					Modal.Cancel(about);
+				});
+				container.ExecuteAction(ActionCode.ShowAbout);
+				Ui.WaitFor(delegate { return Modal.Done; });
+				Modal.Check();
+				Assert.Contains(Settings.AppName, shown);
+				Assert.Contains(Settings.GetString("Info_Version", typeof(Settings).Assembly.GetName().Version), shown);
+			}
 		}
 	}
 }
