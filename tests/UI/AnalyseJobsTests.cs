@@ -68,23 +68,23 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			watcher.Start();
 		}
 
-		private static void next(Form wizard)
+		internal static void Next(Form wizard)
 		{
 			Ui.Find<Button>(wizard, "btnNext").PerformClick();
 			Ui.Pump();
 		}
 
-		/// <summary>Into the condition step of the table history wizard, with a value for the key column.</summary>
-		private static void chooseRsvp(Form wizard, string key)
+		/// <summary>Into the condition step of the table history wizard, with a value for the table's key column.</summary>
+		internal static void ChooseTable(Form wizard, string tableName, string key)
 		{
-			next(wizard);
+			Next(wizard);
 			LookUpEdit table = Ui.Find<LookUpEdit>(wizard, "m_boxTable");
 			foreach (object item in (IEnumerable)table.Properties.DataSource)
 			{
-				if ((string)TypeDescriptor.GetProperties(item)["TableName"].GetValue(item) == "dbo.RSVP")
+				if ((string)TypeDescriptor.GetProperties(item)["TableName"].GetValue(item) == tableName)
 					table.EditValue = item;
 			}
-			next(wizard);
+			Next(wizard);
 			GridView conditions = (GridView)Ui.Find<GridControl>(wizard, "m_grid").MainView;
 			conditions.SetRowCellValue(0, conditions.Columns["Value"], key);
 		}
@@ -167,10 +167,10 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				MainContainerControlEnterprise container = window.Container;
 				whenOpen(delegate(Form f) { return f is TableViewWizard; }, delegate(Form wizard)
 				{
-					chooseRsvp(wizard, "1");
-					next(wizard);
+					ChooseTable(wizard, "dbo.RSVP", "1");
+					Next(wizard);
 					Ui.WaitFor(delegate { return Ui.Find<Button>(wizard, "btnBack").Visible == false; });
-					next(wizard);
+					Next(wizard);
 				});
 				container.ExecuteAction(ActionCode.CreateTableView);
 				ModesContainerControl modes = (ModesContainerControl)container.RealMode;
@@ -195,9 +195,9 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 					wizard.Show();
 					whenOpen(delegate(Form f) { return f.Text == Settings.AppName && !(f is TableViewWizard) && f != window.Form; },
 						delegate(Form box) { error = true; box.Close(); });
-					chooseRsvp(wizard, "one");
+					ChooseTable(wizard, "dbo.RSVP", "one");
 					object filter = wizard.Properties.Filter;
-					next(wizard);
+					Next(wizard);
 
 					Assert.True(error);
 					Assert.True(Ui.Find<GridControl>(wizard, "m_grid").Visible);

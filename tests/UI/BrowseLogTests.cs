@@ -18,6 +18,7 @@ using Quest.LogReader.SqlServer.UI.Dialogs;
 using Quest.LogReader.SqlServer.UI.Modes;
 using Quest.LogReader.SqlServer.UI.Modes.LogRecordControls;
 using Quest.LogReader.SqlServer.UI.Modes.LogSummaryControls;
+using Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard;
 using Xunit;
 
 namespace Quest.LogReader.SqlServer.Tests.UI
@@ -173,7 +174,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		}
 
 		[Fact]
-		public void TextKeptOutOfItsRowIsShownFromItsNodeAndThroughTheRowsPointerShownAndSaved()
+		public void TextKeptOutOfItsRowIsShownFromItsNodeAndThroughTheRowsPointerShownAndSavedAlsoInItsHistory()
 		{
 			LogRecord node = null, row = null;
 			LogRecordCollection records = SampleLog.Reader.Records;
@@ -212,6 +213,35 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				string saved = Path.Combine(Path.GetDirectoryName(SampleData.GetFile("sample2008.mdf")), "saved_value.bin");
 				Modal.ChooseFile(saved);
 				openCell(window, pointer, "m_menuImage", "m_btnSaveImage");
+				Assert.Equal(value, File.ReadAllBytes(saved));
+
+				// The history of that row, in a table view, shows and saves it the same way.
+				string key = fields.Select("name = 'DinnerID'")[0]["new_value"].ToString();
+				Modal.When(delegate(TableViewWizard wizard)
+				{
+					AnalyseJobsTests.ChooseTable(wizard, "dbo.Dinners", key);
+					AnalyseJobsTests.Next(wizard);
+					Ui.WaitFor(delegate { return Ui.Find<Button>(wizard, "btnBack").Visible == false; });
+					AnalyseJobsTests.Next(wizard);
+				});
+				window.Container.ExecuteAction(ActionCode.CreateTableView);
+				Ui.WaitFor(delegate { return Modal.Done && ((ModesContainerControl)window.Container.RealMode).ShowMode is ModeLogTVControl; });
+				Modal.Check();
+				ModeLogTVControl view = (ModeLogTVControl)((ModesContainerControl)window.Container.RealMode).ShowMode;
+				GridView rows = (GridView)Ui.Find<GridControl>(view, "m_grid").MainView;
+				rows.FocusedRowHandle = 0;
+				rows.FocusedColumn = rows.Columns["new." + pointer["name"]];
+				string shown = null;
+				Modal.When(delegate(DataViewForm form) { shown = Ui.Find<Control>(form, "m_boxText").Text; Modal.Cancel(form); });
+				((BarItem)member(view, "m_btnBlobView")).PerformClick();
+				Ui.WaitFor(delegate { return Modal.Done; });
+				Modal.Check();
+				Assert.Equal(text, shown);
+				File.Delete(saved);
+				Modal.ChooseFile(saved);
+				((BarItem)member(view, "m_btnBlobSave")).PerformClick();
+				Ui.WaitFor(delegate { return Modal.Done; });
+				Modal.Check();
 				Assert.Equal(value, File.ReadAllBytes(saved));
 			}
 		}
