@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Quest.DatabaseReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL;
 
@@ -43,6 +45,46 @@ namespace Quest.LogReader.SqlServer.Tests
 			LogReaderSQL reader = new LogReaderSQL();
 			reader.LoadOffline(parameters, null);
 			return reader;
+		}
+
+		/// <summary>
+		/// Adds to the log file copies of its last virtual log file, each with the next sequence
+		/// number, as if the log had gone on the same way; gives the sequence number of the copied one.
+		/// </summary>
+		public static uint AddVirtualLogFiles(string path, int copies)
+		{
+			byte[] file = File.ReadAllBytes(path);
+			LOG_FILE_HEADER last = null;
+			uint sequence = 0;
+			for (long next = 8192; next < file.Length; next += last.FileSize)
+			{
+				last = (LOG_FILE_HEADER)DataReader.ReadStruct(file, (int)next, typeof(LOG_FILE_HEADER));
+				sequence = Math.Max(sequence, last.FileSeqNo);
+			}
+			using (FileStream log = new FileStream(path, FileMode.Append))
+			{
+				for (int i = 0; i < copies; i++)
+				{
+					byte[] copy = DataReader.ExtractBytes(file, (int)last.StartOffset, (int)last.FileSize);
+					sequence++;
+					BitConverter.GetBytes(sequence).CopyTo(copy, 4);
+					BitConverter.GetBytes(log.Length).CopyTo(copy, 24);
+					// A block's first sector holds flag 0x10, its size at 6 and its LSN's file at 12.
+					for (int block = 8192; block < copy.Length; )
+					{
+						int size = BitConverter.ToUInt16(copy, block + 6);
+						if ((copy[block] & 0x10) == 0 || size == 0 || BitConverter.ToUInt32(copy, block + 12) != last.FileSeqNo)
+						{
+							block += 512;
+							continue;
+						}
+						BitConverter.GetBytes(sequence).CopyTo(copy, block + 12);
+						block += size;
+					}
+					log.Write(copy, 0, copy.Length);
+				}
+			}
+			return last.FileSeqNo;
 		}
 	}
 }

@@ -21,9 +21,12 @@ namespace Quest.LogReader.SqlServer.Tests
 		private readonly string m_folder;
 		public readonly string Server;
 
-		public StandIn()
+		/// <summary>
+		/// The stand-in over the sample files, or over a folder of its own that holds a copy of them.
+		/// </summary>
+		public StandIn(string folder = null)
 		{
-			m_folder = Path.GetDirectoryName(SampleData.GetFile("sample2008.mdf"));
+			m_folder = folder ?? Path.GetDirectoryName(SampleData.GetFile("sample2008.mdf"));
 			SampleData.GetFile("sample2008_log.ldf");
 			File.Delete(Path.Combine(m_folder, "journal.sql"));
 			TcpListener free = new TcpListener(IPAddress.Loopback, 0);

@@ -823,9 +823,11 @@ namespace SqlServerStandIn
 				throw new SqlError(9004, "An error occurred while processing the log for database '" + db.Name + "'.");
 			lock (s_logs)
 			{
+				// a log that has grown since it was read is read again
+				string key = db.LogFile + "|" + new FileInfo(db.LogFile).Length;
 				List<LogRecordInfo> list;
-				if (!s_logs.TryGetValue(db.LogFile, out list))
-					s_logs[db.LogFile] = list = LogFile.AllRecords(db.LogFile);
+				if (!s_logs.TryGetValue(key, out list))
+					s_logs[key] = list = LogFile.AllRecords(db.LogFile);
 				return list;
 			}
 		}

@@ -1,8 +1,14 @@
+using System;
 using System.Data.SqlClient;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Views.Grid;
 using Quest.DatabaseReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL;
+using Quest.LogReader.SqlServer.Tests.UI;
+using Quest.LogReader.SqlServer.UI;
 using Xunit;
 
 namespace Quest.LogReader.SqlServer.Tests.Server
@@ -63,15 +69,46 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		}
 
 		[Fact]
-		public void LiveRefreshAddsOnlyNewRecords()
+		public void LiveMonitoringShowsTheRecordsTheLogGoesOnWithOnce()
 		{
-			// Job 8: the tracer thread appends what DBCC LOG gives after the last record read.
-			using (StandIn server = new StandIn())
+			// Job 8: after an online read, the container's tracer thread polls DBCC LOG for what
+			// follows the last record read and appends it to the shown mode.
+			string folder = Path.Combine(Path.GetDirectoryName(SampleData.GetFile("sample2008.mdf")), "live");
+			Directory.CreateDirectory(folder);
+			File.Copy(SampleData.GetFile("sample2008.mdf"), Path.Combine(folder, "sample2008.mdf"), true);
+			File.Copy(SampleData.GetFile("sample2008_log.ldf"), Path.Combine(folder, "sample2008_log.ldf"), true);
+			TimeSpan interval = Settings.RefreshInterval;
+			using (StandIn server = new StandIn(folder))
+			using (MainWindow window = new MainWindow())
 			{
-				LogReaderSQL reader = Load(server, false);
-				long count = reader.Records.Count;
-				reader.AppendFromDBCC();
-				Assert.Equal(count, reader.Records.Count);
+				try
+				{
+					Settings.RefreshInterval = TimeSpan.FromSeconds(1);
+					LogReaderSQL reader = Load(server, false);
+					long count = reader.Records.Count;
+					window.Container.ResetData(reader, ResetDataReason.Open);
+					window.Container.SetMode("LogFull");
+					Ui.Pump(2500);
+					GridView rows = (GridView)Ui.Find<GridControl>((Control)((ModesContainerControl)window.Container.RealMode).RealMode, "m_grid").MainView;
+					Assert.Equal(count, rows.DataRowCount);
+
+					uint copied = SampleLog.AddVirtualLogFiles(Path.Combine(folder, "sample2008_log.ldf"), 1);
+					long added = 0;
+					for (long i = 0; i < count; i++)
+					{
+						if (reader.Records[i].CurrentKey.ToSqlLsn().FileId == copied)
+							added++;
+					}
+					Ui.WaitFor(delegate { return rows.DataRowCount == count + added; });
+					Ui.Pump(2500);
+					Assert.Equal(count + added, reader.Records.Count);
+					Assert.Equal(count + added, rows.DataRowCount);
+				}
+				finally
+				{
+					window.Container.ResetData(null, ResetDataReason.Close);
+					Settings.RefreshInterval = interval;
+				}
 			}
 		}
 

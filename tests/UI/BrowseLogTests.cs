@@ -257,7 +257,10 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 					// All of the log is read, not only its last records: with 92 copies of the
 					// virtual log file's records, more than the 175,000 a page holds.
 					Settings.SearchDepth = 0;
-					ReadLogTests.ReadFiles(window, SampleData.GetFile("sample2008.mdf"), writeLongLog(92));
+					string log = Path.Combine(Path.GetDirectoryName(SampleData.GetFile("sample2008.mdf")), "long_log.ldf");
+					File.Copy(SampleData.GetFile("sample2008_log.ldf"), log, true);
+					SampleLog.AddVirtualLogFiles(log, 92);
+					ReadLogTests.ReadFiles(window, SampleData.GetFile("sample2008.mdf"), log);
 					LogRecordCollection records = window.Container.LogReader.Records;
 					Assert.Equal(2, records.PagesCount);
 					window.Container.SetMode("LogFull");
@@ -289,48 +292,6 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			{
 				Settings.SearchDepth = searchDepth;
 			}
-		}
-
-		/// <summary>
-		/// The sample log with copies of its last virtual log file added after it, each with the next
-		/// sequence number, as if the log had gone on the same way.
-		/// </summary>
-		private static string writeLongLog(int copies)
-		{
-			string original = SampleData.GetFile("sample2008_log.ldf");
-			byte[] file = File.ReadAllBytes(original);
-			LOG_FILE_HEADER last = null;
-			uint sequence = 0;
-			for (long next = 8192; next < file.Length; next += last.FileSize)
-			{
-				last = (LOG_FILE_HEADER)DataReader.ReadStruct(file, (int)next, typeof(LOG_FILE_HEADER));
-				sequence = Math.Max(sequence, last.FileSeqNo);
-			}
-			MemoryStream log = new MemoryStream();
-			log.Write(file, 0, file.Length);
-			for (int i = 0; i < copies; i++)
-			{
-				byte[] copy = DataReader.ExtractBytes(file, (int)last.StartOffset, (int)last.FileSize);
-				sequence++;
-				BitConverter.GetBytes(sequence).CopyTo(copy, 4);
-				BitConverter.GetBytes(log.Length).CopyTo(copy, 24);
-				// A block's first sector holds flag 0x10, its size at 6 and its LSN's file at 12.
-				for (int block = 8192; block < copy.Length; )
-				{
-					int size = BitConverter.ToUInt16(copy, block + 6);
-					if ((copy[block] & 0x10) == 0 || size == 0 || BitConverter.ToUInt32(copy, block + 12) != last.FileSeqNo)
-					{
-						block += 512;
-						continue;
-					}
-					BitConverter.GetBytes(sequence).CopyTo(copy, block + 12);
-					block += size;
-				}
-				log.Write(copy, 0, copy.Length);
-			}
-			string path = Path.Combine(Path.GetDirectoryName(original), "long_log.ldf");
-			File.WriteAllBytes(path, log.ToArray());
-			return path;
 		}
 
 		/// <summary>
