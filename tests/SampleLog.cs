@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Quest.DatabaseReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL;
@@ -48,19 +49,28 @@ namespace Quest.LogReader.SqlServer.Tests
 		}
 
 		/// <summary>
+		/// The headers of the log file's virtual log files, in the order they stand in the file.
+		/// </summary>
+		public static List<LOG_FILE_HEADER> VirtualLogFiles(byte[] file)
+		{
+			List<LOG_FILE_HEADER> files = new List<LOG_FILE_HEADER>();
+			for (long next = 8192; next < file.Length; next += files[files.Count - 1].FileSize)
+				files.Add((LOG_FILE_HEADER)DataReader.ReadStruct(file, (int)next, typeof(LOG_FILE_HEADER)));
+			return files;
+		}
+
+		/// <summary>
 		/// Adds to the log file copies of its last virtual log file, each with the next sequence
 		/// number, as if the log had gone on the same way; gives the sequence number of the copied one.
 		/// </summary>
 		public static uint AddVirtualLogFiles(string path, int copies)
 		{
 			byte[] file = File.ReadAllBytes(path);
-			LOG_FILE_HEADER last = null;
+			List<LOG_FILE_HEADER> files = VirtualLogFiles(file);
+			LOG_FILE_HEADER last = files[files.Count - 1];
 			uint sequence = 0;
-			for (long next = 8192; next < file.Length; next += last.FileSize)
-			{
-				last = (LOG_FILE_HEADER)DataReader.ReadStruct(file, (int)next, typeof(LOG_FILE_HEADER));
-				sequence = Math.Max(sequence, last.FileSeqNo);
-			}
+			foreach (LOG_FILE_HEADER header in files)
+				sequence = Math.Max(sequence, header.FileSeqNo);
 			using (FileStream log = new FileStream(path, FileMode.Append))
 			{
 				for (int i = 0; i < copies; i++)

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -9,7 +10,8 @@ using Xunit;
 namespace Quest.LogReader.SqlServer.Tests
 {
 	/// <summary>
-	/// Drives the program's forms in tests: lets queued window messages run and finds controls by name.
+	/// Drives the program's forms in tests: lets queued window messages run, finds controls by name or
+	/// type and reads the fields their designer code keeps.
 	/// </summary>
 	public static class Ui
 	{
@@ -43,6 +45,27 @@ namespace Quest.LogReader.SqlServer.Tests
 			Control[] found = root.Controls.Find(name, true);
 			Assert.True(found.Length > 0, name + " not found");
 			return (T)found[0];
+		}
+
+		/// <summary>
+		/// The first control of that type below the root, searched depth first; null when there is none.
+		/// </summary>
+		public static T Find<T>(Control root) where T : Control
+		{
+			foreach (Control c in root.Controls)
+			{
+				T found = c as T ?? Find<T>(c);
+				if (found != null) return found;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// A field that the control's designer code keeps, such as a bar item, a menu or a grid column.
+		/// </summary>
+		public static object Field(Control control, string name)
+		{
+			return control.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
 		}
 	}
 }

@@ -4,34 +4,13 @@ using System.Data.SqlClient;
 using System.Windows.Forms;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.UI.Dialogs;
+using Quest.LogReader.SqlServer.Tests.UI;
 using Xunit;
 
 namespace Quest.LogReader.SqlServer.Tests.Server
 {
 	public class AgentAndTraceTests
 	{
-		/// <summary>
-		/// Answers the next dialog of type T that opens with the given result.
-		/// </summary>
-		private static void answer<T>(DialogResult result) where T : Form
-		{
-			Timer timer = new Timer();
-			timer.Interval = 100;
-			timer.Tick += delegate
-			{
-				foreach (Form form in Application.OpenForms)
-				{
-					if (form is T && form.Visible)
-					{
-						timer.Dispose();
-						form.DialogResult = result;
-						return;
-					}
-				}
-			};
-			timer.Start();
-		}
-
 		private static bool agentRegistered(StandIn server)
 		{
 			using (SqlConnection c = new SqlConnection(server.Connect("master").GetConnectionString()))
@@ -54,7 +33,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 				Ui.WaitFor(() => install.Enabled);
 
 				// The server is this machine: the current Windows account is offered.
-				answer<RemoteCredentialForm>(DialogResult.Ignore);
+				Modal.When(delegate(RemoteCredentialForm prompt) { prompt.DialogResult = DialogResult.Ignore; });
 				install.PerformClick();
 				Ui.WaitFor(() => agentRegistered(server));
 				Assert.Equal("1.10", Ui.Find<Label>(form, "m_lblVersionText").Text);
@@ -76,7 +55,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 				Button install = Ui.Find<Button>(form, "btnInstall");
 				Ui.Find<Button>(form, "buttonCheckStatus").PerformClick();
 				Ui.WaitFor(() => install.Enabled);
-				answer<RemoteCredentialForm>(DialogResult.Cancel);
+				Modal.When(delegate(RemoteCredentialForm prompt) { prompt.DialogResult = DialogResult.Cancel; });
 				install.PerformClick();
 				Ui.Pump(300);
 				Assert.False(agentRegistered(server));

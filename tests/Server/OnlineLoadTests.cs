@@ -1,8 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using System.IO;
-using System.Threading;
-using System.Windows.Forms;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using Quest.DatabaseReader.SqlServer.PL;
@@ -87,9 +85,8 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 					LogReaderSQL reader = Load(server, false);
 					long count = reader.Records.Count;
 					window.Container.ResetData(reader, ResetDataReason.Open);
-					window.Container.SetMode("LogFull");
+					GridView rows = (GridView)Ui.Find<GridControl>(window.ShowMode("LogFull"), "m_grid").MainView;
 					Ui.Pump(2500);
-					GridView rows = (GridView)Ui.Find<GridControl>((Control)((ModesContainerControl)window.Container.RealMode).RealMode, "m_grid").MainView;
 					Assert.Equal(count, rows.DataRowCount);
 
 					uint copied = SampleLog.AddVirtualLogFiles(Path.Combine(folder, "sample2008_log.ldf"), 1);

@@ -2,12 +2,11 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using Quest.LogReader.SqlServer.PL;
-using Quest.LogReader.SqlServer.PL.TreeObjects;
 using Quest.LogReader.SqlServer.UI;
 using Quest.LogReader.SqlServer.UI.Dialogs;
 using Quest.LogReader.SqlServer.UI.Wizards.ImportRegServersWizard;
 using Quest.LogReader.SqlServer.Wrappers;
+using Quest.LogReader.SqlServer.Tests.UI;
 using Xunit;
 
 namespace Quest.LogReader.SqlServer.Tests.Server
@@ -63,25 +62,6 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			return false;
 		}
 
-		private static void answer<T>(Action<T> fill) where T : Form
-		{
-			Timer timer = new Timer();
-			timer.Interval = 100;
-			timer.Tick += delegate
-			{
-				foreach (Form form in Application.OpenForms)
-				{
-					if (form is T && form.Visible)
-					{
-						timer.Dispose();
-						fill((T)form);
-						return;
-					}
-				}
-			};
-			timer.Start();
-		}
-
 		[Fact]
 		public void ConnectedServerListsItsDatabasesAndShowsItsVersion()
 		{
@@ -90,7 +70,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			Assert.Equal(m_server.Server, server.Text);
 			m_tree.SelectedNode = server;
 			// The server page's connect link; the connection dialog comes with the stored login.
-			answer<ConnectionForm>(delegate(ConnectionForm dlg) { ((Button)dlg.AcceptButton).PerformClick(); });
+			Modal.When(delegate(ConnectionForm dlg) { ((Button)dlg.AcceptButton).PerformClick(); });
 			m_container.ExecuteAction(ActionCode.ServerConnect);
 			Ui.WaitFor(() => server.Nodes.Count > 0);
 			Assert.Equal(new[] { "master", "sample2008" }, new[] { server.Nodes[0].Text, server.Nodes[1].Text });
@@ -105,7 +85,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		public void CreatedGroupIsKeptInTheConfigurationFile()
 		{
 			show();
-			answer<ServerGroupForm>(delegate(ServerGroupForm dlg)
+			Modal.When(delegate(ServerGroupForm dlg)
 			{
 				Ui.Find<TextBox>(dlg, "txtGroupName").Text = "Prod";
 				Ui.Find<Button>(dlg, "btnOk").PerformClick();
@@ -121,7 +101,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		/// </summary>
 		private void import(string file)
 		{
-			answer<IRSWizard>(delegate(IRSWizard wizard)
+			Modal.When(delegate(IRSWizard wizard)
 			{
 				Ui.Find<Button>(wizard, "btnNext").PerformClick();
 				if (file != null)

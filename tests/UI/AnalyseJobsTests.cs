@@ -7,7 +7,6 @@ using System.Text;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
-using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL.Export;
@@ -27,64 +26,28 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 	/// </summary>
 	public class AnalyseJobsTests
 	{
-		private static T find<T>(Control root) where T : Control
-		{
-			foreach (Control c in root.Controls)
-			{
-				T found = c as T ?? find<T>(c);
-				if (found != null) return found;
-			}
-			return null;
-		}
-
 		private static GridView dmlGrid(Control container)
 		{
-			return (GridView)Ui.Find<GridControl>(find<ModeLogDMLControl>(container), "m_grid").MainView;
+			return (GridView)Ui.Find<GridControl>(Ui.Find<ModeLogDMLControl>(container), "m_grid").MainView;
 		}
 
-		/// <summary>
-		/// Runs <paramref name="act"/> on a shown form that passes <paramref name="match"/>, also when
-		/// it is modal: a watcher thread hands the form to the UI thread through its own window.
-		/// </summary>
-		private static void whenOpen(Func<Form, bool> match, Action<Form> act)
-		{
-			System.Threading.Thread watcher = new System.Threading.Thread(delegate()
-			{
-				for (int i = 0; i < 600; i++)
-				{
-					System.Threading.Thread.Sleep(50);
-					Form[] forms;
-					try { forms = new Form[Application.OpenForms.Count]; ((System.Collections.ICollection)Application.OpenForms).CopyTo(forms, 0); }
-					catch (Exception) { continue; }
-					foreach (Form f in forms)
-					{
-						if (f == null || !f.IsHandleCreated || !f.Visible || !match(f)) continue;
-						f.BeginInvoke((MethodInvoker)delegate { act(f); });
-						return;
-					}
-				}
-			});
-			watcher.IsBackground = true;
-			watcher.Start();
-		}
-
-		internal static void Next(Form wizard)
+		private static void next(Form wizard)
 		{
 			Ui.Find<Button>(wizard, "btnNext").PerformClick();
 			Ui.Pump();
 		}
 
 		/// <summary>Into the condition step of the table history wizard, with a value for the table's key column.</summary>
-		internal static void ChooseTable(Form wizard, string tableName, string key)
+		private static void chooseTable(Form wizard, string tableName, string key)
 		{
-			Next(wizard);
+			next(wizard);
 			LookUpEdit table = Ui.Find<LookUpEdit>(wizard, "m_boxTable");
 			foreach (object item in (IEnumerable)table.Properties.DataSource)
 			{
 				if ((string)TypeDescriptor.GetProperties(item)["TableName"].GetValue(item) == tableName)
 					table.EditValue = item;
 			}
-			Next(wizard);
+			next(wizard);
 			GridView conditions = (GridView)Ui.Find<GridControl>(wizard, "m_grid").MainView;
 			conditions.SetRowCellValue(0, conditions.Columns["Value"], key);
 		}
@@ -112,7 +75,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 
 		private static void clickMenu(ModeLogDMLControl mode, string item)
 		{
-			((DevExpress.XtraBars.BarItem)typeof(ModeLogDMLControl).GetField(item, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(mode)).PerformClick();
+			((DevExpress.XtraBars.BarItem)Ui.Field(mode, item)).PerformClick();
 		}
 
 		[Fact]
@@ -121,7 +84,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			using (MainWindow window = MainWindow.WithSampleLog())
 			{
 				MainContainerControlEnterprise container = window.Container;
-				ModeLogDMLControl mode = find<ModeLogDMLControl>(container);
+				ModeLogDMLControl mode = Ui.Find<ModeLogDMLControl>(container);
 				GridView grid = dmlGrid(container);
 				// the fourth command inserts a Dinners row that a later command deletes
 				grid.FocusedRowHandle = 3;
@@ -159,26 +122,35 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			}
 		}
 
+		/// <summary>
+		/// The history of the table's row with that key, built through the wizard that the toolbar's
+		/// button opens.
+		/// </summary>
+		internal static ModeLogTVControl OpenTableHistory(MainContainerControl container, string tableName, string key)
+		{
+			Modal.When(delegate(TableViewWizard wizard)
+			{
+				chooseTable(wizard, tableName, key);
+				next(wizard);
+				Ui.WaitFor(delegate { return Ui.Find<Button>(wizard, "btnBack").Visible == false; });
+				next(wizard);
+			});
+			container.ExecuteAction(ActionCode.CreateTableView);
+			ModesContainerControl modes = (ModesContainerControl)container.RealMode;
+			Ui.WaitFor(delegate { return Modal.Done && modes.ShowMode is ModeLogTVControl; });
+			Modal.Check();
+			return (ModeLogTVControl)modes.ShowMode;
+		}
+
 		[Fact]
 		public void TableHistoryOpensAViewOfTheRowsChanges()
 		{
 			using (MainWindow window = MainWindow.WithSampleLog())
 			{
-				MainContainerControlEnterprise container = window.Container;
-				whenOpen(delegate(Form f) { return f is TableViewWizard; }, delegate(Form wizard)
-				{
-					ChooseTable(wizard, "dbo.RSVP", "1");
-					Next(wizard);
-					Ui.WaitFor(delegate { return Ui.Find<Button>(wizard, "btnBack").Visible == false; });
-					Next(wizard);
-				});
-				container.ExecuteAction(ActionCode.CreateTableView);
-				ModesContainerControl modes = (ModesContainerControl)container.RealMode;
-				Ui.WaitFor(delegate { return modes.ShowMode is ModeLogTVControl; });
-
-				Assert.StartsWith("#VIEW", modes.ShowMode.ModeName);
+				ModeLogTVControl view = OpenTableHistory(window.Container, "dbo.RSVP", "1");
+				Assert.StartsWith("#VIEW", view.ModeName);
 				// the row with key 1 was inserted and deleted
-				GridView rows = (GridView)find<GridControl>(find<ModeLogTVControl>(container)).MainView;
+				GridView rows = (GridView)Ui.Find<GridControl>(view).MainView;
 				Assert.Equal(2, rows.DataRowCount);
 			}
 		}
@@ -193,11 +165,11 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				using (TableViewWizard wizard = new TableViewWizard(container.LogReader))
 				{
 					wizard.Show();
-					whenOpen(delegate(Form f) { return f.Text == Settings.AppName && !(f is TableViewWizard) && f != window.Form; },
+					Modal.When(delegate(Form f) { return f.Text == Settings.AppName && !(f is TableViewWizard) && f != window.Form; },
 						delegate(Form box) { error = true; box.Close(); });
-					ChooseTable(wizard, "dbo.RSVP", "one");
+					chooseTable(wizard, "dbo.RSVP", "one");
 					object filter = wizard.Properties.Filter;
-					Next(wizard);
+					next(wizard);
 
 					Assert.True(error);
 					Assert.True(Ui.Find<GridControl>(wizard, "m_grid").Visible);
@@ -212,7 +184,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			using (MainWindow window = MainWindow.WithSampleLog())
 			{
 				MainContainerControlEnterprise container = window.Container;
-				ModeLogDMLControl mode = find<ModeLogDMLControl>(container);
+				ModeLogDMLControl mode = Ui.Find<ModeLogDMLControl>(container);
 				GridView grid = dmlGrid(container);
 				// the second command updates a Dinners row: its images come from the data file's pages
 				LogRecord update = ((LogCommand)TypeDescriptor.GetProperties(grid.GetRow(1))["Command"].GetValue(grid.GetRow(1))).Record;
@@ -240,8 +212,8 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				{
 					dialog.Reader = container.LogReader;
 					dialog.Show();
-					find<TextBox>(dialog).Text = SampleData.GetFile("sample2008r2_dbareports.bak");
-					whenOpen(delegate(Form f) { return f.Text == Settings.AppName && f != window.Form; },
+					Ui.Find<TextBox>(dialog).Text = SampleData.GetFile("sample2008r2_dbareports.bak");
+					Modal.When(delegate(Form f) { return f.Text == Settings.AppName && f != window.Form; },
 						delegate(Form box) { error = true; box.Close(); });
 					((Button)dialog.AcceptButton).PerformClick();
 
@@ -265,7 +237,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 					{
 						dialog.Reader = reader;
 						dialog.Show();
-						find<TextBox>(dialog).Text = backup;
+						Ui.Find<TextBox>(dialog).Text = backup;
 						((Button)dialog.AcceptButton).PerformClick();
 						Assert.Equal(DialogResult.OK, dialog.DialogResult);
 					}
@@ -352,7 +324,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			{
 				MainContainerControlEnterprise container = window.Container;
 				int pages = -1;
-				whenOpen(delegate(Form f) { return f != window.Form && f.Controls.Count == 1 && f.Controls[0] is FlowLayoutPanel; }, delegate(Form preview)
+				Modal.When(delegate(Form f) { return f != window.Form && f.Controls.Count == 1 && f.Controls[0] is FlowLayoutPanel; }, delegate(Form preview)
 				{
 					pages = preview.Controls[0].Controls.Count;
 					preview.Close();
@@ -391,7 +363,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		{
 			using (MainWindow window = MainWindow.WithSampleLog())
 			{
-				ModeLogDMLControl mode = find<ModeLogDMLControl>(window.Container);
+				ModeLogDMLControl mode = Ui.Find<ModeLogDMLControl>(window.Container);
 				string file = Path.GetTempFileName();
 				try
 				{

@@ -18,7 +18,6 @@ using Quest.LogReader.SqlServer.UI.Dialogs;
 using Quest.LogReader.SqlServer.UI.Modes;
 using Quest.LogReader.SqlServer.UI.Modes.LogRecordControls;
 using Quest.LogReader.SqlServer.UI.Modes.LogSummaryControls;
-using Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard;
 using Xunit;
 
 namespace Quest.LogReader.SqlServer.Tests.UI
@@ -58,11 +57,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 
 		private Control showMode(string modeName)
 		{
-			m_container.SetMode(modeName);
-			Ui.Pump();
-			IModeHandler mode = ((ModesContainerControl)m_container.RealMode).RealMode;
-			Assert.Equal(modeName, mode.ModeName);
-			return (Control)mode;
+			return m_window.ShowMode(modeName);
 		}
 
 		[Fact]
@@ -204,44 +199,27 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				DataTable fields = showData(window, "LogFull", read[node.Index]);
 				Assert.Equal("Data8", fields.Select("name = 'Node Type'")[0]["new_value"]);
 				Assert.Equal(size.ToString(), fields.Select("name = 'Data Size'")[0]["new_value"]);
-				Assert.Equal(text, openCell(window, fields.Select("name = 'Data'")[0], "m_menuBlobData", "m_btnBlobNText"));
+				Assert.Equal(text, viewText(focusCell(window, fields.Select("name = 'Data'")[0], "m_menuBlobData"), "m_btnBlobNText"));
 
 				// The row's column shows where its value is; the value is read from the node.
 				fields = showData(window, "LogDML", read[row.Index]);
 				DataRow pointer = fields.Select("CONVERT(new_value, 'System.String') LIKE '[[]BLOB%'")[0];
-				Assert.Equal(text, openCell(window, pointer, "m_menuImage", "m_btnShowImage"));
+				Assert.Equal(text, viewText(focusCell(window, pointer, "m_menuImage"), "m_btnShowImage"));
 				string saved = Path.Combine(Path.GetDirectoryName(SampleData.GetFile("sample2008.mdf")), "saved_value.bin");
 				Modal.ChooseFile(saved);
-				openCell(window, pointer, "m_menuImage", "m_btnSaveImage");
+				click(focusCell(window, pointer, "m_menuImage"), "m_btnSaveImage");
 				Assert.Equal(value, File.ReadAllBytes(saved));
 
 				// The history of that row, in a table view, shows and saves it the same way.
 				string key = fields.Select("name = 'DinnerID'")[0]["new_value"].ToString();
-				Modal.When(delegate(TableViewWizard wizard)
-				{
-					AnalyseJobsTests.ChooseTable(wizard, "dbo.Dinners", key);
-					AnalyseJobsTests.Next(wizard);
-					Ui.WaitFor(delegate { return Ui.Find<Button>(wizard, "btnBack").Visible == false; });
-					AnalyseJobsTests.Next(wizard);
-				});
-				window.Container.ExecuteAction(ActionCode.CreateTableView);
-				Ui.WaitFor(delegate { return Modal.Done && ((ModesContainerControl)window.Container.RealMode).ShowMode is ModeLogTVControl; });
-				Modal.Check();
-				ModeLogTVControl view = (ModeLogTVControl)((ModesContainerControl)window.Container.RealMode).ShowMode;
+				ModeLogTVControl view = AnalyseJobsTests.OpenTableHistory(window.Container, "dbo.Dinners", key);
 				GridView rows = (GridView)Ui.Find<GridControl>(view, "m_grid").MainView;
 				rows.FocusedRowHandle = 0;
 				rows.FocusedColumn = rows.Columns["new." + pointer["name"]];
-				string shown = null;
-				Modal.When(delegate(DataViewForm form) { shown = Ui.Find<Control>(form, "m_boxText").Text; Modal.Cancel(form); });
-				((BarItem)member(view, "m_btnBlobView")).PerformClick();
-				Ui.WaitFor(delegate { return Modal.Done; });
-				Modal.Check();
-				Assert.Equal(text, shown);
+				Assert.Equal(text, viewText(view, "m_btnBlobView"));
 				File.Delete(saved);
 				Modal.ChooseFile(saved);
-				((BarItem)member(view, "m_btnBlobSave")).PerformClick();
-				Ui.WaitFor(delegate { return Modal.Done; });
-				Modal.Check();
+				click(view, "m_btnBlobSave");
 				Assert.Equal(value, File.ReadAllBytes(saved));
 			}
 		}
@@ -263,20 +241,14 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 					ReadLogTests.ReadFiles(window, SampleData.GetFile("sample2008.mdf"), log);
 					LogRecordCollection records = window.Container.LogReader.Records;
 					Assert.Equal(2, records.PagesCount);
-					window.Container.SetMode("LogFull");
-					Ui.Pump();
-					GridControl grid = Ui.Find<GridControl>((Control)((ModesContainerControl)window.Container.RealMode).RealMode, "m_grid");
+					GridControl grid = Ui.Find<GridControl>(window.ShowMode("LogFull"), "m_grid");
 					int other = 1 - records.ActivePageIndex;
-					LinkLabel link = null;
-					foreach (Control control in grid.EmbeddedNavigator.Controls)
-						link = control as LinkLabel ?? link;
+					LinkLabel link = Ui.Find<LinkLabel>(grid.EmbeddedNavigator);
 					Assert.True(link.Visible);
 
 					Modal.When(delegate(SelectPageDlg dialog)
 					{
-						ListView pages = null;
-						foreach (Control control in dialog.Controls)
-							pages = control as ListView ?? pages;
+						ListView pages = Ui.Find<ListView>(dialog);
 						Assert.Equal(2, pages.Items.Count);
 						pages.Items[other].Selected = true;
 						((Button)dialog.AcceptButton).PerformClick();
@@ -299,10 +271,8 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		/// </summary>
 		private static DataTable showData(MainWindow window, string modeName, LogRecord record)
 		{
-			window.Container.SetMode(modeName);
-			Ui.Pump();
+			Control mode = window.ShowMode(modeName);
 			Assert.True(window.Container.SetActiveRecord(record));
-			Control mode = (Control)((ModesContainerControl)window.Container.RealMode).RealMode;
 			RecordDataControl control = Ui.Find<RecordDataControl>(mode, "m_ctrlData");
 			GridControl data = Ui.Find<GridControl>(control, "m_grid");
 			Ui.WaitFor(delegate { return control.LogRecord != null && control.LogRecord.CurrentLSN == record.CurrentLSN && data.DataSource != null; });
@@ -310,28 +280,38 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		}
 
 		/// <summary>
-		/// Clicks the item of the menu that the new value's cell of the field's row gives, and the
-		/// text of the window that it opens, if any.
+		/// Focuses the new value's cell of the field's row in the shown mode's data tab, whose menu
+		/// must be the one named; gives the data tab.
 		/// </summary>
-		private static string openCell(MainWindow window, DataRow field, string menuName, string itemName)
+		private static Control focusCell(MainWindow window, DataRow field, string menuName)
 		{
-			RecordDataControl control = Ui.Find<RecordDataControl>((Control)((ModesContainerControl)window.Container.RealMode).RealMode, "m_ctrlData");
+			RecordDataControl control = Ui.Find<RecordDataControl>(window.Mode, "m_ctrlData");
 			GridView view = (GridView)Ui.Find<GridControl>(control, "m_grid").MainView;
 			view.FocusedRowHandle = field.Table.Rows.IndexOf(field);
-			view.FocusedColumn = (GridColumn)member(control, "m_colNewValue");
-			Assert.Same(member(control, menuName), typeof(RecordDataControl).GetMethod("getCellPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { view.FocusedColumn, view.FocusedRowHandle }));
-			string shown = null;
-			if (itemName != "m_btnSaveImage")
-				Modal.When(delegate(DataViewForm form) { shown = Ui.Find<Control>(form, "m_boxText").Text; Modal.Cancel(form); });
-			((BarItem)member(control, itemName)).PerformClick();
-			Ui.WaitFor(delegate { return Modal.Done; });
-			Modal.Check();
-			return shown;
+			view.FocusedColumn = (GridColumn)Ui.Field(control, "m_colNewValue");
+			Assert.Same(Ui.Field(control, menuName), typeof(RecordDataControl).GetMethod("getCellPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { view.FocusedColumn, view.FocusedRowHandle }));
+			return control;
 		}
 
-		private static object member(Control control, string name)
+		/// <summary>
+		/// Clicks the control's bar item and waits until the windows it opens are answered.
+		/// </summary>
+		private static void click(Control control, string itemName)
 		{
-			return control.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+			((BarItem)Ui.Field(control, itemName)).PerformClick();
+			Ui.WaitFor(delegate { return Modal.Done; });
+			Modal.Check();
+		}
+
+		/// <summary>
+		/// The text of the data window that the control's bar item opens.
+		/// </summary>
+		private static string viewText(Control control, string itemName)
+		{
+			string shown = null;
+			Modal.When(delegate(DataViewForm form) { shown = Ui.Find<Control>(form, "m_boxText").Text; Modal.Cancel(form); });
+			click(control, itemName);
+			return shown;
 		}
 
 		/// <summary>
@@ -405,11 +385,8 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		private static void patch(byte[] file, LogRecord record, int offset, byte[] bytes)
 		{
 			SQL_LSN lsn = record.CurrentLSN.ToSqlLsn();
-			// Virtual log files follow each other from the file's first page; a block's offset is
-			// counted in sectors from the start of its own.
-			LOG_FILE_HEADER vlf = null;
-			for (long next = 8192; vlf == null || vlf.FileSeqNo != lsn.FileId; next += vlf.FileSize)
-				vlf = (LOG_FILE_HEADER)DataReader.ReadStruct(file, (int)next, typeof(LOG_FILE_HEADER));
+			// A block's offset is counted in sectors from the start of its virtual log file.
+			LOG_FILE_HEADER vlf = SampleLog.VirtualLogFiles(file).Find(delegate(LOG_FILE_HEADER candidate) { return candidate.FileSeqNo == lsn.FileId; });
 			int block = (int)(vlf.StartOffset + lsn.BlockOffset * 512);
 			LOG_BLOCK_HEADER header = (LOG_BLOCK_HEADER)DataReader.ReadStruct(file, block, typeof(LOG_BLOCK_HEADER));
 			// The first byte of each sector holds its parity; the byte it stands for is kept at the

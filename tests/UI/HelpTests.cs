@@ -30,20 +30,9 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			}
 
 			string told = null;
-			Timer closer = new Timer();
-			closer.Interval = 100;
-			closer.Tick += delegate
-			{
-				Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(delegate(Form f) { return f.GetType().Name.Contains("MessageBox"); });
-				if (box != null)
-				{
-					told = box.Text;
-					box.Close();
-				}
-			};
-			closer.Start();
+			Modal.When(Modal.IsMessageBox, delegate(Form box) { told = Modal.CloseMessageBox(box); });
 			Settings.ShowHelp("Log_Reader_Options.htm");
-			closer.Stop();
+			Modal.Check();
 			Assert.NotNull(told);
 		}
 

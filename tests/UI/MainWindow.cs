@@ -49,6 +49,25 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		}
 
 		/// <summary>
+		/// The mode shown in the container's tabs.
+		/// </summary>
+		public Control Mode
+		{
+			get { return (Control)((ModesContainerControl)Container.RealMode).RealMode; }
+		}
+
+		/// <summary>
+		/// Shows the mode of that name, as its tab does.
+		/// </summary>
+		public Control ShowMode(string modeName)
+		{
+			Container.SetMode(modeName);
+			Ui.Pump();
+			Assert.Equal(modeName, ((IModeHandler)Mode).ModeName);
+			return Mode;
+		}
+
+		/// <summary>
 		/// Clicks the bar's button of the item.
 		/// </summary>
 		public void Click(BarItem item)

@@ -5,7 +5,6 @@ using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.UI;
-using Quest.LogReader.SqlServer.UI.Modes;
 using Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard;
 using Xunit;
 
@@ -76,8 +75,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				{
 					string script = null;
 					window.Container.ShowGeneratedSql += delegate(object sender, ShowGeneratedSqlEventArgs e) { script = e.Script; };
-					Control mode = (Control)((ModesContainerControl)window.Container.RealMode).RealMode;
-					((GridView)Ui.Find<GridControl>(mode, "m_grid").MainView).FocusedRowHandle = 3;
+					((GridView)Ui.Find<GridControl>(window.Mode, "m_grid").MainView).FocusedRowHandle = 3;
 					window.Container.ExecuteAction(ActionCode.Check);
 					Modal.When(delegate(UndoRedoWizard wizard)
 					{
