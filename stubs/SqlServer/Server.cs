@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Quest.DatabaseReader.SqlServer.PL;
 
 namespace SqlServerStandIn
 {
@@ -35,6 +36,9 @@ namespace SqlServerStandIn
 	{
 		public int Id;
 		public string Name, DataFile, LogFile;
+		// boot page and file list (sysfiles1) of the data file, as the library reads them; null for master
+		public DatabaseInfo Info;
+		public List<DetachDataReader.DbFileInfo> Files;
 		public Dictionary<string, Table> Tables = new Dictionary<string, Table>(StringComparer.OrdinalIgnoreCase);
 	}
 
@@ -103,25 +107,18 @@ namespace SqlServerStandIn
 				string name = Path.GetFileNameWithoutExtension(mdf);
 				string log = logs.FirstOrDefault(l => Path.GetFileName(l).StartsWith(name, StringComparison.OrdinalIgnoreCase))
 					?? (logs.Length == 1 ? logs[0] : null);
+				DetachDataReader reader = new DetachDataReader();
+				reader.Open(mdf, log == null ? new string[0] : new[] { log });
+				Database db = new Database { Name = name, DataFile = mdf, LogFile = log, Info = reader.GetDatabaseInfo(), Files = reader.Files.ToList() };
+				reader.Close();
 				// the id the database had on its server (boot page), as the program reads it from the file
-				int dbid = bootDbId(mdf);
-				if (dbid < 5 || FindDb(dbid) != null)
-					for (dbid = 5; FindDb(dbid) != null; dbid++) { }
-				Databases.Add(new Database { Id = dbid, Name = name, DataFile = mdf, LogFile = log });
+				db.Id = db.Info.DatabaseId;
+				if (db.Id < 5 || FindDb(db.Id) != null)
+					for (db.Id = 5; FindDb(db.Id) != null; db.Id++) { }
+				Databases.Add(db);
 			}
 			foreach (string opt in new[] { "show advanced options", "Ole Automation Procedures", "xp_cmdshell" })
 				Config[opt] = 0;
-		}
-
-		private static int bootDbId(string mdf)
-		{
-			byte[] b = new byte[2];
-			using (FileStream fs = new FileStream(mdf, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-			{
-				fs.Position = 9 * 8192 + 96 + 312;
-				fs.Read(b, 0, 2);
-			}
-			return BitConverter.ToInt16(b, 0);
 		}
 
 		public Database FindDb(string name)
@@ -181,7 +178,8 @@ namespace SqlServerStandIn
 					if (t.Status != 1 || !t.Events.TryGetValue(eventId, out cols) || !passes(t, s, text))
 						continue;
 					t.Pending.Enqueue(new object[] { 65526, 2, BitConverter.GetBytes((short)eventId) });
-					foreach (int c in cols.OrderBy(c => c))
+					// the SPID goes with every event, whatever columns were asked for
+					foreach (int c in cols.Union(new[] { 12 }).OrderBy(c => c))
 					{
 						byte[] data = traceColumn(s, c, text, start, end);
 						if (data != null)

@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Quest.DatabaseReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL;
 
 namespace SqlServerStandIn
@@ -201,7 +202,7 @@ namespace SqlServerStandIn
 						q.Next();
 						q.Accept("FROM");
 						Table t = findTable(q.Name());
-						long count = 1;
+						long count = -1;
 						if (t != null)
 						{
 							while (!q.AtEnd && !q.Peek().Is("WHERE")) q.Next();
@@ -311,7 +312,7 @@ namespace SqlServerStandIn
 
 		/// <summary>
 		/// INSERT BULK names the target of the next bulk load; INSERT ... VALUES adds rows to a table
-		/// created here, or is a statement of an undo/redo script (journal, one row per value list).
+		/// created here, or is a statement of an undo/redo script (journal, no row count).
 		/// </summary>
 		private void insert(Sql q, string stmt)
 		{
@@ -334,7 +335,7 @@ namespace SqlServerStandIn
 			}
 			if (!q.Accept("VALUES"))
 			{
-				journal(stmt, 1);
+				journal(stmt, -1);
 				return;
 			}
 			List<object[]> rows = new List<object[]>();
@@ -348,7 +349,7 @@ namespace SqlServerStandIn
 			} while (q.Accept(","));
 			if (t == null)
 			{
-				journal(stmt, rows.Count);
+				journal(stmt, -1);
 				return;
 			}
 			if (cols.Count == 0)
@@ -403,10 +404,13 @@ namespace SqlServerStandIn
 						Result r = new Result("fileid", SqlType.Int, "groupid", SqlType.Int, "size", SqlType.Int, "maxsize", SqlType.Int, "growth", SqlType.Int,
 							"status", SqlType.Int, "perf", SqlType.Int, "name", SqlType.NVarChar(128), "filename", SqlType.NVarChar(260));
 						Database db = dbOf(name);
-						if (db.DataFile != null)
-							r.Add(1, 1, (int)(new FileInfo(db.DataFile).Length / 8192), -1, 10, 0x2 | 0x100000, 0, db.Name, db.DataFile);
-						if (db.LogFile != null)
-							r.Add(2, 0, (int)(new FileInfo(db.LogFile).Length / 8192), -1, 10, 0x42 | 0x100000, 0, db.Name + "_log", db.LogFile);
+						foreach (string file in new[] { db.DataFile, db.LogFile })
+						{
+							if (file == null) continue;
+							FileHeaderRow h = fileHeader(file);
+							r.Add(h.FileID, h.FileGroupID, (int)(new FileInfo(file).Length / 8192), h.MaxSize, h.Growth, (h.FileGroupID == 0 ? 0x42 : 0x2) | (int)(h.Status & DbFileStatus.IsGrowthRelative),
+								0, db.Files.First(f => f.FileID == h.FileID).LogicalName, file);
+						}
 						return r;
 					}
 				case "sysprocesses":
@@ -464,18 +468,19 @@ namespace SqlServerStandIn
 		}
 
 		/// <summary>
-		/// dbi_version of the boot page (page 9 of the primary file, offset 0x64 of its body).
+		/// dbi_version of the boot page, as the library reads it.
 		/// </summary>
 		private static int dbVersion(Database d)
 		{
-			if (d.DataFile == null) return 655;
-			using (FileStream fs = new FileStream(d.DataFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-			{
-				byte[] b = new byte[2];
-				fs.Position = 9 * 8192 + 96 + 0x64;
-				fs.Read(b, 0, 2);
-				return BitConverter.ToUInt16(b, 0);
-			}
+			return d.Info == null ? 655 : d.Info.Version;
+		}
+
+		/// <summary>
+		/// Row 0 of page 0 of a database file (file id, filegroup, maximum size, growth, status).
+		/// </summary>
+		private static FileHeaderRow fileHeader(string path)
+		{
+			return new FileHeaderRow(new Page(readFile(path, 0, Page.Size)).GetRow(0));
 		}
 
 		// ---- scalar functions ----
@@ -504,7 +509,7 @@ namespace SqlServerStandIn
 						lock (Srv)
 							return d.Tables.ContainsKey(obj) || d.Id == 1 && Srv.ExtendedProcs.ContainsKey(obj) ? (object)objectId(obj) : DBNull.Value;
 					}
-				case "DATABASEPROPERTYEX":
+				case "DATABASEPROPERTY": case "DATABASEPROPERTYEX":
 					{
 						Database d = Srv.FindDb(Convert.ToString(arg(0)));
 						if (d == null) return DBNull.Value;
@@ -515,12 +520,10 @@ namespace SqlServerStandIn
 							case "updateability": return "READ_WRITE";
 							case "version": return dbVersion(d);
 							case "collation": return "SQL_Latin1_General_CP1_CI_AS";
-							case "isautoshrink": return 0;
+							case "isautoshrink": return d.Info != null && (d.Info.Status & DbSysStatus.IsAutoShrink) != 0 ? 1 : 0;
 						}
 						return DBNull.Value;
 					}
-				case "DATABASEPROPERTY":
-					return Srv.FindDb(Convert.ToString(arg(0))) == null ? DBNull.Value : (object)0;
 				case "SERVERPROPERTY":
 					switch (Convert.ToString(arg(0)).ToLowerInvariant())
 					{
@@ -851,7 +854,7 @@ namespace SqlServerStandIn
 							"Status", SqlType.Int, "Parity", SqlType.Int, "CreateLSN", SqlType.Decimal(25, 0));
 						if (db.LogFile != null)
 							foreach (Vlf v in LogFile.ReadVlfs(db.LogFile))
-								r.Add(2, v.FileSize, v.StartOffset, (int)v.SeqNo, v.Status, v.Parity, 0m);
+								r.Add(fileHeader(db.LogFile).FileID, v.FileSize, v.StartOffset, (int)v.SeqNo, v.Status, v.Parity, 0m);
 						Emit(r);
 						return;
 					}
