@@ -57,7 +57,9 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 				Ui.WaitFor(() => install.Enabled);
 				Modal.When(delegate(RemoteCredentialForm prompt) { prompt.DialogResult = DialogResult.Cancel; });
 				install.PerformClick();
-				Ui.Pump(300);
+				// The prompt was answered, and the form still offers to install.
+				Ui.WaitFor(() => Modal.Done);
+				Assert.Equal(Settings.GetString("Button_Install"), install.Text);
 				Assert.False(agentRegistered(server));
 			}
 		}

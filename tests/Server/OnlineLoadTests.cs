@@ -63,7 +63,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		public void AgentReadFailsWhenTheAgentIsMissing()
 		{
 			using (StandIn server = new StandIn())
-				Assert.ThrowsAny<System.Exception>(() => Load(server, true));
+				Assert.Equal(Settings.GetString("Error_AgentNotInstalled"), Assert.Throws<Exception>(() => Load(server, true)).Message);
 		}
 
 		[Fact]

@@ -150,11 +150,16 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			bool existed = Registry.CurrentUser.OpenSubKey(key) != null;
 			using (RegistryKey group = Registry.CurrentUser.CreateSubKey(key + @"\emgroup"))
 				group.SetValue("emserver", new byte[] { 1 });
+			using (RegistryKey group = Registry.CurrentUser.CreateSubKey(key + @"\emgroup\emsub"))
+				group.SetValue("emsubserver", new byte[] { 1 });
 			try
 			{
 				show();
 				import(null);
 				Ui.WaitFor(() => File.ReadAllText(Settings.ConfigFileName).Contains("emserver"));
+				string servers = string.Empty;
+				new ConfigWrapper(null).EnumServers(delegate(object data) { servers += ((ServerWrapper)data).Group + "/" + ((ServerWrapper)data).Name + ";"; return true; });
+				Assert.Equal("/" + m_server.Server + @";emgroup/emserver;emgroup\emsub/emsubserver;", servers);
 			}
 			finally
 			{

@@ -1,47 +1,40 @@
-using Quest.LogReader.SqlServer.PL;
+using System.Windows.Forms;
 using Quest.LogReader.SqlServer.UI;
+using Quest.LogReader.SqlServer.UI.Dialogs;
+using Quest.LogReader.SqlServer.UI.Wizards.LoadLogWizard;
 using Xunit;
 
 namespace Quest.LogReader.SqlServer.Tests.UI
 {
-	// Job 25: the hosted containers take the connection their wizards start from from the host,
-	// the disc edition falling back to the first registered server.
+	// Job 25: a hosted container's read-log wizard starts from the connection its host hands it.
 	public class HostedContainerTests
 	{
-		private class DiscHost : MainContainerControlForCD
-		{
-			public ConnectParams Connection { get { return getConnectParams(); } }
-		}
-
-		private class PluginHost : MainContainerControlPlugin
-		{
-			public ConnectParams Connection { get { return getConnectParams(); } }
-		}
-
 		[Fact]
-		public void HostedContainersUseTheHostsConnection()
+		public void HostedContainerReadsTheLogWithTheHostsConnection()
 		{
-			ConnectParams registered = new ConnectParams();
-			registered.Server = "registered";
-			ConnectParams host = new ConnectParams();
-			host.Server = "127.0.0.1,14335";
-			Settings.RegisteredServers.Insert(0, registered);
-			try
+			using (StandIn server = new StandIn())
+			using (Form host = new Form())
 			{
-				using (DiscHost disc = new DiscHost())
-				using (PluginHost plugin = new PluginHost())
+				MainContainerControlPlugin container = new MainContainerControlPlugin();
+				container.Dock = DockStyle.Fill;
+				container.SetConnection(server.Connect(StandIn.Database));
+				host.Controls.Add(container);
+				host.Show();
+				Modal.When(delegate(LoadLogWizard wizard)
 				{
-					Assert.Same(registered, disc.Connection);
-					Assert.Null(plugin.Connection);
-					disc.SetConnection(host);
-					plugin.SetConnection(host);
-					Assert.Same(host, disc.Connection);
-					Assert.Same(host, plugin.Connection);
-				}
-			}
-			finally
-			{
-				Settings.RegisteredServers.Remove(registered);
+					// Welcome, source (online), then the connection step as the host's connection fills it.
+					ReadLogTests.Press(wizard, "btnNext");
+					ReadLogTests.Press(wizard, "btnNext");
+					Modal.When(delegate(AgentInstallQuery query) { query.DialogResult = DialogResult.Ignore; });
+					ReadLogTests.Press(wizard, "btnNext");
+					ReadLogTests.Press(wizard, "btnNext");
+					ReadLogTests.Finish(wizard);
+				});
+				container.ExecuteAction(ActionCode.ReadLog);
+				Ui.WaitFor(() => Modal.Done, 120000);
+				Modal.Check();
+				Assert.Equal(server.Server, container.LogReader.ConnectParams.Server);
+				Assert.Equal(2282, container.LogReader.Records.Count);
 			}
 		}
 	}

@@ -221,7 +221,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			Press(wizard, "btnNext");
 		}
 
-		private static void Press(Form wizard, string button)
+		internal static void Press(Form wizard, string button)
 		{
 			Ui.Find<Button>(wizard, button).PerformClick();
 			Ui.Pump();
@@ -230,7 +230,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		/// <summary>
 		/// Waits for the load to end and presses Finish.
 		/// </summary>
-		private static void Finish(LoadLogWizard wizard)
+		internal static void Finish(LoadLogWizard wizard)
 		{
 			Ui.WaitFor(delegate { return wizard.WizardResult; }, 120000);
 			Press(wizard, "btnOk");

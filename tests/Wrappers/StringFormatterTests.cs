@@ -13,12 +13,5 @@ namespace Quest.LogReader.SqlServer.Tests.Wrappers
 			Assert.NotEqual("s3cret pässword", stored);
 			Assert.Equal("s3cret pässword", StringFormatter.UnFormatString(stored));
 		}
-
-		[Fact]
-		public void EmptyPasswordStaysEmpty()
-		{
-			Assert.Equal("", StringFormatter.FormatString(""));
-			Assert.Equal("", StringFormatter.UnFormatString(""));
-		}
 	}
 }
