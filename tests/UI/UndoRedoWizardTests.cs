@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using DevExpress.XtraGrid;
@@ -53,15 +54,32 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				Modal.Check();
 				Assert.Contains("DELETE FROM [dbo].[Dinners] WHERE  [DinnerID] = 4", File.ReadAllText(saved));
 
-				// The script is written to the file handed to Query Analyzer (isqlw.exe), which is
-				// not on this machine: that error is shown and the wizard goes on to its end.
+				// The script is written to the file handed to Query Analyzer (isqlw.exe): where it is
+				// not found, the error is shown and the wizard stays at its action step.
 				next(wizard, "ActionStep");
 				Ui.Find<RadioButton>(wizard, "m_chkOpen").Checked = true;
-				string message = null;
-				Modal.When(Modal.IsMessageBox, delegate(Form box) { message = Modal.CloseMessageBox(box); });
-				next(wizard, "FinishStep");
+				string message, path = Environment.GetEnvironmentVariable("PATH");
+				Environment.SetEnvironmentVariable("PATH", String.Empty);
+				try
+				{
+					message = openInEditor(wizard);
+				}
+				finally
+				{
+					Environment.SetEnvironmentVariable("PATH", path);
+				}
 				Assert.NotNull(message);
+				Assert.True(Ui.Find<Control>(wizard, "ActionStep").Visible);
+
+				// The stand-in on PATH is started on that file, with no server or database for a log read from files.
+				Assert.Null(openInEditor(wizard));
 				Assert.Contains("DELETE FROM [dbo].[Dinners] WHERE  [DinnerID] = 4", File.ReadAllText(wizard.Properties.TempFileName));
+				string[] args = null;
+				Process editor = null;
+				Ui.WaitFor(() => (editor = startedOn(wizard.Properties.TempFileName, out args)) != null);
+				editor.Kill();
+				Assert.Equal("-f", args[args.Length - 3]);
+				Assert.DoesNotContain("-d", args);
 			}
 		}
 
@@ -110,6 +128,41 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			wizard.Show();
 			undo(wizard);
 			return wizard;
+		}
+
+		/// <summary>
+		/// Presses Next on the action step; gives the error shown, or null once the wizard is at its end.
+		/// </summary>
+		private static string openInEditor(UndoRedoWizard wizard)
+		{
+			string message = null;
+			Modal.When(form => Modal.IsMessageBox(form) || Ui.Find<Control>(wizard, "FinishStep").Visible,
+				delegate(Form form) { if (Modal.IsMessageBox(form)) message = Modal.CloseMessageBox(form); });
+			Ui.Find<Button>(wizard, "btnNext").PerformClick();
+			Ui.WaitFor(() => Modal.Done);
+			return message;
+		}
+
+		/// <summary>
+		/// The process whose command line ends with the file, and that command line's arguments.
+		/// </summary>
+		private static Process startedOn(string file, out string[] args)
+		{
+			foreach (Process process in Process.GetProcesses())
+			{
+				try
+				{
+					args = File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0');
+				}
+				catch (IOException)
+				{
+					continue;
+				}
+				if (args.Length > 2 && args[args.Length - 2] == file)
+					return process;
+			}
+			args = null;
+			return null;
 		}
 
 		private static void undo(UndoRedoWizard wizard)

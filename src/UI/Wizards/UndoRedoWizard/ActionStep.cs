@@ -105,8 +105,9 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard
           {
             if (m_chkOpen.Checked)
             {
-              openInQueryAnalyzer();
-              Wizard.SelectStep("Finish");
+              // The wizard goes to its end only when the editor was started.
+              if (openInQueryAnalyzer())
+                Wizard.SelectStep("Finish");
             }
             else if (m_chkRun.Checked)
             {
@@ -146,7 +147,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard
       return "\"" + value.Replace("\"", "\\\"") + "\"";
     }
 
-    private void openInQueryAnalyzer()
+    private bool openInQueryAnalyzer()
     {
       try
       {
@@ -193,8 +194,8 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard
         }
         
         string args = string.Empty;
-        // Server and login options are added only for a log loaded from a database; a blank login
-        // means Windows authentication (-E).
+        // Server, login and database options are added only for a log loaded from a database; a
+        // blank login means Windows authentication (-E).
         if (Wizard.Properties.LogReader.LoadParameters.LoadMode == LogLoadMode.Online)
         {
           args += " -S " + quoteArgument("[" + Wizard.Properties.LogReader.ConnectParams.Server + "]");
@@ -205,15 +206,17 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard
           }
           else
             args += " -E";
+          args += " -d " + quoteArgument("[" + Wizard.Properties.LogReader.ConnectParams.Database + "]");
         }
-        args += " -d " + quoteArgument("[" + Wizard.Properties.LogReader.ConnectParams.Database + "]");
         args += " -f " + quoteArgument(Wizard.Properties.TempFileName);
         Process.Start("isqlw.exe", args);
+        return true;
       }
       catch (System.Exception err)
       {
         Settings.WriteLog (err, false);
         MessageBoxAdv.ShowError(this, err.Message);
+        return false;
       }
     }
 	}
