@@ -353,7 +353,10 @@ namespace Quest.LogReader.SqlServer.Wrappers
                         continue;
                     }
 
-                    callback(new RecordWrapper(record));
+                    if (!callback(new RecordWrapper(record)))
+                    {
+                        return;
+                    }
                 }
             }
         }
@@ -393,7 +396,10 @@ namespace Quest.LogReader.SqlServer.Wrappers
                     continue;
                 }
 
-                callback(new TransactionWrapper(transaction));
+                if (!callback(new TransactionWrapper(transaction)))
+                {
+                    break;
+                }
             }
         }
 

@@ -45,6 +45,17 @@ namespace Quest.LogReader.SqlServer.Tests.Wrappers
 		}
 
 		[Fact]
+		public void DateRangeEnumerationsStopWhereTheCallbackSaysFalse()
+		{
+			LogReaderSSWrapper log = new LogReaderSSWrapper(SampleLog.Reader);
+			int records = 0, transactions = 0;
+			log.EnumRecords(delegate(object data) { return ++records < 3; }, DateTime.MinValue, DateTime.MaxValue);
+			log.EnumTransactions(delegate(object data) { return ++transactions < 3; }, DateTime.MinValue, DateTime.MaxValue);
+			Assert.Equal(3, records);
+			Assert.Equal(3, transactions);
+		}
+
+		[Fact]
 		public void ConfigWrapperKeepsRegisteredServers()
 		{
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
