@@ -1036,6 +1036,9 @@ namespace Quest.LogReader.SqlServer.UI
                     // The interval comes from options. traceEnable requires at least 1000 ms, so
                     // while tracing is active this never drops below one second per poll.
                     Thread.Sleep((int)Settings.RefreshInterval.TotalMilliseconds);
+                    // Stop may have been pressed during the wait.
+                    if (!this.traceActive)
+                        continue;
                     long logCount1;
                     long logCount2;
                     try

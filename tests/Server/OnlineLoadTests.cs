@@ -67,7 +67,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		}
 
 		[Fact]
-		public void LiveMonitoringShowsTheRecordsTheLogGoesOnWithOnce()
+		public void LiveMonitoringShowsTheRecordsTheLogGoesOnWithOnceUntilStopped()
 		{
 			// Job 8: after an online read, the container's tracer thread polls DBCC LOG for what
 			// follows the last record read and appends it to the shown mode.
@@ -100,6 +100,15 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 					Ui.Pump(2500);
 					Assert.Equal(count + added, reader.Records.Count);
 					Assert.Equal(count + added, rows.DataRowCount);
+
+					// Stop, pressed while the tracer waits for its next poll, holds that poll too.
+					Settings.RefreshInterval = TimeSpan.FromSeconds(3);
+					Ui.Pump(2000);
+					window.Container.ExecuteAction(ActionCode.TraceStop);
+					Ui.Pump();
+					SampleLog.AddVirtualLogFiles(Path.Combine(folder, "sample2008_log.ldf"), 1);
+					Ui.Pump(4000);
+					Assert.Equal(count + added, reader.Records.Count);
 				}
 				finally
 				{
