@@ -1882,7 +1882,8 @@ namespace Quest.LogReader.SqlServer.UI
                                 m_exportToConnParams.Database = string.Empty;
                             }
                             dlg.ConnectParams = m_exportToConnParams;
-                            dlg.TableName = ModeCaption.Replace("/", "_").Replace(" ", "_");
+                            // The caption becomes a one-part name, which the exporter sends unquoted.
+                            dlg.TableName = ModeCaption.Replace("/", "_").Replace(" ", "_").Replace(":", "_").Replace(".", "_");
                             if (dlg.ShowDialog(this) == DialogResult.OK)
                             {
                                 m_exportToConnParams = new ConnectParams(dlg.ConnectParams);

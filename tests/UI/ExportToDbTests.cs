@@ -5,6 +5,7 @@ using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.PL.Export;
 using Quest.LogReader.SqlServer.UI;
 using Quest.LogReader.SqlServer.UI.Dialogs;
+using Quest.LogReader.SqlServer.UI.Reports;
 using Xunit;
 
 namespace Quest.LogReader.SqlServer.Tests.UI
@@ -30,6 +31,23 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				DataTable rows = server.Select("SELECT * FROM " + dialog.TableName);
 				Assert.Equal(129, rows.Rows.Count);
 				Assert.Equal("dbo.FK_RSVP_Dinners", rows.Rows[0]["ObjectName"]);
+			}
+		}
+
+		[Fact]
+		public void ATableHistoryIsExportedUnderTheNameOffered()
+		{
+			using (StandIn server = new StandIn())
+			using (MainWindow window = MainWindow.WithSampleLog())
+			{
+				AnalyseJobsTests.OpenTableHistory(window.Container, "dbo.RSVP", "1");
+				// the name that the toolbar's Export to > Database offers for the history's tab
+				string name = null;
+				Modal.When(delegate(ExportToDbDialog dialog) { name = dialog.TableName; Modal.Cancel(dialog); });
+				window.Container.ExportTo(Reporting.ExportFormat.Database);
+				Modal.Check();
+				window.Container.Export(new ExporterToDB(false, server.Connect(StandIn.Database), name), null);
+				Assert.Equal(2, server.Select("SELECT * FROM " + name).Rows.Count);
 			}
 		}
 
