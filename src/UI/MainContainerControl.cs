@@ -817,6 +817,8 @@ namespace Quest.LogReader.SqlServer.UI
             {
                 dlg.ShowDialog(this);
             }
+            // The trace buttons follow the refresh interval, which the dialog may have changed.
+            invalidateToolbar();
         }
 
         private void m_boxFindText_EditValueChanged(object sender, EventArgs e)
