@@ -817,6 +817,8 @@ namespace Quest.LogReader.SqlServer.UI
             {
                 dlg.ShowDialog(this);
             }
+            // The trace buttons follow the refresh interval, which the dialog may have changed.
+            invalidateToolbar();
         }
 
         private void m_boxFindText_EditValueChanged(object sender, EventArgs e)
@@ -1036,6 +1038,9 @@ namespace Quest.LogReader.SqlServer.UI
                     // The interval comes from options. traceEnable requires at least 1000 ms, so
                     // while tracing is active this never drops below one second per poll.
                     Thread.Sleep((int)Settings.RefreshInterval.TotalMilliseconds);
+                    // Stop may have been pressed during the wait.
+                    if (!this.traceActive)
+                        continue;
                     long logCount1;
                     long logCount2;
                     try
@@ -1879,7 +1884,8 @@ namespace Quest.LogReader.SqlServer.UI
                                 m_exportToConnParams.Database = string.Empty;
                             }
                             dlg.ConnectParams = m_exportToConnParams;
-                            dlg.TableName = ModeCaption.Replace("/", "_").Replace(" ", "_");
+                            // The caption becomes a one-part name, which the exporter sends unquoted.
+                            dlg.TableName = ModeCaption.Replace("/", "_").Replace(" ", "_").Replace(":", "_").Replace(".", "_");
                             if (dlg.ShowDialog(this) == DialogResult.OK)
                             {
                                 m_exportToConnParams = new ConnectParams(dlg.ConnectParams);
