@@ -50,8 +50,8 @@ namespace Quest.Windows.Utils.Network
 
 		/// <summary>
 		/// On Windows asks the host's server service (NetServerGetInfo, level 101) and throws
-		/// Win32Exception if it does not answer. Elsewhere only the local machine is known, from
-		/// Environment.OSVersion, and null is returned for any other host.
+		/// Win32Exception if it does not answer. Elsewhere only the local machine (its name, localhost
+		/// or 127.0.0.1) is known, from Environment.OSVersion, and null is returned for any other host.
 		/// </summary>
 		public static ServerInfo GetServerInfo(string serverName)
 		{
@@ -77,7 +77,7 @@ namespace Quest.Windows.Utils.Network
 				return info;
 			}
 			if (string.Compare(serverName, Environment.MachineName, StringComparison.OrdinalIgnoreCase) != 0
-				&& string.Compare(serverName, "localhost", StringComparison.OrdinalIgnoreCase) != 0)
+				&& string.Compare(serverName, "localhost", StringComparison.OrdinalIgnoreCase) != 0 && serverName != "127.0.0.1")
 				return null;
 			info.m_versionMajor = Environment.OSVersion.Version.Major;
 			info.m_versionMinor = Environment.OSVersion.Version.Minor;
