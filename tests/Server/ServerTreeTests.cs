@@ -95,6 +95,28 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			Assert.Contains("<ServerGroup Name=\"Prod\"", File.ReadAllText(Settings.ConfigFileName));
 		}
 
+		private static string outline(TreeNode node)
+		{
+			string text = node.Text + "[";
+			foreach (TreeNode child in node.Nodes)
+				text += outline(child);
+			return text + "]";
+		}
+
+		[Fact]
+		public void GroupsWhoseNamesDifferInCaseKeepTheirOwnGroupsAndServers()
+		{
+			File.WriteAllText(Settings.ConfigFileName, File.ReadAllText(Settings.ConfigFileName).Replace("</Servers>",
+				"<ServerGroup Name=\"Prod\"><Server Name=\"a\" /></ServerGroup>"
+				+ "<ServerGroup Name=\"prod\"><Server Name=\"b\" /><ServerGroup Name=\"sub\"><Server Name=\"c\" /></ServerGroup></ServerGroup></Servers>"));
+			show();
+			// saved as on closing, and read again as on starting
+			m_container.SaveVision();
+			m_form.Dispose();
+			show();
+			Assert.Equal("Prod[a[]]prod[sub[c[]]b[]]", outline(m_tree.Nodes[0].Nodes[0]) + outline(m_tree.Nodes[0].Nodes[1]));
+		}
+
 		/// <summary>
 		/// Runs the import wizard from the tree's Import link: from the file, or from the first
 		/// source (Enterprise Manager) when file is null; all servers found are taken.

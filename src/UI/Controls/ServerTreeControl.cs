@@ -526,7 +526,7 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 		{
 			foreach (TreeNode node in parent.Nodes)
 			{
-				if (node is ServerGroupNode && string.Compare(node.Text, name, true) == 0)
+				if (node is ServerGroupNode && node.Text == name)
 					return (ServerGroupNode)node;
 			}
 			ServerGroupNode group = new ServerGroupNode(name);
@@ -598,11 +598,11 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 			{
 				if (!(node is ServerGroupNode))
 					continue;
-				names.Add(node.Text.ToLower());
+				names.Add(node.Text);
 				XmlElement child = null;
 				foreach (XmlNode x in element.ChildNodes)
 				{
-					if (x.Name == "ServerGroup" && x.Attributes["Name"] != null && string.Compare(x.Attributes["Name"].Value.Trim(), node.Text, true) == 0)
+					if (x.Name == "ServerGroup" && x.Attributes["Name"] != null && x.Attributes["Name"].Value.Trim() == node.Text)
 						child = (XmlElement)x;
 				}
 				if (child == null)
@@ -616,7 +616,7 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 			for (int i = element.ChildNodes.Count - 1; i >= 0; i--)
 			{
 				XmlNode x = element.ChildNodes[i];
-				if (x.Name == "ServerGroup" && (x.Attributes["Name"] == null || !names.Contains(x.Attributes["Name"].Value.Trim().ToLower())))
+				if (x.Name == "ServerGroup" && (x.Attributes["Name"] == null || !names.Contains(x.Attributes["Name"].Value.Trim())))
 					element.RemoveChild(x);
 			}
 		}
