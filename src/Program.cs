@@ -33,6 +33,7 @@ namespace Quest.LogReader.SqlServer
 			form.Size = new Size(1024, 768);
 			MainContainerControlEnterprise container = new MainContainerControlEnterprise();
 			container.Dock = DockStyle.Fill;
+			container.ShowFavorites = true;
 			form.Controls.Add(container);
 			BarManager manager = new BarManager(new System.ComponentModel.Container());
 			manager.Form = form;

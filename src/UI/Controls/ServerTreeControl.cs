@@ -50,6 +50,17 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 			m_treeView.BeforeExpand += new TreeViewCancelEventHandler(m_treeView_BeforeExpand);
 			m_treeView.NodeMouseDoubleClick += new TreeNodeMouseClickEventHandler(m_treeView_NodeMouseDoubleClick);
 			m_treeView.AfterLabelEdit += new NodeLabelEditEventHandler(m_treeView_AfterLabelEdit);
+			m_treeView.MouseDown += new MouseEventHandler(m_treeView_MouseDown);
+			m_treeView.ContextMenuStrip = new ContextMenuStrip();
+			m_treeView.ContextMenuStrip.Opening += new CancelEventHandler(menu_Opening);
+			addMenuItem("Connect", ActionCode.ServerConnect);
+			addMenuItem("Register a SQL Server", ActionCode.ServerCreate);
+			addMenuItem("Create a server group", ActionCode.GroupCreate);
+			addMenuItem("Import registered servers", ActionCode.GroupImport);
+			addMenuItem("Rename", ActionCode.GroupRename);
+			addMenuItem("Add to favorites", ActionCode.FavoriteAdd);
+			addMenuItem("Rename", ActionCode.FavoriteRename);
+			addMenuItem("Delete", ActionCode.FavoriteDelete);
 			Controls.Add(m_treeView);
 
 			m_rootNode = new RootNode();
@@ -408,9 +419,55 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 			return true;
 		}
 
+		private void addMenuItem(string text, ActionCode action)
+		{
+			ToolStripItem item = m_treeView.ContextMenuStrip.Items.Add(text);
+			item.Tag = action;
+			item.Click += delegate { OnActionExecute(action); };
+		}
+
+		/// <summary>
+		/// Whether the tree's action applies to the node: the menu offers it there.
+		/// </summary>
+		private bool appliesTo(ActionCode action, TreeNode node)
+		{
+			switch (action)
+			{
+				case ActionCode.ServerConnect:
+					return node is ServerNode;
+				case ActionCode.ServerCreate:
+				case ActionCode.GroupCreate:
+				case ActionCode.GroupImport:
+					return node is RootNode || node is ServerGroupNode;
+				case ActionCode.GroupRename:
+					return node is ServerGroupNode;
+				case ActionCode.FavoriteAdd:
+					return !(node is FavoriteNode) && GetConnectParams() != null;
+			}
+			return node is FavoriteNode;
+		}
+
 		#endregion
 
 		#region Tree events
+
+		private void m_treeView_MouseDown(object sender, MouseEventArgs e)
+		{
+			// The menu is for the node right-clicked.
+			if (e.Button == MouseButtons.Right && m_treeView.GetNodeAt(e.X, e.Y) != null)
+				m_treeView.SelectedNode = m_treeView.GetNodeAt(e.X, e.Y);
+		}
+
+		private void menu_Opening(object sender, CancelEventArgs e)
+		{
+			bool any = false;
+			foreach (ToolStripItem item in m_treeView.ContextMenuStrip.Items)
+			{
+				item.Available = appliesTo((ActionCode)item.Tag, m_treeView.SelectedNode);
+				any |= item.Available;
+			}
+			e.Cancel = !any;
+		}
 
 		private void m_treeView_BeforeExpand(object sender, TreeViewCancelEventArgs e)
 		{
