@@ -166,6 +166,31 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		}
 
 		[Fact]
+		public void ImportedManagementStudioServerIsRegisteredAtItsAddress()
+		{
+			string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft", "Microsoft SQL Server", "90", "Tools", "Shell");
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "RegSrvr.xml"), "<RegisteredServers><ServerType id=\"8c91a03d-f9b4-46c0-a305-b5dcc79ff907\">"
+				+ "<Server name=\"Shown name\"><ConnectionInformation><ServerName>" + m_server.Server + "</ServerName><AuthenticationType>1</AuthenticationType>"
+				+ "<UserName>sa</UserName><AdvancedOptions><DATABASE>" + StandIn.Database + "</DATABASE></AdvancedOptions></ConnectionInformation></Server>"
+				+ "</ServerType></RegisteredServers>");
+			File.Delete(Settings.ConfigFileName);
+			try
+			{
+				show();
+				import(null);
+				Ui.WaitFor(() => m_tree.Nodes[0].Nodes.Count > 0);
+				TreeNode server = m_tree.Nodes[0].Nodes[0];
+				var cp = ((Quest.LogReader.SqlServer.PL.TreeObjects.ServerNode)server).ConnParam;
+				Assert.Equal(new[] { m_server.Server, m_server.Server, StandIn.Database }, new[] { server.Text, cp.Server, cp.Database });
+			}
+			finally
+			{
+				File.Delete(Path.Combine(folder, "RegSrvr.xml"));
+			}
+		}
+
+		[Fact]
 		public void ImportFromEnterpriseManagerReadsItsRegistryGroups()
 		{
 			const string key = @"Software\Microsoft\MSSQLServer\SQLEW\Registered Servers X";

@@ -361,15 +361,19 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 		{
 			foreach (TreeNode node in source)
 			{
+				// A Management Studio server is shown by a name of its own (its Caption) and reached
+				// at its address; other sources name the server itself.
+				Irs.ConnectParams given = (node is Irs.ServerNode) ? ((Irs.ServerNode)node).ConnectionParams : null;
+				string name = (given != null && given.Caption.Length > 0) ? given.Server : node.Text;
 				if (node is Irs.ServerGroupNode)
 				{
 					ServerGroupNode group = new ServerGroupNode(node.Text);
 					target.Nodes.Add(group);
 					copyNodes(node.Nodes, group);
 				}
-				else if (node is Irs.ServerNode && !(node is FavoriteNode) && !hasServer(m_rootNode, node.Text))
+				else if (node is Irs.ServerNode && !(node is FavoriteNode) && !hasServer(m_rootNode, name))
 				{
-					ServerNode server = new ServerNode(node.Text);
+					ServerNode server = new ServerNode(name);
 					ServerNode old = node as ServerNode;
 					if (old != null && old.HasConnParam)
 					{
@@ -381,7 +385,8 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 						// A server read by the wizard: its connection as the source gave it.
 						Irs.ConnectParams imported = ((Irs.ServerNode)node).ConnectionParams;
 						ConnectParams cp = new ConnectParams();
-						cp.Server = node.Text;
+						cp.Server = name;
+						cp.Database = imported.Database;
 						cp.NTAuth = imported.NTAuth;
 						cp.Login = imported.Login;
 						cp.Password = imported.Password;
