@@ -11,8 +11,8 @@ namespace Quest.Windows.UI
 	/// <summary>
 	/// Dialog that shows its pages (WizardControl) one at a time, in the order they were added,
 	/// with a top banner and the Help, Back, Next, Finish and Cancel buttons. Next on the last
-	/// page and Finish there close the dialog with DialogResult.OK; Finish on another page goes
-	/// to the last page. Cancel and the close box close it with DialogResult.Cancel.
+	/// page and Finish on any page close the dialog with DialogResult.OK. Cancel and the close
+	/// box close it with DialogResult.Cancel.
 	/// </summary>
 	public class WizardForm : Form
 	{
@@ -509,11 +509,7 @@ namespace Quest.Windows.UI
 
 		private void btnOk_Click(object sender, EventArgs e)
 		{
-			if (m_current == null || !m_current.IsValid(ValidationMode.Finish))
-				return;
-			if (currentIndex < m_steps.Count - 1)
-				moveTo(m_steps.Count - 1, WizardDirection.Forward);
-			else
+			if (m_current != null && m_current.IsValid(ValidationMode.Finish))
 				finish(DialogResult.OK);
 		}
 
