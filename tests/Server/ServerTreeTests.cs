@@ -95,6 +95,28 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			Assert.Contains("<ServerGroup Name=\"Prod\"", File.ReadAllText(Settings.ConfigFileName));
 		}
 
+		private static string outline(TreeNode node)
+		{
+			string text = node.Text + "[";
+			foreach (TreeNode child in node.Nodes)
+				text += outline(child);
+			return text + "]";
+		}
+
+		[Fact]
+		public void GroupsWhoseNamesDifferInCaseKeepTheirOwnGroupsAndServers()
+		{
+			File.WriteAllText(Settings.ConfigFileName, File.ReadAllText(Settings.ConfigFileName).Replace("</Servers>",
+				"<ServerGroup Name=\"Prod\"><Server Name=\"a\" /></ServerGroup>"
+				+ "<ServerGroup Name=\"prod\"><Server Name=\"b\" /><ServerGroup Name=\"sub\"><Server Name=\"c\" /></ServerGroup></ServerGroup></Servers>"));
+			show();
+			// saved as on closing, and read again as on starting
+			m_container.SaveVision();
+			m_form.Dispose();
+			show();
+			Assert.Equal("Prod[a[]]prod[sub[c[]]b[]]", outline(m_tree.Nodes[0].Nodes[0]) + outline(m_tree.Nodes[0].Nodes[1]));
+		}
+
 		/// <summary>
 		/// Runs the import wizard from the tree's Import link: from the file, or from the first
 		/// source (Enterprise Manager) when file is null; all servers found are taken.
@@ -141,6 +163,31 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			});
 			Assert.Equal(2, servers);
 			File.Delete(file);
+		}
+
+		[Fact]
+		public void ImportedManagementStudioServerIsRegisteredAtItsAddress()
+		{
+			string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft", "Microsoft SQL Server", "90", "Tools", "Shell");
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "RegSrvr.xml"), "<RegisteredServers><ServerType id=\"8c91a03d-f9b4-46c0-a305-b5dcc79ff907\">"
+				+ "<Server name=\"Shown name\"><ConnectionInformation><ServerName>" + m_server.Server + "</ServerName><AuthenticationType>1</AuthenticationType>"
+				+ "<UserName>sa</UserName><AdvancedOptions><DATABASE>" + StandIn.Database + "</DATABASE></AdvancedOptions></ConnectionInformation></Server>"
+				+ "</ServerType></RegisteredServers>");
+			File.Delete(Settings.ConfigFileName);
+			try
+			{
+				show();
+				import(null);
+				Ui.WaitFor(() => m_tree.Nodes[0].Nodes.Count > 0);
+				TreeNode server = m_tree.Nodes[0].Nodes[0];
+				var cp = ((Quest.LogReader.SqlServer.PL.TreeObjects.ServerNode)server).ConnParam;
+				Assert.Equal(new[] { m_server.Server, m_server.Server, StandIn.Database }, new[] { server.Text, cp.Server, cp.Database });
+			}
+			finally
+			{
+				File.Delete(Path.Combine(folder, "RegSrvr.xml"));
+			}
 		}
 
 		[Fact]

@@ -50,6 +50,17 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 			m_treeView.BeforeExpand += new TreeViewCancelEventHandler(m_treeView_BeforeExpand);
 			m_treeView.NodeMouseDoubleClick += new TreeNodeMouseClickEventHandler(m_treeView_NodeMouseDoubleClick);
 			m_treeView.AfterLabelEdit += new NodeLabelEditEventHandler(m_treeView_AfterLabelEdit);
+			m_treeView.MouseDown += new MouseEventHandler(m_treeView_MouseDown);
+			m_treeView.ContextMenuStrip = new ContextMenuStrip();
+			m_treeView.ContextMenuStrip.Opening += new CancelEventHandler(menu_Opening);
+			addMenuItem("Connect", ActionCode.ServerConnect);
+			addMenuItem("Register a SQL Server", ActionCode.ServerCreate);
+			addMenuItem("Create a server group", ActionCode.GroupCreate);
+			addMenuItem("Import registered servers", ActionCode.GroupImport);
+			addMenuItem("Rename", ActionCode.GroupRename);
+			addMenuItem("Add to favorites", ActionCode.FavoriteAdd);
+			addMenuItem("Rename", ActionCode.FavoriteRename);
+			addMenuItem("Delete", ActionCode.FavoriteDelete);
 			Controls.Add(m_treeView);
 
 			m_rootNode = new RootNode();
@@ -350,15 +361,19 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 		{
 			foreach (TreeNode node in source)
 			{
+				// A Management Studio server is shown by a name of its own (its Caption) and reached
+				// at its address; other sources name the server itself.
+				Irs.ConnectParams given = (node is Irs.ServerNode) ? ((Irs.ServerNode)node).ConnectionParams : null;
+				string name = (given != null && given.Caption.Length > 0) ? given.Server : node.Text;
 				if (node is Irs.ServerGroupNode)
 				{
 					ServerGroupNode group = new ServerGroupNode(node.Text);
 					target.Nodes.Add(group);
 					copyNodes(node.Nodes, group);
 				}
-				else if (node is Irs.ServerNode && !(node is FavoriteNode) && !hasServer(m_rootNode, node.Text))
+				else if (node is Irs.ServerNode && !(node is FavoriteNode) && !hasServer(m_rootNode, name))
 				{
-					ServerNode server = new ServerNode(node.Text);
+					ServerNode server = new ServerNode(name);
 					ServerNode old = node as ServerNode;
 					if (old != null && old.HasConnParam)
 					{
@@ -370,7 +385,8 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 						// A server read by the wizard: its connection as the source gave it.
 						Irs.ConnectParams imported = ((Irs.ServerNode)node).ConnectionParams;
 						ConnectParams cp = new ConnectParams();
-						cp.Server = node.Text;
+						cp.Server = name;
+						cp.Database = imported.Database;
 						cp.NTAuth = imported.NTAuth;
 						cp.Login = imported.Login;
 						cp.Password = imported.Password;
@@ -408,9 +424,55 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 			return true;
 		}
 
+		private void addMenuItem(string text, ActionCode action)
+		{
+			ToolStripItem item = m_treeView.ContextMenuStrip.Items.Add(text);
+			item.Tag = action;
+			item.Click += delegate { OnActionExecute(action); };
+		}
+
+		/// <summary>
+		/// Whether the tree's action applies to the node: the menu offers it there.
+		/// </summary>
+		private bool appliesTo(ActionCode action, TreeNode node)
+		{
+			switch (action)
+			{
+				case ActionCode.ServerConnect:
+					return node is ServerNode;
+				case ActionCode.ServerCreate:
+				case ActionCode.GroupCreate:
+				case ActionCode.GroupImport:
+					return node is RootNode || node is ServerGroupNode;
+				case ActionCode.GroupRename:
+					return node is ServerGroupNode;
+				case ActionCode.FavoriteAdd:
+					return !(node is FavoriteNode) && GetConnectParams() != null;
+			}
+			return node is FavoriteNode;
+		}
+
 		#endregion
 
 		#region Tree events
+
+		private void m_treeView_MouseDown(object sender, MouseEventArgs e)
+		{
+			// The menu is for the node right-clicked.
+			if (e.Button == MouseButtons.Right && m_treeView.GetNodeAt(e.X, e.Y) != null)
+				m_treeView.SelectedNode = m_treeView.GetNodeAt(e.X, e.Y);
+		}
+
+		private void menu_Opening(object sender, CancelEventArgs e)
+		{
+			bool any = false;
+			foreach (ToolStripItem item in m_treeView.ContextMenuStrip.Items)
+			{
+				item.Available = appliesTo((ActionCode)item.Tag, m_treeView.SelectedNode);
+				any |= item.Available;
+			}
+			e.Cancel = !any;
+		}
 
 		private void m_treeView_BeforeExpand(object sender, TreeViewCancelEventArgs e)
 		{
@@ -526,7 +588,7 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 		{
 			foreach (TreeNode node in parent.Nodes)
 			{
-				if (node is ServerGroupNode && string.Compare(node.Text, name, true) == 0)
+				if (node is ServerGroupNode && node.Text == name)
 					return (ServerGroupNode)node;
 			}
 			ServerGroupNode group = new ServerGroupNode(name);
@@ -598,11 +660,11 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 			{
 				if (!(node is ServerGroupNode))
 					continue;
-				names.Add(node.Text.ToLower());
+				names.Add(node.Text);
 				XmlElement child = null;
 				foreach (XmlNode x in element.ChildNodes)
 				{
-					if (x.Name == "ServerGroup" && x.Attributes["Name"] != null && string.Compare(x.Attributes["Name"].Value.Trim(), node.Text, true) == 0)
+					if (x.Name == "ServerGroup" && x.Attributes["Name"] != null && x.Attributes["Name"].Value.Trim() == node.Text)
 						child = (XmlElement)x;
 				}
 				if (child == null)
@@ -616,7 +678,7 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 			for (int i = element.ChildNodes.Count - 1; i >= 0; i--)
 			{
 				XmlNode x = element.ChildNodes[i];
-				if (x.Name == "ServerGroup" && (x.Attributes["Name"] == null || !names.Contains(x.Attributes["Name"].Value.Trim().ToLower())))
+				if (x.Name == "ServerGroup" && (x.Attributes["Name"] == null || !names.Contains(x.Attributes["Name"].Value.Trim())))
 					element.RemoveChild(x);
 			}
 		}
