@@ -52,11 +52,15 @@ namespace Quest.LogReader.SqlServer
 			form.Load += delegate { container.LoadVision(); };
 			form.FormClosed += delegate
 			{
+				// With no configuration file at the start, the one the server tree wrote since is read now,
+				// so that its servers are not registered twice.
+				if (stored.Count == 0 && File.Exists(Settings.ConfigFileName))
+					config.EnumServers(delegate(object data) { stored.Add((ServerWrapper)data); return true; });
 				foreach (ServerWrapper server in stored)
 					if (!Settings.RegisteredServers.Contains(server.Connect))
 						config.UnregisterServer(server);
 				foreach (ConnectParams connect in Settings.RegisteredServers)
-					if (!stored.Exists(delegate(ServerWrapper server) { return server.Connect == connect; }))
+					if (!stored.Exists(delegate(ServerWrapper server) { return server.Connect.Equals(connect); }))
 						config.RegisterServer(new ServerWrapper(connect, string.Empty));
 				config.Save();
 				// Last, so the tree's servers and groups are what the configuration file keeps.

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Quest.LogReader.SqlServer.UI;
@@ -93,6 +94,44 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			m_container.ExecuteAction(ActionCode.GroupCreate);
 			Ui.WaitFor(() => m_tree.Nodes[0].Nodes.Count == 2);
 			Assert.Contains("<ServerGroup Name=\"Prod\"", File.ReadAllText(Settings.ConfigFileName));
+		}
+
+		[Fact]
+		public void ProgramClosesAfterAServerIsRegisteredAndKeepsIt()
+		{
+			// The program starts with no configuration file, a server is registered in its tree,
+			// then its window is closed.
+			File.Delete(Settings.ConfigFileName);
+			Predicate<Form> main = delegate(Form form) { return Ui.Find<MainContainerControlEnterprise>(form) != null; };
+			Modal.When(main, delegate(Form form) { Ui.Find<MainContainerControlEnterprise>(form).ExecuteAction(ActionCode.ServerCreate); });
+			Modal.When(delegate(ConnectionForm dlg)
+			{
+				((TextBox)Ui.Field(dlg, "m_boxServer")).Text = m_server.Server;
+				CredentialControl credential = (CredentialControl)Ui.Field(dlg, "m_credential");
+				credential.NtAuth = false;
+				credential.Login = "sa";
+				((Button)dlg.AcceptButton).PerformClick();
+			});
+			Modal.When(delegate(Form form) { return main(form) && Settings.RegisteredServers.Count > 0; }, delegate(Form form) { form.Close(); });
+			Exception thrown = null;
+			// An exception in the window's close leaves the window open: the program's loop is ended.
+			System.Threading.ThreadExceptionEventHandler caught = delegate(object sender, System.Threading.ThreadExceptionEventArgs e)
+			{
+				thrown = e.Exception;
+				Application.ExitThread();
+			};
+			Application.ThreadException += caught;
+			try
+			{
+				typeof(Settings).Assembly.GetType("Quest.LogReader.SqlServer.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+			}
+			finally
+			{
+				Application.ThreadException -= caught;
+			}
+			Modal.Check();
+			Assert.Null(thrown);
+			Assert.Contains(m_server.Server, File.ReadAllText(Settings.ConfigFileName));
 		}
 
 		/// <summary>
