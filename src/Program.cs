@@ -40,11 +40,20 @@ namespace Quest.LogReader.SqlServer
 			container.InitializeToolbar(bar);
 			bar.ItemLinks.Add(container.GetToolbarRefresh(), true);
 			bar.ItemLinks.Add(container.GetToolbarOptions());
+			BarButtonItem closeLog = new BarButtonItem();
+			closeLog.Caption = "Close log";
+			closeLog.ItemClick += delegate { container.ExecuteAction(ActionCode.CloseLog); };
+			bar.ItemLinks.Add(closeLog, true);
+			BarButtonItem about = new BarButtonItem();
+			about.Caption = Settings.GetString("Title_About");
+			about.ItemClick += delegate { container.ExecuteAction(ActionCode.ShowAbout); };
+			bar.ItemLinks.Add(about);
 
 			EventHandler caption = delegate
 			{
 				form.Text = container.LogReader == null ? Settings.AppName
 					: Settings.AppName + " - " + container.Server + "." + container.Database;
+				closeLog.Enabled = container.ValidateAction(ActionCode.CloseLog);
 			};
 			container.ModeChanged += caption;
 			container.ProjectChanged += caption;
