@@ -337,6 +337,31 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		}
 
 		[Fact]
+		public void PrintOfTheSummaryShowsThePageBelowItsTitle()
+		{
+			using (MainWindow window = MainWindow.WithSampleLog())
+			{
+				window.ShowMode("Summary");
+				System.Drawing.Bitmap page = null;
+				Modal.When(delegate(Form f) { return f != window.Form && f.Controls.Count == 1 && f.Controls[0] is FlowLayoutPanel; }, delegate(Form preview)
+				{
+					page = new System.Drawing.Bitmap(((PictureBox)preview.Controls[0].Controls[0]).Image);
+					preview.Close();
+				});
+				window.Container.ExecuteAction(ActionCode.Print);
+				Ui.WaitFor(delegate { return page != null; });
+
+				// The title and subtitle stand in the top quarter; the page's picture is drawn below.
+				int drawn = 0;
+				for (int y = page.Height / 4; y < page.Height; y += 2)
+					for (int x = 0; x < page.Width; x += 2)
+						if (page.GetPixel(x, y).GetBrightness() < 0.5)
+							drawn++;
+				Assert.True(drawn > 100, drawn + " dark points");
+			}
+		}
+
+		[Fact]
 		public void ExportMenuOffersEachFileFormat()
 		{
 			using (MainWindow window = MainWindow.WithSampleLog())

@@ -32,18 +32,6 @@ namespace Quest.LogReader.SqlServer.UI.Reports
 		/// </summary>
 		private System.ComponentModel.Container components = null;
 
-		/// <summary>
-		/// WM_PRINT asks a window to draw itself into the given device context. PRF_CLIENT limits
-		/// that to its client area, so child windows are not included.
-		/// </summary>
-		private const int WM_PRINT		= 0x0317;
-		private const int WM_PRINTCLIENT = 0x0318;
-		private const int PRF_CLIENT	= 0x0004 ;
-		private const int PRF_CHILDREN	= 0x0010;
-
-		[System.Runtime.InteropServices.DllImport ("user32.dll", EntryPoint = "SendMessage")]
-		private static extern int SendMessage(IntPtr hWnd, int msg, IntPtr dc, int opts);
-
 		public PageReport()
 		{
 			InitializeComponent();
@@ -305,7 +293,7 @@ namespace Quest.LogReader.SqlServer.UI.Reports
 		#region Capturing System.Windows.Form.Control
 
 		/// <summary>
-		/// WM_PRINT with PRF_CLIENT draws only this control. Each visible child is therefore
+		/// DrawToBitmap draws only this control under Mono. Each visible child is therefore
 		/// captured recursively and drawn at its Location. Children of zero size are skipped,
 		/// because a Bitmap cannot have a zero dimension. The caller owns the returned bitmap.
 		/// </summary>
@@ -315,25 +303,16 @@ namespace Quest.LogReader.SqlServer.UI.Reports
 			Bitmap bmp = new Bitmap(size.Width, size.Height);
 			try
 			{
+				control.DrawToBitmap(bmp, new Rectangle(Point.Empty, size));
 				Graphics g = Graphics.FromImage(bmp);
 				try
 				{
-					IntPtr dc = g.GetHdc();
-					try
-					{
-						SendMessage(control.Handle, WM_PRINT, dc, PRF_CLIENT);
-					}
-					finally
-					{
-						// The HDC is released before the children are drawn, because the Graphics
-						// cannot be used while its HDC is held.
-						g.ReleaseHdc(dc);
-					}
-
 					if (control.HasChildren)
 					{
-						foreach (Control c in control.Controls)
+						// The last child is the lowest, so the children are drawn from the last to the first.
+						for (int i = control.Controls.Count - 1; i >= 0; i--)
 						{
+							Control c = control.Controls[i];
 							if (c.Visible && c.Size.Width != 0 && c.Size.Height != 0)
 							{
 								Bitmap img = GetControlImage(c);
