@@ -948,7 +948,7 @@ namespace Quest.LogReader.SqlServer
 
                 if (!System.IO.File.Exists(m_fileName))
                 {
-                    throw new FileNotFoundException(string.Empty, m_fileName);
+                    throw new FileNotFoundException(string.Format("Help file '{0}' not found.", m_fileName), m_fileName);
                 }
 
                 HelpNavigator helpLocation;

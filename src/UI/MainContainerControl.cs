@@ -69,6 +69,18 @@ namespace Quest.LogReader.SqlServer.UI
             Settings.ShowHelp(url);
         }
 
+        /// <summary>
+        /// Mono raises HelpRequested on the focused control only, not on its parents: F1 is
+        /// taken here on its way up and raises this control's HelpRequested.
+        /// </summary>
+        protected override bool ProcessCmdKey(ref System.Windows.Forms.Message msg, Keys keyData)
+        {
+            if (keyData != Keys.F1)
+                return base.ProcessCmdKey(ref msg, keyData);
+            OnHelpRequested(new HelpEventArgs(MousePosition));
+            return true;
+        }
+
         #region Dispose Code
 
         /// <summary> 

@@ -33,7 +33,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			Modal.When(Modal.IsMessageBox, delegate(Form box) { told = Modal.CloseMessageBox(box); });
 			Settings.ShowHelp("Log_Reader_Options.htm");
 			Modal.Check();
-			Assert.NotNull(told);
+			Assert.Contains("QuestLogReader.chm", told);
 		}
 
 		[Fact]

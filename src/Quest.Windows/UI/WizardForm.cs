@@ -491,6 +491,17 @@ namespace Quest.Windows.UI
 				ShowHelp(this, new WizardControlEventArgs(m_current));
 		}
 
+		/// <summary>
+		/// F1 does what the Help button does.
+		/// </summary>
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+		{
+			if (keyData != Keys.F1)
+				return base.ProcessCmdKey(ref msg, keyData);
+			btnHelp_Click(btnHelp, EventArgs.Empty);
+			return true;
+		}
+
 		private void btnBack_Click(object sender, EventArgs e)
 		{
 			if (currentIndex > 0)

@@ -47,6 +47,18 @@ namespace Quest.LogReader.SqlServer.UI.Dialogs
       hlpevent.Handled = true;
     }
 
+    /// <summary>
+    /// Mono raises HelpRequested on the focused control only, not on the form: F1 is taken here
+    /// and raises the form's HelpRequested.
+    /// </summary>
+    protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+    {
+      if (keyData != Keys.F1)
+        return base.ProcessCmdKey(ref msg, keyData);
+      OnHelpRequested(new HelpEventArgs(MousePosition));
+      return true;
+    }
+
     // <summary>
     // Required method for Designer support - do not modify
     // the contents of this method with the code editor.
