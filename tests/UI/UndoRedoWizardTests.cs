@@ -1,10 +1,12 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.UI;
+using Quest.LogReader.SqlServer.UI.Modes;
 using Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard;
 using Xunit;
 
@@ -66,17 +68,19 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		}
 
 		[Fact]
-		public void InAHostTheScriptOfTheCheckedRowsIsHandedToTheHost()
+		public void InTheHostExampleTheScriptOfTheCheckedRowsIsHandedToTheHost()
 		{
-			Settings.IsPlugin = true;
-			try
+			string shown = null;
+			Modal.When(delegate(Form form) { return form.Text.StartsWith("Host: "); }, delegate(Form host)
 			{
-				using (MainWindow window = MainWindow.WithSampleLog())
+				try
 				{
-					string script = null;
-					window.Container.ShowGeneratedSql += delegate(object sender, ShowGeneratedSqlEventArgs e) { script = e.Script; };
-					((GridView)Ui.Find<GridControl>(window.Mode, "m_grid").MainView).FocusedRowHandle = 3;
-					window.Container.ExecuteAction(ActionCode.Check);
+					MainContainerControlPlugin container = Ui.Find<MainContainerControlPlugin>(host);
+					container.ResetData(SampleLog.Load(), ResetDataReason.Open);
+					container.SetMode("LogDML");
+					Ui.Pump();
+					((GridView)Ui.Find<GridControl>(Ui.Find<ModeLogDMLControl>(container), "m_grid").MainView).FocusedRowHandle = 3;
+					container.ExecuteAction(ActionCode.Check);
 					Modal.When(delegate(UndoRedoWizard wizard)
 					{
 						undo(wizard);
@@ -85,16 +89,27 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 						next(wizard, "FinishStep");
 						Ui.Find<Button>(wizard, "btnOk").PerformClick();
 					});
-					window.Container.ExecuteAction(ActionCode.UndoRedo);
-					Ui.WaitFor(() => Modal.Done);
-					Modal.Check();
-					Assert.Contains("DELETE FROM [dbo].[Dinners] WHERE  [DinnerID] = 4", script);
+					// The host shows the script it is handed in a message box.
+					Modal.When(Modal.IsMessageBox, delegate(Form box) { shown = Modal.CloseMessageBox(box); });
+					container.ExecuteAction(ActionCode.UndoRedo);
+					Ui.WaitFor(() => shown != null);
 				}
+				finally
+				{
+					host.Close();
+				}
+			});
+			try
+			{
+				Type.GetType("Quest.LogReader.SqlServer.Examples.HostExample, HostExample")
+					.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new string[0] });
 			}
 			finally
 			{
 				Settings.IsPlugin = false;
 			}
+			Modal.Check();
+			Assert.Contains("DELETE FROM [dbo].[Dinners] WHERE  [DinnerID] = 4", shown);
 		}
 
 		/// <summary>
