@@ -1,11 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.UI;
+using Quest.LogReader.SqlServer.UI.Modes;
 using Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard;
 using Xunit;
 
@@ -84,17 +86,19 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		}
 
 		[Fact]
-		public void InAHostTheScriptOfTheCheckedRowsIsHandedToTheHost()
+		public void InTheHostExampleTheScriptOfTheCheckedRowsIsHandedToTheHost()
 		{
-			Settings.IsPlugin = true;
-			try
+			string shown = null;
+			Modal.When(delegate(Form form) { return form.Text.StartsWith("Host: "); }, delegate(Form host)
 			{
-				using (MainWindow window = MainWindow.WithSampleLog())
+				try
 				{
-					string script = null;
-					window.Container.ShowGeneratedSql += delegate(object sender, ShowGeneratedSqlEventArgs e) { script = e.Script; };
-					((GridView)Ui.Find<GridControl>(window.Mode, "m_grid").MainView).FocusedRowHandle = 3;
-					window.Container.ExecuteAction(ActionCode.Check);
+					MainContainerControlPlugin container = Ui.Find<MainContainerControlPlugin>(host);
+					container.ResetData(SampleLog.Load(), ResetDataReason.Open);
+					container.SetMode("LogDML");
+					Ui.Pump();
+					((GridView)Ui.Find<GridControl>(Ui.Find<ModeLogDMLControl>(container), "m_grid").MainView).FocusedRowHandle = 3;
+					container.ExecuteAction(ActionCode.Check);
 					Modal.When(delegate(UndoRedoWizard wizard)
 					{
 						undo(wizard);
@@ -103,16 +107,27 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 						next(wizard, "FinishStep");
 						Ui.Find<Button>(wizard, "btnOk").PerformClick();
 					});
-					window.Container.ExecuteAction(ActionCode.UndoRedo);
-					Ui.WaitFor(() => Modal.Done);
-					Modal.Check();
-					Assert.Contains("DELETE FROM [dbo].[Dinners] WHERE  [DinnerID] = 4", script);
+					// The host shows the script it is handed in a message box.
+					Modal.When(Modal.IsMessageBox, delegate(Form box) { shown = Modal.CloseMessageBox(box); });
+					container.ExecuteAction(ActionCode.UndoRedo);
+					Ui.WaitFor(() => shown != null);
 				}
+				finally
+				{
+					host.Close();
+				}
+			});
+			try
+			{
+				Type.GetType("Quest.LogReader.SqlServer.Examples.HostExample, HostExample")
+					.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new string[0] });
 			}
 			finally
 			{
 				Settings.IsPlugin = false;
 			}
+			Modal.Check();
+			Assert.Contains("DELETE FROM [dbo].[Dinners] WHERE  [DinnerID] = 4", shown);
 		}
 
 		/// <summary>
