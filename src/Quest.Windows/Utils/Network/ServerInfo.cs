@@ -51,7 +51,8 @@ namespace Quest.Windows.Utils.Network
 		/// <summary>
 		/// On Windows asks the host's server service (NetServerGetInfo, level 101) and throws
 		/// Win32Exception if it does not answer. Elsewhere only the local machine (its name, localhost
-		/// or 127.0.0.1) is known, from Environment.OSVersion, and null is returned for any other host.
+		/// or 127.0.0.1) is known, its version and description from Environment.OSVersion, and null is
+		/// returned for any other host.
 		/// </summary>
 		public static ServerInfo GetServerInfo(string serverName)
 		{
@@ -81,6 +82,7 @@ namespace Quest.Windows.Utils.Network
 				return null;
 			info.m_versionMajor = Environment.OSVersion.Version.Major;
 			info.m_versionMinor = Environment.OSVersion.Version.Minor;
+			info.m_comment = Environment.OSVersion.VersionString;
 			return info;
 		}
 
