@@ -33,7 +33,9 @@ namespace Quest.DatabaseReader.SqlServer.PL
 			{ 5, sysrowsets },
 			{ 7, sysallocunits },
 			{ 8, sysfiles1 },
-			{ 13, "syshobtcolumns:hobtid bigint #1,hobtcolumnid int #2,rcmodified bigint,ti int,cid int,ordkey smallint,maxinrowlen smallint,status int,offset int,nullbit int,bitpos smallint,colguid varbinary" },
+			// The leaf and index-level halves of the offset, the bit positions and the null bits
+			// stand side by side, so each pair reads as the one value sysrscols holds.
+			{ 13, "syshobtcolumns:hobtid bigint #1,hobtcolumnid int #2,status int,ordkey smallint,xtype tinyint,length smallint,prec tinyint,scale tinyint,collationid int,offset int,bitpos smallint,nullbit int" },
 			{ 15, "syshobts:hobtid bigint #1,status int,fillfact tinyint,maxnullbit smallint,maxleaf int,maxint smallint,minleaf smallint,minint smallint,rsguid varbinary,lockres varbinary" },
 			{ 27, sysowners }, { 34, sysschobjs }, { 41, syscolpars }, { 50, sysscalartypes }, { 54, sysidxstats },
 			{ 55, sysiscols }, { 60, sysobjvalues }, { 64, sysclsobjs }, { 74, syssingleobjrefs }
