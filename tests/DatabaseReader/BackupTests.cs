@@ -10,7 +10,8 @@ using Xunit;
 namespace Quest.LogReader.SqlServer.Tests.DatabaseReader
 {
 	// A native full backup of database dbareports (SQL Server 2008 R2, version 661): its
-	// configuration, its pages served as a database, and the blocks the log reader reads.
+	// configuration, its pages served as a database, and the blocks the log reader reads; and a
+	// full backup read with its log backup.
 	public class BackupTests : IDisposable
 	{
 		private readonly string m_bak = SampleData.GetFile("sample2008r2_dbareports.bak");
@@ -67,6 +68,21 @@ namespace Quest.LogReader.SqlServer.Tests.DatabaseReader
 			InvalidDataException error = Assert.Throws<InvalidDataException>(() => m_reader.Append(m_bak, 1, null));
 			Assert.Contains("differential", error.Message);
 			Assert.Equal(SQL_BACKUP_TYPE.Full, m_reader.BackupInfo.BackupType);
+		}
+
+		[Fact]
+		public void FullBackupWithAnUnflaggedPrefixIsReadWithItsLogBackup()
+		{
+			BackupParameters parameters = new BackupParameters();
+			parameters.FullBackupFile = SampleData.GetFile("sample2008r2_stopat.bak");
+			parameters.LogBackupFiles.Add(SampleData.GetFile("sample2008r2_stopat_1.trn"));
+			LogReaderSQL reader = new LogReaderSQL();
+			reader.LoadBackup(parameters, null);
+			// The log backup goes on past the full backup's log with ten inserts into the table
+			// that the full backup's pages describe.
+			Assert.Equal(250, reader.Records.Count);
+			Assert.Equal(10, reader.Commands.Count);
+			Assert.Equal("dbo.steps", reader.Commands[9].ObjectName);
 		}
 
 		[Fact]

@@ -153,9 +153,10 @@ namespace Quest.DatabaseReader.SqlServer.PL
 					else if (item.Block == BlockHdrType.BLOCK_HDR_MAGIC_MSDA && item.Type == DataStream && info != null)
 					{
 						// The pages run on over the chunks of the stream; a page never written
-						// (all zeros) has no page id and is left out.
+						// (all zeros) has no page id and is left out. The 2-byte prefix before
+						// them is not always flagged; a stream of pages and 2 bytes has it too.
 						long length = item.Header.FullLength;
-						if ((item.Header.MediaFormatAttributes & MTF_STREAM_HDR.STREAM_PREFIXED) != 0 && length >= 2)
+						if (((item.Header.MediaFormatAttributes & MTF_STREAM_HDR.STREAM_PREFIXED) != 0 || length % Page.Size == 2) && length >= 2)
 						{
 							stream.Seek(2, SeekOrigin.Current);
 							length -= 2;
