@@ -186,7 +186,8 @@ namespace DevExpress.XtraEditors
 
 		protected override void ShowValue()
 		{
-			for (int i = 0; i < Items.Count; i++)
+			// the items are put into the combo box once it is created
+			for (int i = 0; i < Host.Items.Count; i++)
 			{
 				if (Equals(ItemValue(i), EditValue))
 				{
