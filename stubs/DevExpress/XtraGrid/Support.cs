@@ -40,6 +40,16 @@ namespace DevExpress.XtraGrid.Scrolling
 			StandardTab = true;
 			ShowCellToolTips = true;
 		}
+
+		/// <summary>
+		/// Without rows the scroll bar goes back to the top (Mono leaves it where it was, and a
+		/// row later scrolled into view ended that far below it).
+		/// </summary>
+		protected override void OnRowsRemoved(DataGridViewRowsRemovedEventArgs e)
+		{
+			base.OnRowsRemoved(e);
+			if (RowCount == 0) VerticalScrollBar.Value = 0;
+		}
 	}
 }
 
