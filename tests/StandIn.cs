@@ -11,7 +11,7 @@ using Quest.LogReader.SqlServer.PL;
 namespace Quest.LogReader.SqlServer.Tests
 {
 	/// <summary>
-	/// The SQL Server stand-in (stubs/SqlServer) run on a free loopback port over the sample files;
+	/// The SQL Server stand-in (stubs/SqlServer) run on a free loopback port over a copy of the sample database's files;
 	/// it serves the database "sample2008", and the undo/redo statements it runs go to its journal.
 	/// </summary>
 	public sealed class StandIn : IDisposable
@@ -22,12 +22,11 @@ namespace Quest.LogReader.SqlServer.Tests
 		public readonly string Server;
 
 		/// <summary>
-		/// The stand-in over the sample files, or over a folder of its own that holds a copy of them.
+		/// The stand-in over a copy of the sample database's files, or over the given folder.
 		/// </summary>
 		public StandIn(string folder = null)
 		{
-			m_folder = folder ?? Path.GetDirectoryName(SampleData.GetFile("sample2008.mdf"));
-			SampleData.GetFile("sample2008_log.ldf");
+			m_folder = folder ?? CopyOfSample("served");
 			File.Delete(Path.Combine(m_folder, "journal.sql"));
 			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
 			free.Start();
@@ -44,6 +43,19 @@ namespace Quest.LogReader.SqlServer.Tests
 			m_process.BeginOutputReadLine();
 			if (!ready.WaitOne(30000))
 				throw new TimeoutException("the SQL Server stand-in did not start");
+		}
+
+		/// <summary>
+		/// A folder of that name beside the sample files, holding a fresh copy of the sample database's
+		/// files only (the sample folder holds other databases too).
+		/// </summary>
+		public static string CopyOfSample(string name)
+		{
+			string folder = Path.Combine(Path.GetDirectoryName(SampleData.GetFile("sample2008.mdf")), name);
+			Directory.CreateDirectory(folder);
+			foreach (string file in new[] { "sample2008.mdf", "sample2008_log.ldf" })
+				File.Copy(SampleData.GetFile(file), Path.Combine(folder, file), true);
+			return folder;
 		}
 
 		public string Journal

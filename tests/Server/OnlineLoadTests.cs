@@ -71,10 +71,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		{
 			// Job 8: after an online read, the container's tracer thread polls DBCC LOG for what
 			// follows the last record read and appends it to the shown mode.
-			string folder = Path.Combine(Path.GetDirectoryName(SampleData.GetFile("sample2008.mdf")), "live");
-			Directory.CreateDirectory(folder);
-			File.Copy(SampleData.GetFile("sample2008.mdf"), Path.Combine(folder, "sample2008.mdf"), true);
-			File.Copy(SampleData.GetFile("sample2008_log.ldf"), Path.Combine(folder, "sample2008_log.ldf"), true);
+			string folder = StandIn.CopyOfSample("live");
 			TimeSpan interval = Settings.RefreshInterval;
 			using (StandIn server = new StandIn(folder))
 			using (MainWindow window = new MainWindow())

@@ -35,24 +35,15 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		[Fact]
 		public void RowChangesOfASqlServer2005LogShowWithTheirValues()
 		{
-			string mdf = SampleData.GetFile("sample2005.mdf");
-			try
+			using (MainWindow window = new MainWindow())
 			{
-				using (MainWindow window = new MainWindow())
-				{
-					ReadFiles(window, mdf, SampleData.GetFile("sample2005_log.ldf"));
-					Control mode = window.Mode;
-					Assert.Equal(31, ((GridView)Ui.Find<GridControl>(mode, "m_grid").MainView).DataRowCount);
-					// The first is an insert into dbo.RSVP.
-					GridControl data = Ui.Find<GridControl>(Ui.Find<Control>(mode, "m_ctrlData"), "m_grid");
-					Ui.WaitFor(delegate { return data.DataSource != null; });
-					Assert.Equal("scottgu", ((DataTable)data.DataSource).Select("name = 'AttendeeName'")[0]["new_value"].ToString());
-				}
-			}
-			finally
-			{
-				// The SQL Server stand-in of the server tests serves each database of the sample folder.
-				File.Delete(mdf);
+				ReadFiles(window, SampleData.GetFile("sample2005.mdf"), SampleData.GetFile("sample2005_log.ldf"));
+				Control mode = window.Mode;
+				Assert.Equal(31, ((GridView)Ui.Find<GridControl>(mode, "m_grid").MainView).DataRowCount);
+				// The first is an insert into dbo.RSVP.
+				GridControl data = Ui.Find<GridControl>(Ui.Find<Control>(mode, "m_ctrlData"), "m_grid");
+				Ui.WaitFor(delegate { return data.DataSource != null; });
+				Assert.Equal("scottgu", ((DataTable)data.DataSource).Select("name = 'AttendeeName'")[0]["new_value"].ToString());
 			}
 		}
 
