@@ -380,16 +380,15 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 						server.ConnParam = old.ConnParam;
 						server.Promt = old.Promt;
 					}
-					else if (old == null && ((Irs.ServerNode)node).ConnectionParams != null)
+					else if (old == null && given != null)
 					{
 						// A server read by the wizard: its connection as the source gave it.
-						Irs.ConnectParams imported = ((Irs.ServerNode)node).ConnectionParams;
 						ConnectParams cp = new ConnectParams();
 						cp.Server = name;
-						cp.Database = imported.Database;
-						cp.NTAuth = imported.NTAuth;
-						cp.Login = imported.Login;
-						cp.Password = imported.Password;
+						cp.Database = given.Database;
+						cp.NTAuth = given.NTAuth;
+						cp.Login = given.Login;
+						cp.Password = given.Password;
 						server.ConnParam = cp;
 					}
 					target.Nodes.Add(server);
