@@ -853,8 +853,11 @@ namespace SqlServerStandIn
 						Result r = new Result("FileId", SqlType.Int, "FileSize", SqlType.BigInt, "StartOffset", SqlType.BigInt, "FSeqNo", SqlType.Int,
 							"Status", SqlType.Int, "Parity", SqlType.Int, "CreateLSN", SqlType.Decimal(25, 0));
 						if (db.LogFile != null)
+						{
+							int fileId = fileHeader(db.LogFile).FileID;
 							foreach (Vlf v in LogFile.ReadVlfs(db.LogFile))
-								r.Add(fileHeader(db.LogFile).FileID, v.FileSize, v.StartOffset, (int)v.SeqNo, v.Status, v.Parity, 0m);
+								r.Add(fileId, v.FileSize, v.StartOffset, (int)v.SeqNo, v.Status, v.Parity, 0m);
+						}
 						Emit(r);
 						return;
 					}
