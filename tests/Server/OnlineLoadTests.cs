@@ -46,6 +46,17 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			for (int i = 0; i < offline.Records.Count; i += 97)
 				Assert.Equal(offline.Records[i].CurrentKey, online.Records[i].CurrentKey);
 			Assert.True(online.IsActiveLog);
+			// the update of dinner 1, rebuilt from the data file's pages read after the load
+			Assert.Equal(undoOfDinnerUpdate(offline), undoOfDinnerUpdate(online));
+		}
+
+		private static string undoOfDinnerUpdate(LogReaderSQL reader)
+		{
+			LogRecord record = reader.Records[reader.Commands[1].RecordIndex];
+			ObjectInfo info = record.GetObjectInfo(false);
+			reader.ParseRecordData(ref record, ref info);
+			reader.ReconstructRecord(ref record, ref info, null);
+			return ScriptGenerator.GetUndoSQL(record, info, true);
 		}
 
 		[Fact]

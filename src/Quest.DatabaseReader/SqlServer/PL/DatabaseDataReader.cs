@@ -49,8 +49,13 @@ namespace Quest.DatabaseReader.SqlServer.PL
 				Page page;
 				if (!m_pages.TryGetValue(pageId, out page) && m_connection != null)
 				{
+					// The owner closes the connection when its load ends; a later page is read
+					// on it opened again.
+					bool closed = m_connection.State == ConnectionState.Closed;
 					try
 					{
+						if (closed)
+							m_connection.Open();
 						if (m_agent)
 							page = readRaw(pageId);
 						if (page == null)
@@ -60,6 +65,11 @@ namespace Quest.DatabaseReader.SqlServer.PL
 					{
 						// A page past the end of its file or of a file that does not exist.
 						page = null;
+					}
+					finally
+					{
+						if (closed)
+							m_connection.Close();
 					}
 					m_pages[pageId] = page;
 				}
