@@ -321,7 +321,7 @@ namespace Quest.LogReader.SqlServer.Wrappers
                             name = node.Attributes["Name"].Value.Trim();
                         }
 
-                        if (name == thisLevel)
+                        if (string.Compare(name, thisLevel, true) == 0)
                         {
                             if (nextLevel == string.Empty)
                             {

@@ -96,6 +96,35 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			Assert.Contains("<ServerGroup Name=\"Prod\"", File.ReadAllText(Settings.ConfigFileName));
 		}
 
+		[Fact]
+		public void ASecondGroupOfAnExistingNameIsRefusedAndTheDialogStaysOpen()
+		{
+			File.WriteAllText(Settings.ConfigFileName, File.ReadAllText(Settings.ConfigFileName).Replace("</Servers>",
+				"<ServerGroup Name=\"Prod\"><ServerGroup Name=\"SubA\"><Server Name=\"a\" /></ServerGroup></ServerGroup></Servers>"));
+			show();
+			string message = null;
+			bool open = false;
+			Modal.When(delegate(ServerGroupForm dlg)
+			{
+				Modal.When(Modal.IsMessageBox, delegate(Form box) { message = Modal.CloseMessageBox(box); });
+				Ui.Find<TextBox>(dlg, "txtGroupName").Text = "prod";
+				Ui.Find<Button>(dlg, "btnOk").PerformClick();
+				open = dlg.Visible && dlg.DialogResult == DialogResult.None;
+				Modal.Cancel(dlg);
+			});
+			m_container.ExecuteAction(ActionCode.GroupCreate);
+			Ui.WaitFor(() => Modal.Done);
+			Modal.Check();
+			Assert.Equal("A Server Group with the same name already exists.", message);
+			Assert.True(open);
+			// saved as on closing, and read again as on starting
+			m_container.SaveVision();
+			m_form.Dispose();
+			show();
+			Assert.Equal("Prod[SubA[a[]]]", outline(m_tree.Nodes[0].Nodes[0]));
+			Assert.Equal(2, m_tree.Nodes[0].Nodes.Count);
+		}
+
 		private static string outline(TreeNode node)
 		{
 			string text = node.Text + "[";
@@ -105,17 +134,28 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		}
 
 		[Fact]
-		public void GroupsWhoseNamesDifferInCaseKeepTheirOwnGroupsAndServers()
+		public void DeletedServerAndGroupAreGoneAfterARestart()
 		{
-			File.WriteAllText(Settings.ConfigFileName, File.ReadAllText(Settings.ConfigFileName).Replace("</Servers>",
-				"<ServerGroup Name=\"Prod\"><Server Name=\"a\" /></ServerGroup>"
-				+ "<ServerGroup Name=\"prod\"><Server Name=\"b\" /><ServerGroup Name=\"sub\"><Server Name=\"c\" /></ServerGroup></ServerGroup></Servers>"));
+			ConfigWrapper config = new ConfigWrapper(null);
+			config.EnumServers(delegate { return true; });
+			config.RegisterServer(new ServerWrapper(m_server.Connect(""), "prod"));
+			config.Save();
 			show();
-			// saved as on closing, and read again as on starting
-			m_container.SaveVision();
+			// the Delete that the right-click menu offers on the root's server, then on the group
+			foreach (TreeNode node in new[] { m_tree.Nodes[0].Nodes[1], m_tree.Nodes[0].Nodes[0] })
+			{
+				m_tree.SelectedNode = node;
+				m_tree.ContextMenuStrip.Show(m_tree, 0, 0);
+				foreach (ToolStripItem item in m_tree.ContextMenuStrip.Items)
+					if (item.Available && item.Text == "Delete")
+						item.PerformClick();
+				m_tree.ContextMenuStrip.Close();
+				Ui.Pump();
+			}
 			m_form.Dispose();
 			show();
-			Assert.Equal("Prod[a[]]prod[sub[c[]]b[]]", outline(m_tree.Nodes[0].Nodes[0]) + outline(m_tree.Nodes[0].Nodes[1]));
+			Assert.Equal(0, m_tree.Nodes[0].Nodes.Count);
+			Assert.DoesNotContain("<Server ", File.ReadAllText(Settings.ConfigFileName));
 		}
 
 		[Fact]
@@ -180,27 +220,31 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		}
 
 		[Fact]
-		public void ImportedFileAddsItsServersOnce()
+		public void ImportedFileAddsItsServersOnceAndKeepsTheTreesOwn()
 		{
 			string file = Path.GetTempFileName();
 			File.WriteAllText(file, "<ToadStudio><ConnectionHierarchy><DbPlatform name=\"SQL Server\"><Connections>"
 				+ "<Connection><Host>" + m_server.Server + "</Host><User>sa</User><WinAuth>False</WinAuth></Connection></Connections>"
 				+ "<Groups><Group name=\"G1\"><Connections><Connection><Host>other</Host><WinAuth>True</WinAuth></Connection></Connections></Group></Groups>"
 				+ "</DbPlatform></ConnectionHierarchy></ToadStudio>");
+			// the tree's server stands in a group too, with a login of its own
+			ConfigWrapper config = new ConfigWrapper(null);
+			config.EnumServers(delegate { return true; });
+			var second = m_server.Connect("");
+			second.Login = "sb";
+			config.RegisterServer(new ServerWrapper(second, "prod"));
+			config.Save();
 			show();
 			import(file);
 			Ui.WaitFor(() => File.ReadAllText(Settings.ConfigFileName).Contains("G1"));
-			ConfigWrapper config = new ConfigWrapper(null);
-			int servers = 0;
-			config.EnumServers(delegate(object data)
+			string servers = string.Empty;
+			new ConfigWrapper(null).EnumServers(delegate(object data)
 			{
 				ServerWrapper server = (ServerWrapper)data;
-				servers++;
-				if (server.Name == "other")
-					Assert.True(server.Connect.NTAuth);
+				servers += server.Group + "/" + server.Name + "/" + (server.Connect.NTAuth ? "" : server.Connect.Login + ":" + server.Connect.Password) + ";";
 				return true;
 			});
-			Assert.Equal(2, servers);
+			Assert.Equal("prod/" + m_server.Server + "/sb:x;/" + m_server.Server + "/sa:x;G1/other/;", servers);
 			File.Delete(file);
 		}
 
@@ -209,7 +253,9 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		{
 			string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft", "Microsoft SQL Server", "90", "Tools", "Shell");
 			Directory.CreateDirectory(folder);
-			File.WriteAllText(Path.Combine(folder, "RegSrvr.xml"), "<RegisteredServers><ServerType id=\"8c91a03d-f9b4-46c0-a305-b5dcc79ff907\">"
+			string file = Path.Combine(folder, "RegSrvr.xml");
+			string saved = File.Exists(file) ? File.ReadAllText(file) : null;
+			File.WriteAllText(file, "<RegisteredServers><ServerType id=\"8c91a03d-f9b4-46c0-a305-b5dcc79ff907\">"
 				+ "<Server name=\"Shown name\"><ConnectionInformation><ServerName>" + m_server.Server + "</ServerName><AuthenticationType>1</AuthenticationType>"
 				+ "<UserName>sa</UserName><AdvancedOptions><DATABASE>" + StandIn.Database + "</DATABASE></AdvancedOptions></ConnectionInformation></Server>"
 				+ "</ServerType></RegisteredServers>");
@@ -225,7 +271,10 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			}
 			finally
 			{
-				File.Delete(Path.Combine(folder, "RegSrvr.xml"));
+				if (saved != null)
+					File.WriteAllText(file, saved);
+				else
+					File.Delete(file);
 			}
 		}
 

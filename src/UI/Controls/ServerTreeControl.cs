@@ -61,6 +61,8 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 			addMenuItem("Add to favorites", ActionCode.FavoriteAdd);
 			addMenuItem("Rename", ActionCode.FavoriteRename);
 			addMenuItem("Delete", ActionCode.FavoriteDelete);
+			addMenuItem("Delete", ActionCode.ServerDelete);
+			addMenuItem("Delete", ActionCode.GroupDelete);
 			Controls.Add(m_treeView);
 
 			m_rootNode = new RootNode();
@@ -198,8 +200,8 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 		#region Actions
 
 		/// <summary>
-		/// Runs the tree's actions: connect, create server, create group, import, and the
-		/// favourites. Returns false for any other action.
+		/// Runs the tree's actions: connect, create server, create group, import, delete a server
+		/// or a group, and the favourites. Returns false for any other action.
 		/// </summary>
 		public bool ExecuteAction(ActionCode action)
 		{
@@ -227,6 +229,13 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 						return false;
 					m_favorites.Remove((FavoriteNode)node);
 					node.Remove();
+					return true;
+				case ActionCode.ServerDelete:
+				case ActionCode.GroupDelete:
+					if (!(action == ActionCode.ServerDelete ? node is ServerNode : node is ServerGroupNode))
+						return false;
+					node.Remove();
+					saveServers();
 					return true;
 				case ActionCode.FavoriteRename:
 					if (!(node is FavoriteNode))
@@ -344,7 +353,7 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 				try
 				{
 					clearServers();
-					copyNodes(result.Nodes, m_rootNode);
+					copyNodes(result.Nodes, m_rootNode, result);
 				}
 				finally
 				{
@@ -357,7 +366,12 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 			}
 		}
 
-		private void copyNodes(TreeNodeCollection source, Irs.BaseNode target)
+		/// <summary>
+		/// Copies the wizard's tree into this one. The servers of this tree's type in it are the
+		/// tree's own and all stay; a server the wizard brings in is added unless one of its name
+		/// stands already (hasServer).
+		/// </summary>
+		private void copyNodes(TreeNodeCollection source, Irs.BaseNode target, TreeNode result)
 		{
 			foreach (TreeNode node in source)
 			{
@@ -369,9 +383,10 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 				{
 					ServerGroupNode group = new ServerGroupNode(node.Text);
 					target.Nodes.Add(group);
-					copyNodes(node.Nodes, group);
+					copyNodes(node.Nodes, group, result);
 				}
-				else if (node is Irs.ServerNode && !(node is FavoriteNode) && !hasServer(m_rootNode, name))
+				else if (node is Irs.ServerNode && !(node is FavoriteNode)
+					&& (node is ServerNode || !hasServer(result, name) && !hasServer(m_rootNode, name)))
 				{
 					ServerNode server = new ServerNode(name);
 					ServerNode old = node as ServerNode;
@@ -444,7 +459,10 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 				case ActionCode.GroupImport:
 					return node is RootNode || node is ServerGroupNode;
 				case ActionCode.GroupRename:
+				case ActionCode.GroupDelete:
 					return node is ServerGroupNode;
+				case ActionCode.ServerDelete:
+					return node is ServerNode;
 				case ActionCode.FavoriteAdd:
 					return !(node is FavoriteNode) && GetConnectParams() != null;
 			}
@@ -497,6 +515,15 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 					e.CancelEdit = true;
 					return;
 				}
+				// A name that stands beside it already is refused as for a new group, by AddChild's
+				// check and message; a group taken in for the check leaves again.
+				ServerGroupNode renamed = new ServerGroupNode(e.Label.Trim());
+				if (string.Compare(renamed.Text, e.Node.Text.Trim(), true) != 0 && !((Irs.BaseNode)e.Node.Parent).AddChild(renamed, true))
+				{
+					e.CancelEdit = true;
+					return;
+				}
+				renamed.Remove();
 				e.Node.Text = e.Label.Trim();
 				((ServerGroupNode)e.Node).FullPath2 = e.Node.Text;
 				saveServers();
@@ -587,7 +614,7 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 		{
 			foreach (TreeNode node in parent.Nodes)
 			{
-				if (node is ServerGroupNode && node.Text == name)
+				if (node is ServerGroupNode && string.Compare(node.Text, name, true) == 0)
 					return (ServerGroupNode)node;
 			}
 			ServerGroupNode group = new ServerGroupNode(name);
@@ -659,11 +686,11 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 			{
 				if (!(node is ServerGroupNode))
 					continue;
-				names.Add(node.Text);
+				names.Add(node.Text.ToLower());
 				XmlElement child = null;
 				foreach (XmlNode x in element.ChildNodes)
 				{
-					if (x.Name == "ServerGroup" && x.Attributes["Name"] != null && x.Attributes["Name"].Value.Trim() == node.Text)
+					if (x.Name == "ServerGroup" && x.Attributes["Name"] != null && string.Compare(x.Attributes["Name"].Value.Trim(), node.Text, true) == 0)
 						child = (XmlElement)x;
 				}
 				if (child == null)
@@ -677,7 +704,7 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 			for (int i = element.ChildNodes.Count - 1; i >= 0; i--)
 			{
 				XmlNode x = element.ChildNodes[i];
-				if (x.Name == "ServerGroup" && (x.Attributes["Name"] == null || !names.Contains(x.Attributes["Name"].Value.Trim())))
+				if (x.Name == "ServerGroup" && (x.Attributes["Name"] == null || !names.Contains(x.Attributes["Name"].Value.Trim().ToLower())))
 					element.RemoveChild(x);
 			}
 		}

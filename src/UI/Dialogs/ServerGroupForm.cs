@@ -269,7 +269,7 @@ namespace Quest.LogReader.SqlServer.UI.Dialogs
             
             // When AddChild refuses the group, DialogResult stays unset, so the dialog remains
             // open for another name or parent.
-            if (!node.AddChild(newGroup)) 
+            if (!node.AddChild(newGroup, true)) 
             {
                 return;
             }

@@ -1123,10 +1123,11 @@ namespace Quest.LogReader.SqlServer.PL.TreeObjects
             {
                 serverName = this.Text;
 
-                // Drops the instance part and the port: "HOST\SQL01" and "HOST,1433" become "HOST".
-                // A backslash or comma at index 0 is left in place.
+                // Drops the instance part: "HOST\SQL01" becomes "HOST". A backslash at index 0 is
+                // left in place.
                 if (serverName.IndexOf('\\') > 0)
                     serverName = serverName.Substring(0, serverName.IndexOf('\\'));
+                // The port goes the same way: "HOST,1433" becomes "HOST".
                 if (serverName.IndexOf(',') > 0)
                     serverName = serverName.Substring(0, serverName.IndexOf(','));
 
