@@ -337,27 +337,39 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		}
 
 		[Fact]
-		public void PrintOfTheSummaryShowsThePageBelowItsTitle()
+		public void PrintOfTheSummaryShowsItsFieldsBelowItsTitle()
 		{
 			using (MainWindow window = MainWindow.WithSampleLog())
 			{
-				window.ShowMode("Summary");
+				Control mode = window.ShowMode("Summary");
 				System.Drawing.Bitmap page = null;
+				int pages = 0;
 				Modal.When(delegate(Form f) { return f != window.Form && f.Controls.Count == 1 && f.Controls[0] is FlowLayoutPanel; }, delegate(Form preview)
 				{
+					pages = preview.Controls[0].Controls.Count;
 					page = new System.Drawing.Bitmap(((PictureBox)preview.Controls[0].Controls[0]).Image);
 					preview.Close();
 				});
 				window.Container.ExecuteAction(ActionCode.Print);
 				Ui.WaitFor(delegate { return page != null; });
 
-				// The title and subtitle stand in the top quarter; the page's picture is drawn below.
+				// The database's long name takes two lines below the title, and the page's picture follows on the same page,
+				// 2 points below the title's blue line, inside the 60 margins of the page. It is drawn at 100 points an inch
+				// from the screen's 96 and shrunk to the 1049 by 647 left; the auto shrink value is seen there.
+				Assert.Equal(1, pages);
+				int top = 60;
+				while (page.GetPixel(1000, top).B < 200 || page.GetPixel(1000, top).R > 160)
+					top++;
+				Label value = (Label)Ui.Field(mode, "m_lblautoShrink");
+				System.Drawing.Rectangle at = mode.RectangleToClient(value.RectangleToScreen(value.ClientRectangle));
+				float k = Math.Min(1f, Math.Min(1049f / (mode.Width * 100f / 96), 647f / (mode.Height * 100f / 96))) * 100f / 96;
 				int drawn = 0;
-				for (int y = page.Height / 4; y < page.Height; y += 2)
-					for (int x = 0; x < page.Width; x += 2)
-						if (page.GetPixel(x, y).GetBrightness() < 0.5)
+				for (int y = at.Top; y < at.Bottom; y++)
+					for (int x = at.Left; x < at.Right; x++)
+						if (page.GetPixel((int)(60 + x * k), (int)(top + 2 + y * k)).GetBrightness() < 0.5)
 							drawn++;
-				Assert.True(drawn > 100, drawn + " dark points");
+				Assert.Equal("True", value.Text);
+				Assert.True(drawn > 20, drawn + " dark points");
 			}
 		}
 

@@ -61,6 +61,18 @@ namespace Quest.LogReader.SqlServer.UI.Dialogs
             hlpevent.Handled = true;
         }
 
+        /// <summary>
+        /// Mono raises HelpRequested on the focused control only, not on the form: F1 is taken here
+        /// and raises the form's HelpRequested.
+        /// </summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (keyData != Keys.F1)
+                return base.ProcessCmdKey(ref msg, keyData);
+            OnHelpRequested(new HelpEventArgs(MousePosition));
+            return true;
+        }
+
         #endregion
 
         #region Properties 

@@ -32,6 +32,18 @@ namespace Quest.LogReader.SqlServer.UI.Reports
 		/// </summary>
 		private System.ComponentModel.Container components = null;
 
+		/// <summary>
+		/// WM_PRINT asks a window to draw itself into the given device context. PRF_CLIENT limits
+		/// that to its client area, so child windows are not included.
+		/// </summary>
+		private const int WM_PRINT		= 0x0317;
+		private const int WM_PRINTCLIENT = 0x0318;
+		private const int PRF_CLIENT	= 0x0004 ;
+		private const int PRF_CHILDREN	= 0x0010;
+
+		[System.Runtime.InteropServices.DllImport ("user32.dll", EntryPoint = "SendMessage")]
+		private static extern int SendMessage(IntPtr hWnd, int msg, IntPtr dc, int opts);
+
 		public PageReport()
 		{
 			InitializeComponent();

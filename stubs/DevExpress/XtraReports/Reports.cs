@@ -738,7 +738,8 @@ namespace DevExpress.XtraReports.UI
 				builder.Row = isFooter ? null : rows[i];
 				builder.RowIndex = i;
 				float height = band == null ? 0 : band.MeasureHeight(builder);
-				if (page == null || (y + height > bottom && y > top))
+				// A band of no height (none, or shrunk to nothing) opens no page of its own.
+				if (page == null || (height > 0 && y + height > bottom && y > top))
 				{
 					if (page != null)
 						finishPage(builder, footer, page, pageHeight);
