@@ -156,7 +156,7 @@ namespace SqlServerStandIn
 		}
 
 		/// <summary>
-		/// Appends a statement of an undo/redo script to the journal (applied to nothing).
+		/// Appends a statement of an undo/redo script to the journal.
 		/// </summary>
 		public void Journal(Session s, string stmt, long rows)
 		{

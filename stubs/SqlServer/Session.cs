@@ -36,8 +36,8 @@ namespace SqlServerStandIn
 		private Dictionary<string, object> m_vars = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 		private Table m_bulkTarget;
 		private long m_tranId;
-		// tables created and row counts of tables before the transaction changed them
-		private List<KeyValuePair<Table, int>> m_tranUndo = new List<KeyValuePair<Table, int>>();
+		// tables created (null) and the rows of tables before the transaction changed them
+		private List<KeyValuePair<Table, List<object[]>>> m_tranUndo = new List<KeyValuePair<Table, List<object[]>>>();
 
 		public Session(Server srv, TcpClient client, int spid)
 		{
@@ -359,10 +359,13 @@ namespace SqlServerStandIn
 				for (int i = m_tranUndo.Count - 1; i >= 0; i--)
 				{
 					Table t = m_tranUndo[i].Key;
-					if (m_tranUndo[i].Value < 0)
+					if (m_tranUndo[i].Value == null)
 						foreach (Database d in Srv.Databases) d.Tables.Remove(t.Name);
-					else if (t.Rows.Count > m_tranUndo[i].Value)
-						t.Rows.RemoveRange(m_tranUndo[i].Value, t.Rows.Count - m_tranUndo[i].Value);
+					else
+					{
+						t.Rows.Clear();
+						t.Rows.AddRange(m_tranUndo[i].Value);
+					}
 				}
 			}
 			envTran(10, 0, m_tranId);
@@ -372,16 +375,43 @@ namespace SqlServerStandIn
 		{
 			lock (Srv)
 			{
-				if (TranCount > 0 && !m_tranUndo.Any(u => u.Key == t))
-					m_tranUndo.Add(new KeyValuePair<Table, int>(t, t.Rows.Count));
+				keepRows(t);
 				t.Rows.Add(row);
 			}
+		}
+
+		/// <summary>
+		/// UPDATE (with its SET list's values by column) and DELETE (with none) of the rows that
+		/// match; gives their count.
+		/// </summary>
+		public long ChangeRows(Table t, Func<object[], bool> match, Dictionary<int, object> set)
+		{
+			lock (Srv)
+			{
+				keepRows(t);
+				List<object[]> rows = t.Rows.Where(match).ToList();
+				foreach (object[] row in rows)
+				{
+					if (set == null) t.Rows.Remove(row);
+					else foreach (KeyValuePair<int, object> v in set) row[v.Key] = v.Value;
+				}
+				return rows.Count;
+			}
+		}
+
+		/// <summary>
+		/// Keeps a copy of the table's rows for a rollback, the first time the transaction changes them.
+		/// </summary>
+		private void keepRows(Table t)
+		{
+			if (TranCount > 0 && !m_tranUndo.Any(u => u.Key == t))
+				m_tranUndo.Add(new KeyValuePair<Table, List<object[]>>(t, t.Rows.Select(r => (object[])r.Clone()).ToList()));
 		}
 
 		public void Created(Table t)
 		{
 			if (TranCount > 0)
-				m_tranUndo.Add(new KeyValuePair<Table, int>(t, -1));
+				m_tranUndo.Add(new KeyValuePair<Table, List<object[]>>(t, null));
 		}
 
 		public object Variable(string name)

@@ -205,8 +205,18 @@ namespace SqlServerStandIn
 						long count = -1;
 						if (t != null)
 						{
+							// the SET list's values by column (the scripts set constants)
+							Dictionary<int, object> set = kw == "UPDATE" ? new Dictionary<int, object>() : null;
+							if (set != null && q.Accept("SET"))
+								do
+								{
+									string c = Sql.Unquote(q.Next().Text);
+									if (t.IndexOf(c) < 0) throw new SqlError(207, "Invalid column name '" + c + "'.");
+									q.Expect("=");
+									set[t.IndexOf(c)] = q.Expr();
+								} while (q.Accept(","));
 							while (!q.AtEnd && !q.Peek().Is("WHERE")) q.Next();
-							count = q.Accept("WHERE") ? t.Rows.Count(r => { int p = q.P; q.RowCols = t.Cols; q.Row = r; bool m = q.Cond(); q.P = p; return m; }) : t.Rows.Count;
+							count = ChangeRows(t, q.Accept("WHERE") ? r => { int p = q.P; q.RowCols = t.Cols; q.Row = r; bool m = q.Cond(); q.P = p; return m; } : (Func<object[], bool>)(r => true), set);
 						}
 						journal(stmt, count);
 						return;

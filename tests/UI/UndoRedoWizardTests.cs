@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -16,11 +17,15 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 	public class UndoRedoWizardTests
 	{
 		[Fact]
-		public void UndoOfAnInsertRunsItsDeleteOnTheServer()
+		public void UndoOfAnUpdateAndAnInsertChangesTheRowsOnTheServer()
 		{
 			using (StandIn server = new StandIn())
-			using (UndoRedoWizard wizard = undoOfInsert())
+			using (UndoRedoWizard wizard = undoOf(1, 3))
 			{
+				// the dinners as the log left them: dinner 1 with its new description, dinner 4 inserted
+				server.Select("CREATE TABLE [dbo].[Dinners] ([DinnerID] int, [Title] nvarchar(50), [EventDate] datetime, [Description] nvarchar(256), " +
+					"[HostedBy] nvarchar(20), [ContactPhone] nvarchar(20), [Address] nvarchar(50), [Country] nvarchar(30), [Latitude] float, [Longitude] float) " +
+					"INSERT INTO [dbo].[Dinners] ([DinnerID], [Description]) VALUES (1, N'New Description'), (4, N'Description of Anoter Dinner')");
 				next(wizard, "ActionStep");
 				Assert.True(Ui.Find<RadioButton>(wizard, "m_chkRun").Checked);
 				next(wizard, "ConnectionStep");
@@ -31,6 +36,9 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				Ui.Find<ComboBox>(wizard, "m_dbList").Text = StandIn.Database;
 				next(wizard, "FinishStep");
 				Assert.Contains("DELETE FROM [dbo].[Dinners] WHERE  [DinnerID] = 4", server.Journal);
+				DataRowCollection rows = server.Select("SELECT [DinnerID], [Description] FROM [dbo].[Dinners]").Rows;
+				Assert.Equal(1, rows.Count);
+				Assert.Equal("Talak about MVC", rows[0]["Description"]);
 			}
 		}
 
@@ -47,7 +55,7 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		[Fact]
 		public void ScriptIsSavedAndWrittenForTheQueryEditor()
 		{
-			using (UndoRedoWizard wizard = undoOfInsert())
+			using (UndoRedoWizard wizard = undoOf(3))
 			{
 				string saved = Path.Combine(Path.GetDirectoryName(SampleData.GetFile("sample2008.mdf")), "undo.sql");
 				Modal.ChooseFile(saved);
@@ -131,15 +139,15 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		}
 
 		/// <summary>
-		/// The wizard shown for the insert of dinner 4, as the DML mode hands over its checked rows,
-		/// at the script of its undo.
+		/// The wizard shown for the sample log's commands (3: the insert of dinner 4), as the DML mode
+		/// hands over its checked rows, at the script of their undo.
 		/// </summary>
-		private static UndoRedoWizard undoOfInsert()
+		private static UndoRedoWizard undoOf(params long[] commands)
 		{
 			LogReaderSQL reader = SampleLog.Reader;
 			UndoRedoWizard wizard = new UndoRedoWizard();
 			wizard.Properties.LogReader = reader;
-			wizard.Properties.SetRecords(new LogRecord[] { reader.Records[reader.Commands[3].RecordIndex] });
+			wizard.Properties.SetRecords(Array.ConvertAll(commands, c => reader.Records[reader.Commands[c].RecordIndex]));
 			wizard.Show();
 			undo(wizard);
 			return wizard;
