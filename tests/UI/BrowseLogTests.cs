@@ -1,6 +1,8 @@
 using System;
 using System.Data;
+using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
@@ -147,6 +149,41 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			rows.FocusedRowHandle = 12;
 			GridControl records = Ui.Find<GridControl>(Ui.Find<Control>(transactions, "m_ctrlRecord"), "m_grid");
 			Ui.WaitFor(delegate { return records.DataSource != null && ((GridView)records.MainView).DataRowCount == 1; });
+		}
+
+		[Fact]
+		public void TheFullLogScrollsWithTheWheelTurnedOverItAndToTheRowItsNavigatorMovesTo()
+		{
+			GridControl grid = Ui.Find<GridControl>(showMode("LogFull"), "m_grid");
+			DataGridView rows = grid.RowsControl;
+			Button first = Ui.Find<FlowLayoutPanel>(grid.EmbeddedNavigator).Controls.OfType<Button>().First();
+			first.PerformClick();
+			Assert.Equal(0, firstShown(rows));
+			// Each notch of the wheel scrolls three rows, though the container has the focus.
+			wheel(rows, -120);
+			wheel(rows, -120);
+			Assert.Equal(6, firstShown(rows));
+			// The navigator's First shows the first row again, which it leaves focused.
+			first.PerformClick();
+			Assert.Equal(0, firstShown(rows));
+		}
+
+		private static int firstShown(DataGridView rows)
+		{
+			return rows.HitTest(rows.Width / 2, rows.ColumnHeadersHeight + 2).RowIndex;
+		}
+
+		/// <summary>
+		/// A notch of the wheel as Mono hands it on: to the focused control, here the container, with
+		/// the pointer over the rows.
+		/// </summary>
+		private void wheel(DataGridView rows, int delta)
+		{
+			Cursor.Position = rows.PointToScreen(new Point(rows.Width / 2, rows.Height / 2));
+			Type msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+			typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage", BindingFlags.NonPublic | BindingFlags.Static, null,
+				new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null).Invoke(null, new object[] { m_container.Handle, Enum.ToObject(msg, 0x20A), (IntPtr)(delta << 16), IntPtr.Zero });
+			Ui.Pump();
 		}
 
 		[Fact]

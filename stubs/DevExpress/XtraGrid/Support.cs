@@ -1,5 +1,6 @@
 // Stand-in for the DevExpress library (namespaces DevExpress.XtraGrid.Registrator, .Scrolling and .Repository),
 // written from the program's use of it.
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
@@ -21,7 +22,7 @@ namespace DevExpress.XtraGrid.Scrolling
 	/// Lays out and scrolls the rows of a GridControl's main view: a DataGridView in virtual mode
 	/// whose cells the view paints and edits itself.
 	/// </summary>
-	public class GridRowsControl : DataGridView
+	public class GridRowsControl : DataGridView, IMessageFilter
 	{
 		public GridRowsControl()
 		{
@@ -49,6 +50,32 @@ namespace DevExpress.XtraGrid.Scrolling
 		{
 			base.OnRowsRemoved(e);
 			if (RowCount == 0) VerticalScrollBar.Value = 0;
+		}
+
+		protected override void OnHandleCreated(EventArgs e)
+		{
+			base.OnHandleCreated(e);
+			Application.AddMessageFilter(this);
+		}
+
+		protected override void OnHandleDestroyed(EventArgs e)
+		{
+			Application.RemoveMessageFilter(this);
+			base.OnHandleDestroyed(e);
+		}
+
+		/// <summary>
+		/// The wheel turned over the rows scrolls them while another control of their window has the
+		/// focus (Mono hands the wheel to the focused control, not to the one under the pointer).
+		/// </summary>
+		public bool PreFilterMessage(ref Message m)
+		{
+			if (m.Msg != 0x20A || !Visible) return false;
+			Control target = Control.FromHandle(m.HWnd);
+			Point p = PointToClient(Cursor.Position);
+			if (target == null || target == this || target.FindForm() != FindForm() || !ClientRectangle.Contains(p)) return false;
+			OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, (short)((long)m.WParam >> 16)));
+			return true;
 		}
 	}
 }

@@ -424,6 +424,9 @@ namespace DevExpress.XtraGrid.Views.Grid
 		{
 			int index = DisplayIndexOf(rowHandle);
 			if (m_rows == null || !IsValidRowHandle(rowHandle) || m_rows.Columns.Count == 0 || index < 0) return;
+			// The current cell set again is scrolled into view, as the arrow keys scroll it (Mono's grid
+			// only stores FirstDisplayedScrollingRowIndex and leaves rows scrolled past marked Displayed).
+			if (m_rows.CurrentCell != null && m_rows.CurrentCell.RowIndex == index) m_rows.CurrentCell = m_rows.CurrentCell;
 			if (!m_rows.Rows[index].Displayed) m_rows.FirstDisplayedScrollingRowIndex = index;
 			if (invalidate) InvalidateRow(rowHandle);
 		}
