@@ -26,9 +26,18 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		{
 			m_saved = File.Exists(Settings.ConfigFileName) ? File.ReadAllText(Settings.ConfigFileName) : null;
 			File.Delete(Settings.ConfigFileName);
+			register(m_server.Connect(""), "");
+		}
+
+		/// <summary>
+		/// Registers the server in the group of the configuration file, as its wrapper does (the wrapper
+		/// reads the file first, and a missing one is made).
+		/// </summary>
+		private static void register(Quest.LogReader.SqlServer.PL.ConnectParams connect, string group)
+		{
 			ConfigWrapper config = new ConfigWrapper(null);
 			try { config.EnumServers(delegate { return true; }); } catch (Exception) { }
-			config.RegisterServer(new ServerWrapper(m_server.Connect(""), ""));
+			config.RegisterServer(new ServerWrapper(connect, group));
 			config.Save();
 		}
 
@@ -136,10 +145,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		[Fact]
 		public void DeletedServerAndGroupAreGoneAfterARestart()
 		{
-			ConfigWrapper config = new ConfigWrapper(null);
-			config.EnumServers(delegate { return true; });
-			config.RegisterServer(new ServerWrapper(m_server.Connect(""), "prod"));
-			config.Save();
+			register(m_server.Connect(""), "prod");
 			show();
 			// the Delete that the right-click menu offers on the root's server, then on the group
 			foreach (TreeNode node in new[] { m_tree.Nodes[0].Nodes[1], m_tree.Nodes[0].Nodes[0] })
@@ -228,12 +234,9 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 				+ "<Groups><Group name=\"G1\"><Connections><Connection><Host>other</Host><WinAuth>True</WinAuth></Connection></Connections></Group></Groups>"
 				+ "</DbPlatform></ConnectionHierarchy></ToadStudio>");
 			// the tree's server stands in a group too, with a login of its own
-			ConfigWrapper config = new ConfigWrapper(null);
-			config.EnumServers(delegate { return true; });
 			var second = m_server.Connect("");
 			second.Login = "sb";
-			config.RegisterServer(new ServerWrapper(second, "prod"));
-			config.Save();
+			register(second, "prod");
 			show();
 			import(file);
 			Ui.WaitFor(() => File.ReadAllText(Settings.ConfigFileName).Contains("G1"));
