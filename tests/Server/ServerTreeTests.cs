@@ -109,7 +109,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		public void ASecondGroupOfAnExistingNameIsRefusedAndTheDialogStaysOpen()
 		{
 			File.WriteAllText(Settings.ConfigFileName, File.ReadAllText(Settings.ConfigFileName).Replace("</Servers>",
-				"<ServerGroup Name=\"Prod\"><ServerGroup Name=\"SubA\"><Server Name=\"a\" /></ServerGroup></ServerGroup></Servers>"));
+				"<ServerGroup Name=\"Prod\"><ServerGroup Name=\"SubA\"><Server Name=\"a\" /></ServerGroup><ServerGroup Name=\"SubB\" /></ServerGroup></Servers>"));
 			show();
 			string message = null;
 			bool open = false;
@@ -126,11 +126,25 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			Modal.Check();
 			Assert.Equal("A Server Group with the same name already exists.", message);
 			Assert.True(open);
+			// a rename in the tree to a name that stands beside the group is refused as well
+			TreeNode subB = m_tree.Nodes[0].Nodes[0].Nodes[1];
+			m_tree.SelectedNode = subB;
+			message = null;
+			Modal.When(Modal.IsMessageBox, delegate(Form box) { message = Modal.CloseMessageBox(box); });
+			m_container.ExecuteAction(ActionCode.GroupRename);
+			Ui.WaitFor(() => subB.IsEditing);
+			// Mono keeps the edit box out of the tree's Controls
+			((TextBox)typeof(TreeView).GetField("edit_text_box", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_tree)).Text = "suba";
+			subB.EndEdit(false);
+			Ui.WaitFor(() => Modal.Done);
+			Modal.Check();
+			Assert.Equal("A Server Group with the same name already exists.", message);
+			Assert.Equal("SubB", subB.Text);
 			// saved as on closing, and read again as on starting
 			m_container.SaveVision();
 			m_form.Dispose();
 			show();
-			Assert.Equal("Prod[SubA[a[]]]", outline(m_tree.Nodes[0].Nodes[0]));
+			Assert.Equal("Prod[SubA[a[]]SubB[]]", outline(m_tree.Nodes[0].Nodes[0]));
 			Assert.Equal(2, m_tree.Nodes[0].Nodes.Count);
 		}
 
@@ -231,15 +245,15 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			string file = Path.GetTempFileName();
 			File.WriteAllText(file, "<ToadStudio><ConnectionHierarchy><DbPlatform name=\"SQL Server\"><Connections>"
 				+ "<Connection><Host>" + m_server.Server + "</Host><User>sa</User><WinAuth>False</WinAuth></Connection></Connections>"
-				+ "<Groups><Group name=\"G1\"><Connections><Connection><Host>other</Host><WinAuth>True</WinAuth></Connection></Connections></Group></Groups>"
+				+ "<Groups><Group name=\"Prod\"><Connections><Connection><Host>other</Host><WinAuth>True</WinAuth></Connection></Connections></Group></Groups>"
 				+ "</DbPlatform></ConnectionHierarchy></ToadStudio>");
-			// the tree's server stands in a group too, with a login of its own
+			// the tree's server stands in a subgroup of the file's group too, with a login of its own
 			var second = m_server.Connect("");
 			second.Login = "sb";
-			register(second, "prod");
+			register(second, "prod\\SubA");
 			show();
 			import(file);
-			Ui.WaitFor(() => File.ReadAllText(Settings.ConfigFileName).Contains("G1"));
+			Ui.WaitFor(() => File.ReadAllText(Settings.ConfigFileName).Contains("other"));
 			string servers = string.Empty;
 			new ConfigWrapper(null).EnumServers(delegate(object data)
 			{
@@ -247,7 +261,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 				servers += server.Group + "/" + server.Name + "/" + (server.Connect.NTAuth ? "" : server.Connect.Login + ":" + server.Connect.Password) + ";";
 				return true;
 			});
-			Assert.Equal("prod/" + m_server.Server + "/sb:x;/" + m_server.Server + "/sa:x;G1/other/;", servers);
+			Assert.Equal("prod\\SubA/" + m_server.Server + "/sb:x;prod/other/;/" + m_server.Server + "/sa:x;", servers);
 			File.Delete(file);
 		}
 
@@ -257,7 +271,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft", "Microsoft SQL Server", "90", "Tools", "Shell");
 			Directory.CreateDirectory(folder);
 			string file = Path.Combine(folder, "RegSrvr.xml");
-			string saved = File.Exists(file) ? File.ReadAllText(file) : null;
+			byte[] saved = File.Exists(file) ? File.ReadAllBytes(file) : null;
 			File.WriteAllText(file, "<RegisteredServers><ServerType id=\"8c91a03d-f9b4-46c0-a305-b5dcc79ff907\">"
 				+ "<Server name=\"Shown name\"><ConnectionInformation><ServerName>" + m_server.Server + "</ServerName><AuthenticationType>1</AuthenticationType>"
 				+ "<UserName>sa</UserName><AdvancedOptions><DATABASE>" + StandIn.Database + "</DATABASE></AdvancedOptions></ConnectionInformation></Server>"
@@ -275,7 +289,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			finally
 			{
 				if (saved != null)
-					File.WriteAllText(file, saved);
+					File.WriteAllBytes(file, saved);
 				else
 					File.Delete(file);
 			}

@@ -58,7 +58,12 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			using (MainWindow window = MainWindow.WithSampleLog())
 			{
 				MainContainerControlEnterprise container = window.Container;
+				GridView grid = dmlGrid(container);
+				grid.FocusedRowHandle = 24;
 				container.ShowFilter = true;
+				Ui.Pump();
+				// the panel's first showing leaves the focused row where it was
+				Assert.Equal(24, grid.FocusedRowHandle);
 				Ui.Find<CheckBox>(container, "m_chkTables").Checked = true;
 				CheckedListBox tables = Ui.Find<CheckedListBox>(container, "m_boxTables");
 				for (int i = 0; i < tables.Items.Count; i++)
@@ -66,7 +71,6 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				Ui.Find<Button>(container, "m_btnApply").PerformClick();
 				Ui.Pump();
 
-				GridView grid = dmlGrid(container);
 				Assert.InRange(grid.DataRowCount, 1, 128);
 				for (int i = 0; i < grid.DataRowCount; i++)
 					Assert.Equal("dbo.RSVP", grid.GetRowCellValue(i, grid.Columns["Table"]));
@@ -88,18 +92,21 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 				GridView grid = dmlGrid(container);
 				// the fourth command inserts a Dinners row that a later command deletes
 				grid.FocusedRowHandle = 3;
+				object insert = grid.GetRow(3);
 				object transaction = grid.GetRowCellValue(3, grid.Columns["Transaction"]);
 
 				clickMenu(mode, "m_btnFilterTransaction");
 				Ui.WaitFor(delegate { return grid.DataRowCount < 129; });
 				for (int i = 0; i < grid.DataRowCount; i++)
 					Assert.Equal(transaction, grid.GetRowCellValue(i, grid.Columns["Transaction"]));
+				Assert.Same(insert, grid.GetRow(grid.FocusedRowHandle));
 
 				grid.ClearColumnsFilter();
 				grid.FocusedRowHandle = 3;
 				clickMenu(mode, "m_btnFilterRowChanges");
 				Ui.WaitFor(delegate { return grid.DataRowCount < 129; });
 				Assert.Equal(2, grid.DataRowCount);
+				Assert.Same(insert, grid.GetRow(grid.FocusedRowHandle));
 			}
 		}
 

@@ -369,7 +369,7 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 		/// <summary>
 		/// Copies the wizard's tree into this one. The servers of this tree's type in it are the
 		/// tree's own and all stay; a server the wizard brings in is added unless one of its name
-		/// stands already (hasServer).
+		/// stands already (hasServer). Groups of one name are one group (findGroup).
 		/// </summary>
 		private void copyNodes(TreeNodeCollection source, Irs.BaseNode target, TreeNode result)
 		{
@@ -381,9 +381,7 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 				string name = (given != null && given.Caption.Length > 0) ? given.Server : node.Text;
 				if (node is Irs.ServerGroupNode)
 				{
-					ServerGroupNode group = new ServerGroupNode(node.Text);
-					target.Nodes.Add(group);
-					copyNodes(node.Nodes, group, result);
+					copyNodes(node.Nodes, findGroup(target, node.Text), result);
 				}
 				else if (node is Irs.ServerNode && !(node is FavoriteNode)
 					&& (node is ServerNode || !hasServer(result, name) && !hasServer(m_rootNode, name)))
@@ -527,6 +525,7 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 				e.Node.Text = e.Label.Trim();
 				((ServerGroupNode)e.Node).FullPath2 = e.Node.Text;
 				saveServers();
+				OnNodeChanged(e.Node);
 			}
 			else if (e.Node is FavoriteNode)
 				((FavoriteNode)e.Node).EndRename();

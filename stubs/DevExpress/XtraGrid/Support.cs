@@ -43,6 +43,14 @@ namespace DevExpress.XtraGrid.Scrolling
 		}
 
 		/// <summary>
+		/// The view fills the rows and binds none: a new binding context, which Mono hands down when a
+		/// control beside the grid is first shown, does not rebind them and move the current cell to the first row.
+		/// </summary>
+		protected override void OnBindingContextChanged(EventArgs e)
+		{
+		}
+
+		/// <summary>
 		/// Without rows the scroll bar goes back to the top (Mono leaves it where it was, and a
 		/// row later scrolled into view ended that far below it).
 		/// </summary>

@@ -267,6 +267,21 @@ namespace DevExpress.XtraGrid.Views.Grid
 			updateRowCount();
 		}
 
+		/// <summary>Re-reads the rows; the focused record keeps the focus where it is still among them.</summary>
+		public override void RefreshData()
+		{
+			object focused = GetRow(m_focusedRowHandle);
+			base.RefreshData();
+			for (int handle = 0; focused != null && handle < DataRowCount; handle++)
+			{
+				if (Equals(GetRow(handle), focused))
+				{
+					FocusedRowHandle = handle;
+					break;
+				}
+			}
+		}
+
 		protected override void OnDataChanged()
 		{
 			if (m_rows == null || IsLocked) return;
