@@ -134,7 +134,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			m_container.ExecuteAction(ActionCode.GroupRename);
 			Ui.WaitFor(() => subB.IsEditing);
 			// Mono keeps the edit box out of the tree's Controls
-			((TextBox)typeof(TreeView).GetField("edit_text_box", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_tree)).Text = "suba";
+			((TextBox)Ui.Field(m_tree, "edit_text_box")).Text = "suba";
 			subB.EndEdit(false);
 			Ui.WaitFor(() => Modal.Done);
 			Modal.Check();

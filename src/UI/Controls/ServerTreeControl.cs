@@ -232,7 +232,7 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 					return true;
 				case ActionCode.ServerDelete:
 				case ActionCode.GroupDelete:
-					if (!(action == ActionCode.ServerDelete ? node is ServerNode : node is ServerGroupNode))
+					if (!appliesTo(action, node))
 						return false;
 					node.Remove();
 					saveServers();
