@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Quest.LogReader.SqlServer.UI;
+using Quest.LogReader.SqlServer.UI.Controls;
 using Quest.LogReader.SqlServer.UI.Dialogs;
 using Quest.LogReader.SqlServer.UI.Wizards.ImportRegServersWizard;
 using Quest.LogReader.SqlServer.Wrappers;
@@ -148,6 +149,12 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			Assert.Equal(2, m_tree.Nodes[0].Nodes.Count);
 		}
 
+		/// <summary>The description that the container's page header shows.</summary>
+		private string header()
+		{
+			return (string)Ui.Field(Ui.Find<PageHeaderControl>(m_container), "m_description");
+		}
+
 		private static string outline(TreeNode node)
 		{
 			string text = node.Text + "[";
@@ -171,11 +178,36 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 						item.PerformClick();
 				m_tree.ContextMenuStrip.Close();
 				Ui.Pump();
+				// the root, the deleted node's parent, is selected and its page shows
+				Assert.Same(m_tree.Nodes[0], m_tree.SelectedNode);
+				Assert.Equal("Registered servers", header());
 			}
 			m_form.Dispose();
 			show();
 			Assert.Equal(0, m_tree.Nodes[0].Nodes.Count);
 			Assert.DoesNotContain("<Server ", File.ReadAllText(Settings.ConfigFileName));
+		}
+
+		[Fact]
+		public void RenamedFavouriteShowsItsNameAndADeletedOneShowsTheRoot()
+		{
+			show();
+			m_container.ShowFavorites = true;
+			m_tree.SelectedNode = m_tree.Nodes[0].Nodes[0];
+			m_container.ExecuteAction(ActionCode.FavoriteAdd);
+			Ui.WaitFor(() => m_tree.Nodes[0].Nodes.Count == 2);
+			TreeNode favorite = m_tree.Nodes[0].Nodes[1];
+			m_tree.SelectedNode = favorite;
+			m_container.ExecuteAction(ActionCode.FavoriteRename);
+			Ui.WaitFor(() => favorite.IsEditing);
+			((TextBox)Ui.Field(m_tree, "edit_text_box")).Text = "Fav";
+			favorite.EndEdit(false);
+			Ui.Pump();
+			Assert.Equal("Fav", header());
+			m_container.ExecuteAction(ActionCode.FavoriteDelete);
+			Ui.WaitFor(() => m_tree.Nodes[0].Nodes.Count == 1);
+			Assert.Same(m_tree.Nodes[0], m_tree.SelectedNode);
+			Assert.Equal("Registered servers", header());
 		}
 
 		[Fact]

@@ -228,13 +228,13 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 					if (!(node is FavoriteNode))
 						return false;
 					m_favorites.Remove((FavoriteNode)node);
-					node.Remove();
+					removeNode(node);
 					return true;
 				case ActionCode.ServerDelete:
 				case ActionCode.GroupDelete:
 					if (!appliesTo(action, node))
 						return false;
-					node.Remove();
+					removeNode(node);
 					saveServers();
 					return true;
 				case ActionCode.FavoriteRename:
@@ -423,6 +423,16 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 			return false;
 		}
 
+		/// <summary>
+		/// Removes the node and selects its parent, whose page then shows.
+		/// </summary>
+		private void removeNode(TreeNode node)
+		{
+			TreeNode parent = node.Parent;
+			node.Remove();
+			m_treeView.SelectedNode = parent;
+		}
+
 		private bool addFavorite(TreeNode node)
 		{
 			ConnectParams cp = GetConnectParams();
@@ -528,7 +538,14 @@ namespace Quest.LogReader.SqlServer.UI.Controls
 				OnNodeChanged(e.Node);
 			}
 			else if (e.Node is FavoriteNode)
+			{
 				((FavoriteNode)e.Node).EndRename();
+				if (e.Label != null)
+				{
+					e.Node.Text = e.Label;
+					OnNodeChanged(e.Node);
+				}
+			}
 		}
 
 		#endregion

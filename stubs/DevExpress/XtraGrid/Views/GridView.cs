@@ -41,6 +41,8 @@ namespace DevExpress.XtraGrid.Views.Grid
 		private readonly GridInplaceEditor m_editor = new GridInplaceEditor();
 		private GridRowsControl m_rows;
 		private int m_focusedRowHandle = GridControl.InvalidRowHandle;
+		// the focused record as the rows showed it, for RefreshData to find among the new rows
+		private object m_focusedRow;
 		private GridColumn m_focusedColumn;
 		private bool m_syncing;
 		// with grouping: the shown rows in order, a data row's handle or ~index of a group row in m_groups
@@ -270,7 +272,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 		/// <summary>Re-reads the rows; the focused record keeps the focus where it is still among them.</summary>
 		public override void RefreshData()
 		{
-			object focused = GetRow(m_focusedRowHandle);
+			object focused = m_focusedRow;
 			base.RefreshData();
 			for (int handle = 0; focused != null && handle < DataRowCount; handle++)
 			{
@@ -309,7 +311,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 			{
 				m_syncing = false;
 			}
-			if (DataRowCount == 0) m_focusedRowHandle = GridControl.InvalidRowHandle;
+			if (DataRowCount == 0) { m_focusedRowHandle = GridControl.InvalidRowHandle; m_focusedRow = null; }
 			else FocusedRowHandle = Math.Max(0, Math.Min(focused, DataRowCount - 1));
 			m_rows.Invalidate();
 			GridControl.UpdateNavigator();
@@ -384,6 +386,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 			{
 				if (!IsValidRowHandle(value)) return;
 				m_focusedRowHandle = value;
+				m_focusedRow = GetRow(value);
 				if (m_rows != null && !m_syncing && m_rows.Columns.Count > 0)
 				{
 					int col = m_rows.CurrentCell != null ? m_rows.CurrentCell.ColumnIndex : firstVisibleColumn();
@@ -914,6 +917,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 			CloseEditor();
 			int previous = m_focusedRowHandle;
 			m_focusedRowHandle = handleAt(m_rows.CurrentCell.RowIndex);
+			m_focusedRow = GetRow(m_focusedRowHandle);
 			GridColumn column = m_rows.Columns[m_rows.CurrentCell.ColumnIndex].Tag as GridColumn;
 			if (column != null) m_focusedColumn = column;
 			if (previous != m_focusedRowHandle) InvalidateRow(previous);
