@@ -129,14 +129,9 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			Assert.True(open);
 			// a rename in the tree to a name that stands beside the group is refused as well
 			TreeNode subB = m_tree.Nodes[0].Nodes[0].Nodes[1];
-			m_tree.SelectedNode = subB;
 			message = null;
 			Modal.When(Modal.IsMessageBox, delegate(Form box) { message = Modal.CloseMessageBox(box); });
-			m_container.ExecuteAction(ActionCode.GroupRename);
-			Ui.WaitFor(() => subB.IsEditing);
-			// Mono keeps the edit box out of the tree's Controls
-			((TextBox)Ui.Field(m_tree, "edit_text_box")).Text = "suba";
-			subB.EndEdit(false);
+			rename(subB, ActionCode.GroupRename, "suba");
 			Ui.WaitFor(() => Modal.Done);
 			Modal.Check();
 			Assert.Equal("A Server Group with the same name already exists.", message);
@@ -147,6 +142,17 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			show();
 			Assert.Equal("Prod[SubA[a[]]SubB[]]", outline(m_tree.Nodes[0].Nodes[0]));
 			Assert.Equal(2, m_tree.Nodes[0].Nodes.Count);
+		}
+
+		/// <summary>Renames the node in the tree's edit box, which the action opens, as a user does.</summary>
+		private void rename(TreeNode node, ActionCode action, string text)
+		{
+			m_tree.SelectedNode = node;
+			m_container.ExecuteAction(action);
+			Ui.WaitFor(() => node.IsEditing);
+			// Mono keeps the edit box out of the tree's Controls
+			((TextBox)Ui.Field(m_tree, "edit_text_box")).Text = text;
+			node.EndEdit(false);
 		}
 
 		/// <summary>The description that the container's page header shows.</summary>
@@ -196,12 +202,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 			m_tree.SelectedNode = m_tree.Nodes[0].Nodes[0];
 			m_container.ExecuteAction(ActionCode.FavoriteAdd);
 			Ui.WaitFor(() => m_tree.Nodes[0].Nodes.Count == 2);
-			TreeNode favorite = m_tree.Nodes[0].Nodes[1];
-			m_tree.SelectedNode = favorite;
-			m_container.ExecuteAction(ActionCode.FavoriteRename);
-			Ui.WaitFor(() => favorite.IsEditing);
-			((TextBox)Ui.Field(m_tree, "edit_text_box")).Text = "Fav";
-			favorite.EndEdit(false);
+			rename(m_tree.Nodes[0].Nodes[1], ActionCode.FavoriteRename, "Fav");
 			Ui.Pump();
 			Assert.Equal("Fav", header());
 			m_container.ExecuteAction(ActionCode.FavoriteDelete);
