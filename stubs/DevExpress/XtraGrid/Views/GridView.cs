@@ -133,6 +133,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 				m_rows.MouseDown += onMouseDown;
 				m_rows.MouseUp += onMouseUp;
 				m_rows.RowPostPaint += onRowPostPaint;
+				m_rows.SizeChanged += onSizeChanged;
 				GridControl.GroupPanel.Visible = OptionsView.ShowGroupPanel;
 				LayoutChanged();
 				RefreshData();
@@ -154,6 +155,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 				m_rows.MouseDown -= onMouseDown;
 				m_rows.MouseUp -= onMouseUp;
 				m_rows.RowPostPaint -= onRowPostPaint;
+				m_rows.SizeChanged -= onSizeChanged;
 				m_rows = null;
 			}
 		}
@@ -217,7 +219,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 				HideEditor();
 				m_rows.SuspendLayout();
 				int rowCount = m_rows.RowCount;
-				m_rows.RowCount = 0;
+				m_rows.Rows.Clear(); // Mono's RowCount = 0 moves the current cell up row by row, which throws while no full row shows
 				m_rows.Columns.Clear();
 				bool frozen = true;
 				IList<object> layout = GetLayoutColumns();
@@ -391,7 +393,9 @@ namespace DevExpress.XtraGrid.Views.Grid
 				{
 					int col = m_rows.CurrentCell != null ? m_rows.CurrentCell.ColumnIndex : firstVisibleColumn();
 					int index = DisplayIndexOf(value);
-					if (col >= 0 && index >= 0 && (m_rows.CurrentCell == null || m_rows.CurrentCell.RowIndex != index || m_rows.CurrentCell.ColumnIndex != col))
+					// Mono's grid throws when its current cell moves to another row while no full row shows:
+					// the row control takes the focused record once rows show again (showFocusedRow).
+					if (col >= 0 && index >= 0 && m_rows.DisplayedRowCount(false) > 0 && (m_rows.CurrentCell == null || m_rows.CurrentCell.RowIndex != index || m_rows.CurrentCell.ColumnIndex != col))
 					{
 						m_syncing = true;
 						try { m_rows.CurrentCell = m_rows[col, index]; }
@@ -909,6 +913,19 @@ namespace DevExpress.XtraGrid.Views.Grid
 			column.SortOrder = order;
 			EndUpdate();
 			RefreshData();
+		}
+
+		/// <summary>Once the new size is laid out, the row control takes and shows the focused record it could not take while no full row showed.</summary>
+		private void onSizeChanged(object sender, EventArgs e)
+		{
+			if (m_rows.IsHandleCreated) m_rows.BeginInvoke(new MethodInvoker(showFocusedRow));
+		}
+
+		private void showFocusedRow()
+		{
+			if (m_rows == null || m_rows.DisplayedRowCount(false) == 0 || m_rows.CurrentCell != null && m_rows.CurrentCell.RowIndex == DisplayIndexOf(m_focusedRowHandle)) return;
+			FocusedRowHandle = m_focusedRowHandle;
+			MakeRowVisible(m_focusedRowHandle, false);
 		}
 
 		private void onCurrentCellChanged(object sender, EventArgs e)
