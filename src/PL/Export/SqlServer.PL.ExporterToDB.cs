@@ -159,12 +159,18 @@ namespace Quest.LogReader.SqlServer.PL.Export
 			{
 				try
 				{
-					// Commit errors are swallowed, so a failed commit is not reported to the
-					// caller.
+					// Commit errors are passed on to the caller once the connection is released.
 					m_transaction.Commit();
 				}
 				catch
 				{
+					m_transaction = null;
+					if (m_connection != null)
+					{
+						m_connection.Dispose();
+						m_connection = null;
+					}
+					throw;
 				}
 				m_transaction = null;
 			}
