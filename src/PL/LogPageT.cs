@@ -249,6 +249,7 @@ namespace Quest.LogReader.SqlServer.PL
 					newPage.m_records.Add(m_records[i]);
 				}
 				m_records.RemoveRange(m_owner.PageMinSize, m_records.Count-m_owner.PageMinSize);
+				newPage.m_lastKey = newPage.LastKey;
 				return newPage;
 			}
 		}
