@@ -317,7 +317,11 @@ namespace Quest.LogReader.SqlServer.PL
         if ((index < 0) || (index >= Count))
           return null;
 
-        return this[index];
+        T record = this[index];
+        if (key.CompareTo(record.CurrentKey) != 0)
+          return null;
+
+        return record;
       }
     }
 
