@@ -810,7 +810,7 @@ namespace Quest.LogReader.SqlServer.PL
 
 
             //Skip events
-            while (true)
+            while (stream.Position < stream.Length)
             {
                 //Skip all unknown blocks
                 uint t = readBlockType(stream);
@@ -939,7 +939,7 @@ namespace Quest.LogReader.SqlServer.PL
 
 
             //Skip events
-            while (true)
+            while (stream.Position < stream.Length)
             {
                 //Skip all unknown blocks
                 uint t = readBlockType(stream);
