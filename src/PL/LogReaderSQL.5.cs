@@ -280,8 +280,8 @@ namespace Quest.LogReader.SqlServer.PL
 								LogRecord rRec = record;
 								RECORD_ID rid = recordId;
 								// With no later change, the current page holds the state after the
-								// compensation record, and the original record is replayed onto
-								// it.
+								// compensation record, and the original record (its CompensationRecord)
+								// is replayed onto it.
 								if (!FindNextRowChange(ref rRec, ref rid))
 								{
 									TableRow tr0 = getCurrentDataForward(record, recordId);
@@ -292,7 +292,7 @@ namespace Quest.LogReader.SqlServer.PL
 
 									record.CompensationRecord.DataOld = data0;
 
-									data0 = RecordParser.ApplyChanges(data0, record, true, true);
+									data0 = RecordParser.ApplyChanges(data0, record.CompensationRecord, true, true);
 
 									if (data0 != null)
                                     {
@@ -759,9 +759,10 @@ namespace Quest.LogReader.SqlServer.PL
 											break;
 										}
 									}
-									// Every path through this case returns null, including after a
-									// matching insert is found and a row is built from it.
-									return null;
+									// Without a matching insert the search ends with null.
+									if (pr == null)
+										return null;
+									break;
 								}
 
 							// A format resets the page, so nothing before it traces the slot.
