@@ -52,6 +52,7 @@ namespace Quest.LogReader.SqlServer.PL
 			m_name = source.m_name;
 			m_owner = source.m_owner;
 			m_created = source.m_created;
+			m_status = source.m_status;
 			m_system = source.m_system;
 			m_encrypted = source.m_encrypted;
 			m_parentId = source.m_parentId;
