@@ -430,13 +430,18 @@ namespace Quest.LogReader.SqlServer.PL.SystemTables
                 {
                     byte[] data = DataReader.ExtractBytes(oldVersion.Data, 0, oldVersion.Data.Length);
                     byte[] newData = RecordParser.ApplyChanges(data, record, true, false);
-                    BootRowVersion newVersion = new BootRowVersion(newData, lsn, LogLSN.MaxValue);
-                    // The old version now ends at the record just before this one, so the two
-                    // ranges meet without overlapping.
-                    oldVersion.DeleteLsn = lsn.PrevRecord();
-                    // Appending keeps the list oldest first, matching the backward path, which
-                    // inserts at the front.
-                    m_bootRows.Add(newVersion);
+                    if (newData != null)
+                    {
+                        BootRowVersion newVersion = new BootRowVersion(newData, lsn, LogLSN.MaxValue);
+                        // The old version now ends at the record just before this one, so the two
+                        // ranges meet without overlapping.
+                        oldVersion.DeleteLsn = lsn.PrevRecord();
+                        // Appending keeps the list oldest first, matching the backward path, which
+                        // inserts at the front.
+                        m_bootRows.Add(newVersion);
+                    }
+                    else
+                        Settings.WriteLog(LogSeverityLevel.Warning, "Invalid Boot Reconstruction (Invalid ApplyChanges): " + lsn);
                 }
                 return;
             }
