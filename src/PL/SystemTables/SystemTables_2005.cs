@@ -823,7 +823,7 @@ namespace Quest.LogReader.SqlServer.PL.SystemTables
         object obj = row.Row["sid"];
         if (obj is byte[] && DataReader.IsEqual(sid, (byte[])obj))
         {
-          SysUserRecord info = new SysUserRecord_2000(row.Row);
+          SysUserRecord info = new SysUserRecord_2005(row.Row);
           return info;
         }
       }
