@@ -783,9 +783,9 @@ namespace Quest.LogReader.SqlServer.PL{
 				}catch(Exception ex){
 					Settings.WriteLog(ex,false);
 				}
-				// Cleared when reading ends for any reason, so Started turns false even when the
-				// thread exits without Stop.
-				m_tracer = null;
+				// Cleared when reading ends for any reason, unless a newer thread has already taken
+				// its place, so Started turns false even when the thread exits without Stop.
+				Interlocked.CompareExchange(ref m_tracer, null, Thread.CurrentThread);
 			}
 		}
 		#endregion
