@@ -433,6 +433,7 @@ namespace Quest.LogReader.SqlServer.PL
         case LogOperation.LOP_MODIFY_ROW:
         case LogOperation.LOP_MODIFY_COLUMNS:
         case LogOperation.LOP_SET_BITS:
+        case LogOperation.LOP_ROOT_CHANGE:
           {
             if (record.PageID == m_pageId)
             {
