@@ -98,6 +98,7 @@ namespace Quest.LogReader.SqlServer.UI.Base
         {
             if( disposing )
             {
+                UI.Components.SyntaxEditor.LookAndFeelEx.Instance.StyleChanged -= new EventHandler(Instance_StyleChanged);
                 if(components != null)
                 {
                     components.Dispose();
