@@ -1926,6 +1926,10 @@ namespace Quest.LogReader.SqlServer.UI
                             {
                                 Export(exporter, dlg);
                             }
+                            catch (Exception ex)
+                            {
+                                exception = ex;
+                            }
                             finally
                             {
                                 dlg.CloseDialog();
