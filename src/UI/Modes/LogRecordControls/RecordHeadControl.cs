@@ -185,9 +185,11 @@ namespace Quest.LogReader.SqlServer.UI.Modes.LogRecordControls
         public void ShowTransaction(LogTransaction transaction)
         {
             // Clearing these makes LogRecord and ObjectInfo return null while a transaction is
-            // shown. Only the title is updated here.
+            // shown. The title is updated here and the record's icon and link are hidden.
             m_logRecord = null;
             m_objectInfo = null;
+            m_picWarning.Visible = false;
+            m_lnkReconstruct.Visible = false;
 
             if (transaction != null)
                 m_lblTitle.Text = Settings.GetString("Title_TransactionID", transaction.TransactionID);
