@@ -38,6 +38,7 @@ namespace Quest.LogReader.SqlServer.UI.Modes
         bool m_visible = false;
 
         ArrayList m_data;
+        int m_scannedCount = 0;
         ILRPage m_activePage = null;
         LogPagedViewT<LogCommand, LogLSN> m_view = null;
 
@@ -904,9 +905,9 @@ namespace Quest.LogReader.SqlServer.UI.Modes
             }
         }
         /// <summary>
-        /// appendRecords fills m_data with descriptors for the active page, starting after the ones
-        /// it already holds. Because of that it is safe to call again as the page grows.
-        /// startRecord is not used; the resume point is m_data.Count.
+        /// appendRecords fills m_data with descriptors for the active page, starting after the page
+        /// slots it has already scanned. Because of that it is safe to call again as the page grows.
+        /// startRecord is not used; the resume point is m_scannedCount.
         /// </summary>
         void appendRecords(long startRecord)
         {
@@ -917,10 +918,10 @@ namespace Quest.LogReader.SqlServer.UI.Modes
 
             bool dataValid = false;
             long i = m_activePage.FirstIndex;
-            // j counts from prevCount, but m_data only holds the commands that passed the commit
-            // filter. When uncommitted commands are hidden, prevCount can be smaller than the
-            // number of page slots already scanned.
-            for (int j = prevCount; j < m_activePage.RecordCount; j++)
+            // j counts from m_scannedCount, not prevCount, because m_data only holds the commands
+            // that passed the commit filter. When uncommitted commands are hidden, prevCount can be
+            // smaller than the number of page slots already scanned.
+            for (int j = m_scannedCount; j < m_activePage.RecordCount; j++)
             {
                 // Page slots are addressed as FirstIndex + j inside the view. With FirstIndex 200
                 // and j 5 this reads m_view[205].
@@ -930,11 +931,12 @@ namespace Quest.LogReader.SqlServer.UI.Modes
                     LogCommandDecriptor desc = new LogCommandDecriptor(cmd);
                     // The row-history filter membership is restored for new rows so the IsInFilter
                     // column filter keeps matching them after paging or appending.
-                    desc.IsInFilter = m_filterList.ContainsKey(cmd.Index);
+                    desc.IsInFilter = m_filterList.ContainsKey(cmd.RecordIndex);
                     m_data.Add(desc);
 
                     dataValid = true;
                 }
+                m_scannedCount = j + 1;
             }
 
             if (dataValid)
@@ -977,6 +979,7 @@ namespace Quest.LogReader.SqlServer.UI.Modes
         void createData()
         {
             m_data = new ArrayList();
+            m_scannedCount = 0;
         }
 
         void showError(string error)
@@ -1168,18 +1171,18 @@ namespace Quest.LogReader.SqlServer.UI.Modes
                                 m_view.SetFilter(filter, dlg);
                                 m_view.ActivePageIndex = m_view.PageCount - 1;
                             }
-                            finally
+                            catch (Exception e)
                             {
-                                canceled = dlg.IsCanceled;
-                                // Closing the dialog in finally makes ShowDialog return even if
-                                // SetFilter throws. Without it the UI thread would stay blocked in
-                                // a modal loop.
-                                dlg.CloseDialog();
+                                exception = e;
                             }
                         }
-                        catch (Exception e)
+                        finally
                         {
-                            exception = e;
+                            canceled = dlg.IsCanceled;
+                            // Closing the dialog in finally makes ShowDialog return even if
+                            // SetFilter throws. Without it the UI thread would stay blocked in
+                            // a modal loop.
+                            dlg.CloseDialog();
                         }
                     });
 
@@ -1212,7 +1215,7 @@ namespace Quest.LogReader.SqlServer.UI.Modes
             long index = m_reader.Commands.FindKeyIndex(record.CurrentKey);
             if (index >= 0)
             {
-                if (index <= m_reader.Commands.Count)
+                if (index < m_reader.Commands.Count)
                 {
                     LogCommand command = m_reader.Commands[index];
 
@@ -1518,10 +1521,10 @@ namespace Quest.LogReader.SqlServer.UI.Modes
         }
         public override void Export(Quest.LogReader.SqlServer.PL.Export.Exporter exporter, Quest.DatabaseReader.SqlServer.PL.ICallbackHandler callback)
         {
-            exporter.Export(m_gridView.RowCount,
+            exporter.Export(m_gridView.DataRowCount,
                 delegate(long recordIndex)
                 {
-                    if (recordIndex >= m_gridView.RowCount)
+                    if (recordIndex >= m_gridView.DataRowCount)
                         return null;
 
                     LogCommandDecriptor desc = (LogCommandDecriptor)m_gridView.GetRow((int)recordIndex);
@@ -2150,9 +2153,8 @@ namespace Quest.LogReader.SqlServer.UI.Modes
 
                 foreach (LogCommandDecriptor desc in m_data)
                 {
-                    // Membership is keyed by RecordIndex here, while appendRecords keys it by
-                    // cmd.Index. Both must refer to the same log-record index for the filter to
-                    // survive paging.
+                    // Membership is keyed by RecordIndex here and in appendRecords. Both must
+                    // refer to the same log-record index for the filter to survive paging.
                     desc.IsInFilter = m_filterList.ContainsKey(desc.Command.RecordIndex);
                 }
 
