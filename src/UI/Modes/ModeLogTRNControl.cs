@@ -74,6 +74,7 @@ namespace Quest.LogReader.SqlServer.UI.Modes
 		private long m_logCount;
 		private PL.LogPageT<PL.LogTransaction, Quest.DatabaseReader.SqlServer.PL.SQLXDES> m_activePage;
 		private bool m_showUncommited = Settings.ShowUncommitedTransactions;
+		private int m_processedCount;
 
 		/// <summary>
 		/// constructor
@@ -850,7 +851,7 @@ namespace Quest.LogReader.SqlServer.UI.Modes
 			if (m_reader == null || m_reader.Transactions == null)
 				return;
 
-			int appendFrom = m_data.Count;
+			int appendFrom = m_processedCount;
 
 			// store active record now
 			getActiveRecord();
@@ -867,6 +868,8 @@ namespace Quest.LogReader.SqlServer.UI.Modes
 					m_data.Add(ltd);
 				}
 			}
+			if (m_activePage.RecordCount > appendFrom)
+				m_processedCount = m_activePage.RecordCount;
 
 			// The first fill rebinds the list. Later appends only refresh it, so the grid keeps
 			// its focus and scroll position.
@@ -905,6 +908,7 @@ namespace Quest.LogReader.SqlServer.UI.Modes
 		private void createData()
 		{
 			m_data = new ArrayList();
+			m_processedCount = 0;
 		}
 
 		/// <summary>
@@ -1220,12 +1224,12 @@ namespace Quest.LogReader.SqlServer.UI.Modes
 			Quest.DatabaseReader.SqlServer.PL.ICallbackHandler callback)
 		{
 			exporter.Export(
-				m_gridView.RowCount,
+				m_gridView.DataRowCount,
 				delegate(long recordIndex)
 				{
 					// The export may ask for more rows than the grid holds. Those requests get
 					// null.
-					if (recordIndex >= m_gridView.RowCount)
+					if (recordIndex >= m_gridView.DataRowCount)
 						return null;
 					LogTransactionDecriptor ltd = (LogTransactionDecriptor)m_gridView.GetRow((int)recordIndex);
 					return new TransactionWrapper(ltd.Transaction);
