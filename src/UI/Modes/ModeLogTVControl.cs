@@ -1570,7 +1570,7 @@ namespace Quest.LogReader.SqlServer.UI.Modes
       // FindKeyIndex may return a nearby position. The key comparison below makes this return null
       // unless the command has exactly the record's key.
       long index = m_reader.Commands.FindKeyIndex(record.CurrentKey);
-      if (index < 0 || index > m_reader.Commands.Count)
+      if (index < 0 || index >= m_reader.Commands.Count)
         return null;
 
       LogCommand cmd = m_reader.Commands[index];
@@ -1901,11 +1901,11 @@ namespace Quest.LogReader.SqlServer.UI.Modes
 
     public override void Export(Exporter exporter, ICallbackHandler callback)
     {
-      exporter.Export(activeView.RowCount, delegate(long recordIndex)
+      exporter.Export(activeView.DataRowCount, delegate(long recordIndex)
       {
         // Returns null past the last row, so the exporter gets an end marker instead of an
         // exception.
-        if (recordIndex >= activeView.RowCount)
+        if (recordIndex >= activeView.DataRowCount)
           return null;
 
         LogCommandDecriptor descriptor = (LogCommandDecriptor)activeView.GetRow((int)recordIndex);
@@ -2432,7 +2432,7 @@ namespace Quest.LogReader.SqlServer.UI.Modes
           try
           {
             string fileName = m_dlgSave.FileName;
-            using (Stream stream = File.OpenWrite(fileName))
+            using (Stream stream = File.Create(fileName))
             {
               ret = descriptor.Command.Reader.WriteBlob(descriptor.Command.CurrentKey, pointer, stream, new CallbackHandler(this, descriptor.Command.Reader));
             }
