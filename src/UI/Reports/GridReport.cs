@@ -365,10 +365,9 @@ namespace Quest.LogReader.SqlServer.UI.Reports
                 this.M_lblFilter.Text += nameDetails[i];
             }
             ArrayList values = new ArrayList();
-            // Groups are expanded first so that rows inside collapsed groups are counted by
-            // RowCount and reach the report.
-            view.ExpandAllGroups();
-            for (int h = 0; h < view.RowCount; h++)
+            // Data row handles run from 0 to DataRowCount - 1, so rows inside collapsed groups
+            // reach the report and group rows are left out.
+            for (int h = 0; h < view.DataRowCount; h++)
             {
                 values.Add(view.GetRow(h));
             }
@@ -560,9 +559,9 @@ namespace Quest.LogReader.SqlServer.UI.Reports
                 }
                 m_boxTotal.Summary = new XRSummary();
                 m_boxTotal.Summary.Func = SummaryFunc.Count;
-                // A page running summary counts the rows on each page rather than on the whole
-                // report.
-                m_boxTotal.Summary.Running = SummaryRunning.Page;
+                // A report running summary counts the rows on the whole report rather than on
+                // each page.
+                m_boxTotal.Summary.Running = SummaryRunning.Report;
             }
             finally
             {

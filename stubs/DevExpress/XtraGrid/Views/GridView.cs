@@ -492,17 +492,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 			if (m_rows != null) m_rows.Invalidate();
 		}
 
-		/// <summary>Shows the rows of every group.</summary>
-		public void ExpandAllGroups()
-		{
-			buildGroups();
-			foreach (GroupRow g in m_groups)
-			{
-				if (!m_expanded.Contains(g.Key)) m_expanded.Add(g.Key);
-			}
-			if (m_rows != null) updateRowCount();
-		}
-
 		/// <summary>Ungroups the rows.</summary>
 		public virtual void ClearGrouping()
 		{
