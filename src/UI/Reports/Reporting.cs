@@ -278,7 +278,7 @@ namespace Quest.LogReader.SqlServer.UI.Reports
                         {
                             string field = view.GetRowCellDisplayText(row, col).Trim();
                             // Cause the caption can contains spaces, we have to replace they with underline.
-                            writer.WriteStartElement(col.Caption.Replace(" ", "_").Replace("/", "_"));
+                            writer.WriteStartElement(XmlConvert.EncodeLocalName(col.Caption.Replace(" ", "_").Replace("/", "_")));
                             writer.WriteValue(field);
                             writer.WriteEndElement();
                         }
