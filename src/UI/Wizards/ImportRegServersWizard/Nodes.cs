@@ -838,6 +838,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.ImportRegServersWizard
         public override object Clone()
         {
             ServerGroupNode groupNode = (ServerGroupNode)base.Clone();
+            groupNode.FullPath2 = this.FullPath2;
             return groupNode;
         }
 
@@ -1073,7 +1074,10 @@ namespace Quest.LogReader.SqlServer.PL.TreeObjects
             m_hasConnParam = true;
             loadChildren();
 
-            UI.Controls.WaitControl.HideWait((parent as UI.MainContainerControl).ShowMode as Control);
+            if (parent is UI.MainContainerControl && (parent as UI.MainContainerControl).ShowMode is Control)
+            {
+                UI.Controls.WaitControl.HideWait((parent as UI.MainContainerControl).ShowMode as Control);
+            }
 
         }
 
