@@ -422,16 +422,19 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.RemoteInstallationWizard
 			SqlCommand command = connection.CreateCommand();
 
 			command.CommandText = "EXEC xp_instance_regread N'HKEY_LOCAL_MACHINE', N'SOFTWARE\\Microsoft\\MSSQLServer\\Setup', N'SQLBinRoot'";
+			bool found = false;
 			using (SqlDataReader reader = command.ExecuteReader())
 			{
 				if ( reader.Read() )
 				{
 					binnPath = reader["Data"].ToString().Trim();
+					found = true;
 				}
-				else
-				{
-					binnPath = getServerBinnPath( connection );
-				}
+			}
+
+			if ( !found )
+			{
+				binnPath = getServerBinnPath( connection );
 			}
 
 			return binnPath;
@@ -620,14 +623,19 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.RemoteInstallationWizard
 				prepareInstallParam( exeData, "<DOMAIN_NAME>", logonUserDomain );
 				prepareInstallParam( exeData, "<PASSWORD>", m_password );
 
-				moveFile( connection, exeData, TempPath + "\\" + installExeName ); 
-				
-				executeFile( connection, TempPath + "\\" + installExeName );
-				
-				// Both temporary files are removed only after the executable has run; an error
-				// from it skips this cleanup.
-				removeFile( connection, TempPath + "\\" + installExeName );
-				removeFile( connection, TempPath + "\\" + dllName );
+				try
+				{
+					moveFile( connection, exeData, TempPath + "\\" + installExeName ); 
+					
+					executeFile( connection, TempPath + "\\" + installExeName );
+				}
+				finally
+				{
+					// Both temporary files are removed after the executable has run, even when
+					// it reports an error.
+					removeFile( connection, TempPath + "\\" + installExeName );
+					removeFile( connection, TempPath + "\\" + dllName );
+				}
 			}
 		}
 		/// <summary>
