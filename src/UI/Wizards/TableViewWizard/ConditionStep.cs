@@ -62,7 +62,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard
             m_edtBool.Items.Clear();
             // Bit values are chosen from real booleans, so the value's ToString gives "True" or
             // "False" and bool.Parse accepts it.
-            m_edtBool.Items.AddRange(new[] { true, false });
+            m_edtBool.Items.AddRange(new object[] { true, false });
 
             // Build condition stuff
             m_edtCondition.Items.Clear();
@@ -141,9 +141,9 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard
                         if (column.IsComputed)
                             continue;
 
-                        // Key columns start with Equal, so the user is asked for a value. Other
-                        // columns start with AnyValue, which adds no filter.
-                        m_columns.Add(new ColumnDescr(column, column.KeyId > 0 ? ConditionValues.Equal : ConditionValues.AnyValue));
+                        // Key columns of a supported type start with Equal, so the user is asked for
+                        // a value. Other columns start with AnyValue, which adds no filter.
+                        m_columns.Add(new ColumnDescr(column, column.KeyId > 0 && typeSupported(new ColumnDescr(column, ConditionValues.AnyValue)) ? ConditionValues.Equal : ConditionValues.AnyValue));
                         m_grid.DataSource = m_columns;
                         m_grid.RefreshDataSource();
                     }
