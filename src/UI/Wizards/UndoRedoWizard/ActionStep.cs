@@ -198,11 +198,11 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard
         // blank login means Windows authentication (-E).
         if (Wizard.Properties.LogReader.LoadParameters.LoadMode == LogLoadMode.Online)
         {
-          args += " -S " + quoteArgument("[" + Wizard.Properties.LogReader.ConnectParams.Server + "]");
+          args += " -S " + quoteArgument(Wizard.Properties.LogReader.ConnectParams.Server);
           if (Wizard.Properties.LogReader.ConnectParams.Login.Trim() != string.Empty)
           {
-            args += " -U " + quoteArgument("[" + Wizard.Properties.LogReader.ConnectParams.Login + "]");
-            args += " -P " + quoteArgument("[" + Wizard.Properties.LogReader.ConnectParams.Password + "]");
+            args += " -U " + quoteArgument(Wizard.Properties.LogReader.ConnectParams.Login);
+            args += " -P " + quoteArgument(Wizard.Properties.LogReader.ConnectParams.Password);
           }
           else
             args += " -E";
