@@ -177,7 +177,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard
 					foreach(WizardParams.LogRecordDescriptor rec in Wizard.Properties.Records)
 					{
 						string script = rec.Script;
-						if (script != string.Empty)
+						if (script != string.Empty && !m_canceled)
 						{
 							// A failing record keeps its message in ExecError, and the loop
 							// continues with the next record. Records with an empty script are not
