@@ -84,11 +84,12 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard
 							  Environment.NewLine +
 							  Settings.GetString("Wizard_UndoRedo_FinishErrors", errorcount);
 
-					// With errors, Finish is not enabled here and the report link stays visible,
+					// With errors, Finish is enabled and the report link stays visible,
 					// pointing the user to the report.
 					if (errorcount > 0)
 					{
 						TopText = Settings.GetString("Wizard_UndoRedo_FinishViewReportInfo", Settings.GetString("Button_ViewReport"));
+						wizard.SetButtonEnabled(Quest.Windows.UI.WizardButtonType.FinishButton, true);
 					}
 					else
 					{
