@@ -810,6 +810,8 @@ namespace Quest.LogReader.SqlServer.UI.Modes {
 								// apply filter to view
 								m_view.SetFilter(filter, dlg);
 								m_view.ActivePageIndex = m_view.PageCount - 1;
+							} catch (Exception e) {
+								exception = e;
 							} finally {
 								canceled = dlg.IsCanceled;
 								dlg.CloseDialog();

@@ -1527,6 +1527,10 @@ namespace Quest.LogReader.SqlServer.UI.Modes
                     m_view.SetFilter(filter, dlg);
                     m_view.ActivePageIndex = m_view.PageCount - 1;
                   }
+                  catch (Exception x)
+                  {
+                    thr = x;
+                  }
                   finally
                   {
                     canceled = dlg.IsCanceled;

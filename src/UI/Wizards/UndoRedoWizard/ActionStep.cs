@@ -173,6 +173,10 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard
               {
                 Wizard.Properties.WriteScript(fs, dlg);
               }
+              catch (Exception ex)
+              {
+                exception = ex;
+              }
               finally
               {
                 dlg.CloseDialog();

@@ -342,6 +342,10 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard
 																{
 																	Wizard.Properties.WriteScript(fs, dlg);
 																}
+																catch (Exception ex)
+																{
+																	saveScriptException = ex;
+																}
 																finally
 																{
 																	dlg.CloseDialog();
