@@ -1540,10 +1540,10 @@ namespace Quest.LogReader.SqlServer.UI.Modes {
 		public override void Export(Exporter exporter, Quest.DatabaseReader.SqlServer.PL.ICallbackHandler callback) {
 			// Exports the rows the grid currently holds, which is the active page after any column
 			// filter.
-			exporter.Export(m_gridView.RowCount,
+			exporter.Export(m_gridView.DataRowCount,
 				delegate(long recordIndex) {
 				// Indices past the grid's rows yield null.
-				if (recordIndex >= m_gridView.RowCount) {
+				if (recordIndex >= m_gridView.DataRowCount) {
 					return null;
 				}
 				LogRecordDecriptor descriptor = (LogRecordDecriptor)m_gridView.GetRow((int)recordIndex);

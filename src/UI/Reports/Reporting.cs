@@ -104,7 +104,7 @@ namespace Quest.LogReader.SqlServer.UI.Reports
                     }
                 }
                 sw.WriteLine();
-                for (int row = 0; row < view.RowCount; row++)
+                for (int row = 0; row < view.DataRowCount; row++)
                 {
                     i = 0;
                     foreach (GridColumn col in view.Columns)
@@ -137,9 +137,9 @@ namespace Quest.LogReader.SqlServer.UI.Reports
                     if (progress != null)
                     {
                         // The percentage is reported only when it changes. Example: with 250 rows,
-                        // row 125 gives 50. It stops at 99 because row < RowCount. An empty grid
+                        // row 125 gives 50. It stops at 99 because row < DataRowCount. An empty grid
                         // never enters the loop, so there is no division by zero.
-                        int step = (int)(row * 100 / view.RowCount);
+                        int step = (int)(row * 100 / view.DataRowCount);
                         if (step != lastStep)
                         {
                             lastStep = step;
@@ -197,7 +197,7 @@ namespace Quest.LogReader.SqlServer.UI.Reports
                     }
                 }
                 sw.WriteLine("</tr>");
-                for (int row = 0; row < view.RowCount; row++)
+                for (int row = 0; row < view.DataRowCount; row++)
                 {
                     sw.WriteLine("<tr>");
                     foreach (GridColumn col in view.Columns)
@@ -224,7 +224,7 @@ namespace Quest.LogReader.SqlServer.UI.Reports
                     sw.WriteLine("</tr>");
                     if (progress != null)
                     {
-                        int step = (int)(row * 100 / view.RowCount);
+                        int step = (int)(row * 100 / view.DataRowCount);
                         if (step != lastStep)
                         {
                             lastStep = step;
@@ -269,7 +269,7 @@ namespace Quest.LogReader.SqlServer.UI.Reports
             {
                 writer.WriteStartDocument();
                 writer.WriteStartElement("Records");
-                for (int row = 0; row < view.RowCount; row++)
+                for (int row = 0; row < view.DataRowCount; row++)
                 {
                     writer.WriteStartElement("Record");
                     foreach (GridColumn col in view.Columns)
@@ -286,7 +286,7 @@ namespace Quest.LogReader.SqlServer.UI.Reports
                     writer.WriteEndElement();
                     if (progress != null)
                     {
-                        int step = (int)(row * 100 / view.RowCount);
+                        int step = (int)(row * 100 / view.DataRowCount);
                         if (step != lastStep)
                         {
                             lastStep = step;
