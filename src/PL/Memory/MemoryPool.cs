@@ -237,36 +237,36 @@ namespace Quest.LogReader.SqlServer.PL.Memory
 						return 0;
 				}
 				PageData pageData = readPage();
-				int xx;
+				int chunk;
 				if (m_pageOffset + count > PageSize)
-					xx = PageSize - m_pageOffset;
+					chunk = PageSize - m_pageOffset;
 				else
-					xx = count;
-				Array.Copy(pageData.data, m_pageOffset, buffer, offset, xx);
-				m_pageOffset += xx;
-				m_position += xx;
+					chunk = count;
+				Array.Copy(pageData.data, m_pageOffset, buffer, offset, chunk);
+				m_pageOffset += chunk;
+				m_position += chunk;
 				// The rest of the request continues on the next page of the chain.
-				if (xx < count)
-					xx += Read(buffer, offset + xx, count - xx);
-				return xx;
+				if (chunk < count)
+					chunk += Read(buffer, offset + chunk, count - chunk);
+				return chunk;
 			}
 
 			public override void Write(byte[] buffer, int offset, int count)
 			{
 				PageData pageData = readPage();
-				int xx;
+				int chunk;
 				if (m_pageOffset + count > PageSize)
-					xx = PageSize - m_pageOffset;
+					chunk = PageSize - m_pageOffset;
 				else
-					xx = count;
-				Array.Copy(buffer, offset, pageData.data, m_pageOffset, xx);
+					chunk = count;
+				Array.Copy(buffer, offset, pageData.data, m_pageOffset, chunk);
 				pageData.changed = true;
-				m_pageOffset += xx;
-				m_position += xx;
+				m_pageOffset += chunk;
+				m_position += chunk;
 				if (m_position > m_length)
 					m_length = m_position;
-				if (xx < count)
-					Write(buffer, offset + xx, count - xx);
+				if (chunk < count)
+					Write(buffer, offset + chunk, count - chunk);
 			}
 
 			public override void Close()

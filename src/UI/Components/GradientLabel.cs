@@ -37,11 +37,11 @@ namespace Quest.LogReader.SqlServer.UI.Components
 			Rectangle r = ClientRectangle;
 			using (SolidBrush solid = new SolidBrush(BackColor))
 				e.Graphics.FillRectangle(solid, r);
-			Rectangle g = new Rectangle(r.X + m_gradientIndent, r.Y, r.Width - m_gradientIndent, r.Height);
-			if (g.Width <= 0 || g.Height <= 0)
+			Rectangle area = new Rectangle(r.X + m_gradientIndent, r.Y, r.Width - m_gradientIndent, r.Height);
+			if (area.Width <= 0 || area.Height <= 0)
 				return;
-			using (LinearGradientBrush brush = new LinearGradientBrush(g, BackColor, m_backColor2, LinearGradientMode.Horizontal))
-				e.Graphics.FillRectangle(brush, g);
+			using (LinearGradientBrush brush = new LinearGradientBrush(area, BackColor, m_backColor2, LinearGradientMode.Horizontal))
+				e.Graphics.FillRectangle(brush, area);
 		}
 	}
 }

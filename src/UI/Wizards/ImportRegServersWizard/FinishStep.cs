@@ -97,10 +97,10 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.ImportRegServersWizard
 		{
 			Summary = string.Empty;
 			BaseNode node = (WizardForm as IRSWizard).m_inputNode;
-            System.Collections.ArrayList ar = new System.Collections.ArrayList();
-			helper(ar,node);
+            System.Collections.ArrayList names = new System.Collections.ArrayList();
+			collectMovableNames(names, node);
 			// If nothing is movable, the summary stays empty and no heading is shown.
-			if ( ar.Count > 0 )
+			if ( names.Count > 0 )
 			{
                 if ((WizardForm as IRSWizard).AllowMoveGroups)
                 {
@@ -111,7 +111,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.ImportRegServersWizard
                     Summary += Settings.GetString("IRW_ServersImported");
                 }
 			
-				foreach (string serverName in ar)
+				foreach (string serverName in names)
 				{
 					Summary += Environment.NewLine + serverName;
 				}
@@ -124,18 +124,18 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.ImportRegServersWizard
 		/// Walks the whole tree depth-first and collects each movable node's text once, so a
 		/// repeated name is listed a single time.
 		/// </summary>
-		void helper(System.Collections.ArrayList ar, BaseNode node)
+		void collectMovableNames(System.Collections.ArrayList names, BaseNode node)
 		{
 			foreach (BaseNode child in node.Nodes)
 			{
-				if (!ar.Contains(child.Text ) && child.CanMove  )
+				if (!names.Contains(child.Text ) && child.CanMove  )
 				{
                     // Only the first node with a given text is marked as new; later movable nodes
                     // with the same text are left unchanged.
                     child.InernalNewNode = child.CanMove;
-					ar.Add(child.Text);
+					names.Add(child.Text);
 				}
-				helper(ar,child);
+				collectMovableNames(names, child);
 			}
 		}
 	}
