@@ -8,7 +8,7 @@ namespace Quest.LogReader.SqlServer
     public class ObjectEncryptedException : Exception
     {
         public ObjectEncryptedException()
-            : base((string) Quest.LogReader.SqlServer.Settings.GetString("Error_ObjectEncrypted"))
+            : base(Quest.LogReader.SqlServer.Settings.GetString("Error_ObjectEncrypted"))
         {
         }
     }

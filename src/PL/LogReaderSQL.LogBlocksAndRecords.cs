@@ -396,7 +396,7 @@ namespace Quest.LogReader.SqlServer.PL
                     if (callBackPercent != curPercent)
                     {
                         callBackPercent = curPercent;
-                        ((IProgressHandler)callback).ProgressStep(callBackPercent);
+                        callback.ProgressStep(callBackPercent);
                     }
 
                     if (callback.IsCanceled)
@@ -691,7 +691,7 @@ namespace Quest.LogReader.SqlServer.PL
                     if( callBackPercent != curPercent)
                     {
                         callBackPercent = curPercent;
-                        ((IProgressHandler)callback).ProgressStep(callBackPercent);
+                        callback.ProgressStep(callBackPercent);
                     }
                     
                     if(callback.IsCanceled)
@@ -721,7 +721,7 @@ namespace Quest.LogReader.SqlServer.PL
                     if( callBackPercent != curPercent)
                     {
                         callBackPercent = curPercent;
-                        ((IProgressHandler)callback).ProgressStep(callBackPercent);
+                        callback.ProgressStep(callBackPercent);
                     }
                     
                     if(callback.IsCanceled)
@@ -755,7 +755,7 @@ namespace Quest.LogReader.SqlServer.PL
                     if( callBackPercent != curPercent)
                     {
                         callBackPercent = curPercent;
-                        ((IProgressHandler)callback).ProgressStep(callBackPercent);
+                        callback.ProgressStep(callBackPercent);
                     }
                     
                     if(callback.IsCanceled)

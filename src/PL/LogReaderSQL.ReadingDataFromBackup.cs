@@ -642,10 +642,10 @@ namespace Quest.LogReader.SqlServer.PL
 
 				LOG_FILE_HEADER logHeader = (LOG_FILE_HEADER)DataReader.ReadStruct(stream, typeof(LOG_FILE_HEADER));
 
-				LogDetailInfo detail = info.AddDetail((long)logHeader.StartOffset, (int)logHeader.FileSeqNo);
+				LogDetailInfo detail = info.AddDetail(logHeader.StartOffset, (int)logHeader.FileSeqNo);
 				detail.SeqNo = (int)logHeader.FileSeqNo;
-				detail.Size = (long)logHeader.FileSize;
-				detail.Offset = (long)logHeader.StartOffset;
+				detail.Size = logHeader.FileSize;
+				detail.Offset = logHeader.StartOffset;
 				detail.Parity = logHeader.Parity;
 				
 				if (calcStat)

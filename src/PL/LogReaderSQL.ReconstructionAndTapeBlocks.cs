@@ -48,7 +48,7 @@ namespace Quest.LogReader.SqlServer.PL
 
                         if (row != null)
                         {
-                            TableRow tblRow = new TableRow(row, (ColumnInfo[])info.Columns);
+                            TableRow tblRow = new TableRow(row, info.Columns);
 
                             byte[] newData = tblRow.GetRecordData();
 
@@ -442,11 +442,11 @@ namespace Quest.LogReader.SqlServer.PL
             {
                 //Single Byte Ascii
                 case 0x01:
-                    return System.Text.Encoding.ASCII.GetString(data, (int)addr.Offset, (int)addr.Size);
+                    return System.Text.Encoding.ASCII.GetString(data, addr.Offset, addr.Size);
 
                 //Unicode
                 case 0x02:
-                    return System.Text.Encoding.Unicode.GetString(data, (int)addr.Offset, (int)addr.Size);
+                    return System.Text.Encoding.Unicode.GetString(data, addr.Offset, addr.Size);
             }
 
             // Only string types 1 (ASCII) and 2 (UTF-16) are decoded; any other type gives an
@@ -566,7 +566,7 @@ namespace Quest.LogReader.SqlServer.PL
             MTF_TAPE_DBLK blkHeader = (MTF_TAPE_DBLK)DataReader.ReadStruct(stream, typeof(MTF_TAPE_DBLK));
 
             MediaInfo.SFMB_Size = 512 * blkHeader.SoftFilemarkBlockSize;
-            MediaInfo.Format_Size = (int)blkHeader.FormatLogicalBlockSize;
+            MediaInfo.Format_Size = blkHeader.FormatLogicalBlockSize;
 
             off = DataReader.ShiftToWord(off + blkHeader.Header.OffsetToFirstEvent);
             stream.Seek(off, SeekOrigin.Begin);
@@ -674,7 +674,7 @@ namespace Quest.LogReader.SqlServer.PL
                             if (flinfo.FileType == 2)  //log
                             {
                                 LogFileInfo info = new LogFileInfo();
-                                info.FileId = (int)flinfo.FileNumber;
+                                info.FileId = flinfo.FileNumber;
                                 info.Name = readString(b, flinfo.LogicalName, blkHeader.Header.StringType);
                                 info.FileName = readString(b, flinfo.PhysicalName, blkHeader.Header.StringType);
                                 if ((flinfo.Flags & 0x8) != 0)
@@ -682,7 +682,7 @@ namespace Quest.LogReader.SqlServer.PL
                                 else
                                     info.Growth = (flinfo.GrowthIncrement / 1024).ToString() + " KB";
                                 info.MaxSize = (flinfo.MaximumSize / 1024).ToString() + " KB";
-                                info.Size = (long)flinfo.FileSize;
+                                info.Size = flinfo.FileSize;
 
                                 //Add Info - synchronization is not requered, but good practice
                                 lock (m_logfiles)
@@ -756,12 +756,12 @@ namespace Quest.LogReader.SqlServer.PL
             lock (m_logfiles) //This save is not required but good
             {
                 //Add info section
-                detailInfo = fileInfo.AddDetail((long)fileHeader.StartOffset, (int)fileHeader.SequenceNumber);
+                detailInfo = fileInfo.AddDetail(fileHeader.StartOffset, (int)fileHeader.SequenceNumber);
                 //Fill order information
-                detailInfo.Offset = (long)fileHeader.StartOffset; 
+                detailInfo.Offset = fileHeader.StartOffset; 
                 detailInfo.Parity = fileHeader.Parity;
                 detailInfo.SeqNo = (int)fileHeader.SequenceNumber;
-                detailInfo.Size = (long)fileHeader.FileSize;
+                detailInfo.Size = fileHeader.FileSize;
                 detailInfo.CreateLsn = new LogLSN(fileHeader.CreationLsn).ToString(); //Convert to String - but should be in previous format!!
 
                 if (stream is Quest.DatabaseReader.SqlServer.PL.IRaidStream) //RAIDSTREAM
@@ -782,7 +782,7 @@ namespace Quest.LogReader.SqlServer.PL
                     if (loadInfo == null)  //if not found have to create it
                     {
                         //Create SlsReader
-                        RaidStream ss = new RaidStream((int)blkHeader.IO_Size, (stream as Quest.DatabaseReader.SqlServer.PL.IRaidStream).RecordsetID);
+                        RaidStream ss = new RaidStream(blkHeader.IO_Size, (stream as Quest.DatabaseReader.SqlServer.PL.IRaidStream).RecordsetID);
                         ss.Open();
                         loadInfo = new LogLoadInfo(LogLoadInfo.LogLoadType.SlsBackup, detailInfo);
                         loadInfo.MediaId = ss.RecordsetID;

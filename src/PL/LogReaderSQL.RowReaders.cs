@@ -167,7 +167,7 @@ namespace Quest.LogReader.SqlServer.PL
 					// changes oldest first.
 					for (int i = fwdList.Count - 1; i >= 0; i--)
 					{
-						record = m_reader.Records[(long)fwdList[i]];
+						record = m_reader.Records[fwdList[i]];
 						LogRecord useRecord;
 						bool isRedo;
 						if ((record.FlagBits & LogRecord.E_LOG_FLAGS.BITMAP_CHANGE) == 0)

@@ -437,7 +437,7 @@ namespace Quest.LogReader.SqlServer.PL
                     }
                     if (m_agentInstalled)
                         testAgentVersion();
-                    else if (((OnlineParameters)parameters).IsAgentInstalled)
+                    else if (parameters.IsAgentInstalled)
                         throw new Exception(Settings.GetString("Error_AgentNotInstalled"));
 
                     // Обновить чекпойнт

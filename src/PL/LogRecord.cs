@@ -360,7 +360,7 @@ namespace Quest.LogReader.SqlServer.PL
             {
                 // This header length is 48 bytes for version 8 and earlier and 58 bytes for later
                 // versions.
-                if ((Int32)ServerVersion <= 8)
+                if (ServerVersion <= 8)
                     return 48;
                 else
                     return 58;
@@ -428,7 +428,7 @@ namespace Quest.LogReader.SqlServer.PL
                 // Accepted index IDs differ by version: only 0 for version 8 and earlier, and 0 or
                 // 1 for later versions. The non-zero ID checked next is ObjectID for version 8 and
                 // earlier and AllocUnitID for later versions.
-                if ((Int32)ServerVersion <= 8)
+                if (ServerVersion <= 8)
                 {
                     if (IndexID != 0) return false;
                 }
@@ -437,7 +437,7 @@ namespace Quest.LogReader.SqlServer.PL
                     if (IndexID > 1) return false;
                 }
 
-                if ((Int32)ServerVersion <= 8)
+                if (ServerVersion <= 8)
                 {
                     if (ObjectID == 0) return false;
                 }
@@ -857,7 +857,7 @@ namespace Quest.LogReader.SqlServer.PL
                     case LogOperation.LOP_ROOT_CHANGE:
                         if (m_objectID < 0)
                         {
-                            if ((int)ServerVersion <= 8)
+                            if (ServerVersion <= 8)
                             {
                                 using (var memory = m_reader.Memory.Read(m_dataOffset))
                                 {
@@ -942,7 +942,7 @@ namespace Quest.LogReader.SqlServer.PL
                     case LogOperation.LOP_ROOT_CHANGE:
                         if (m_indexID < 0)
                         {
-                            if ((int)ServerVersion <= 8)
+                            if (ServerVersion <= 8)
                             {
                                 using (var memory = m_reader.Memory.Read(m_dataOffset))
                                 {

@@ -54,7 +54,7 @@ namespace Quest.LogReader.SqlServer.PL
         public override string Name
         {
             // Names are trimmed, as they may come back padded to a fixed width.
-            get { return ((object) Row["name"]).ToString().Trim(); }
+            get { return Row["name"].ToString().Trim(); }
         }
 
         #endregion
@@ -87,7 +87,7 @@ namespace Quest.LogReader.SqlServer.PL
 
         public override string Name
         {
-            get { return ((object)Row["name"]).ToString().Trim(); }
+            get { return Row["name"].ToString().Trim(); }
         }
 
         #endregion

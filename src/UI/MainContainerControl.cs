@@ -2019,7 +2019,7 @@ namespace Quest.LogReader.SqlServer.UI
             {
                 // Progress in whole percent, for example index 250 of 1000 records gives 25.
                 // Callers only reach this with a non-empty array, so there is no division by zero.
-                get { return (int)((m_startIndex * 100) / m_records.Length); }
+                get { return (m_startIndex * 100) / m_records.Length; }
             }
 
             public void Reset()

@@ -131,7 +131,7 @@ namespace Quest.LogReader.SqlServer.UI
 			{
 				PL.ConnectParams cp = base.getConnectParams();
 				if ( cp == null && Settings.RegisteredServers.Count > 0)
-					cp = (PL.ConnectParams)Settings.RegisteredServers[0];
+					cp = Settings.RegisteredServers[0];
 				return cp;
 			}
 			return m_connectParams;

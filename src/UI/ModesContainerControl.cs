@@ -90,15 +90,15 @@ namespace Quest.LogReader.SqlServer.UI
                     m_ctrlModes.CloseButtonEnabled = Settings.TabControlCloseButtonEnabled;
 
                     //По умолчанию "Крестик" будет выглядеть так же как кнопка выбора режимов
-                    m_ctrlModes.CloseButtonImage = (Image) m_images.Images[2];
+                    m_ctrlModes.CloseButtonImage = m_images.Images[2];
                     // Image indices follow the SetKeyName order in InitializeComponent, so
                     // reordering the image list changes these buttons.
-                    m_ctrlModes.CloseButtonImageActive = (Image) m_images.Images[3];
-                    m_ctrlModes.CloseButtonImageDisabled = (Image)m_images.Images[4];
+                    m_ctrlModes.CloseButtonImageActive = m_images.Images[3];
+                    m_ctrlModes.CloseButtonImageDisabled = m_images.Images[4];
 
                     m_ctrlModes.ShowSelectButton = true;
-                    m_ctrlModes.SelectButtonImage = (Image) m_images.Images[0];
-                    m_ctrlModes.SelectButtonImageActive = (Image) m_images.Images[1];
+                    m_ctrlModes.SelectButtonImage = m_images.Images[0];
+                    m_ctrlModes.SelectButtonImageActive = m_images.Images[1];
                     m_ctrlModes.SelectButtonClick += m_ctrlModes_SelectButtonClick;
                     
                     m_ctrlModes.Dock = DockStyle.Fill;

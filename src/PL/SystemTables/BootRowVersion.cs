@@ -17,7 +17,7 @@ namespace Quest.LogReader.SqlServer.PL.SystemTables
         {
             // At least a full DBINFO is copied, even when the row's null offset is shorter, so
             // DbInfo can always read the struct.
-            int size = Math.Max((int)row.NullOffset, Marshal.SizeOf(typeof(DBINFO)));
+            int size = Math.Max(row.NullOffset, Marshal.SizeOf(typeof(DBINFO)));
             m_data = DataReader.ExtractBytes(row.Data, row.Offset, size);
             
             // A row read straight from the page has no known lifetime, so it spans the whole LSN

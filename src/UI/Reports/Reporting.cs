@@ -139,7 +139,7 @@ namespace Quest.LogReader.SqlServer.UI.Reports
                         // The percentage is reported only when it changes. Example: with 250 rows,
                         // row 125 gives 50. It stops at 99 because row < DataRowCount. An empty grid
                         // never enters the loop, so there is no division by zero.
-                        int step = (int)(row * 100 / view.DataRowCount);
+                        int step = row * 100 / view.DataRowCount;
                         if (step != lastStep)
                         {
                             lastStep = step;
@@ -224,7 +224,7 @@ namespace Quest.LogReader.SqlServer.UI.Reports
                     sw.WriteLine("</tr>");
                     if (progress != null)
                     {
-                        int step = (int)(row * 100 / view.DataRowCount);
+                        int step = row * 100 / view.DataRowCount;
                         if (step != lastStep)
                         {
                             lastStep = step;
@@ -286,7 +286,7 @@ namespace Quest.LogReader.SqlServer.UI.Reports
                     writer.WriteEndElement();
                     if (progress != null)
                     {
-                        int step = (int)(row * 100 / view.DataRowCount);
+                        int step = row * 100 / view.DataRowCount;
                         if (step != lastStep)
                         {
                             lastStep = step;

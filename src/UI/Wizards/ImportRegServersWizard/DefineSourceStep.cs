@@ -35,7 +35,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.ImportRegServersWizard
 
 			BannerCaption = Settings.GetString("IRW_SourceCaption");
 			BannerText = Settings.GetString("IRW_SourceText");
-			TopBanner = (Image) Settings.Images.WizardSteps.Images[2];
+			TopBanner = Settings.Images.WizardSteps.Images[2];
 
 			m_rdbEntManager.Checked = true;
 

@@ -72,7 +72,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.ImportRegServersWizard
                 // Copies the checkbox state into the wizard when leaving the step, and raises
                 // HideWelcomeStepChanged only on a real change. The step must be hosted in an
                 // IRSWizard for this cast.
-                if( ((IRSWizard)WizardForm).m_hideWelcomeStep !=(bool)m_cbHideWelcomeStep.Checked ) 
+                if( ((IRSWizard)WizardForm).m_hideWelcomeStep !=m_cbHideWelcomeStep.Checked ) 
                 {
                         ((IRSWizard)WizardForm).m_hideWelcomeStep=m_cbHideWelcomeStep.Checked;
                         ((IRSWizard)WizardForm).OnHideWelcomeStepChanged();

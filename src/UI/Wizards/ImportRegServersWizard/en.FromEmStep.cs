@@ -361,7 +361,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.ImportRegServersWizard
 			StepName = "FromEmStep";
 			BannerCaption = Settings.GetString("IRW_FromEmCaption");
 			BannerText = Settings.GetString("IRW_FromEmText");
-			this.TopBanner = (System.Drawing.Image)Settings.Images.WizardSteps.Images[3];
+			this.TopBanner = Settings.Images.WizardSteps.Images[3];
 		
 			// The designer image list is replaced by the shared tree icons.
 			this.m_fromTree.ImageList = ImagesContainer.Images.TreeIcons; 			

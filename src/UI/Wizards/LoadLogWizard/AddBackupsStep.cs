@@ -23,7 +23,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.LoadLogWizard
             StepName = "AddBackups";
             BannerCaption = Settings.GetString ( "Wizard_LoadLog_AddBackupsTitle" );
             BannerText = Settings.GetString ( "Wizard_LoadLog_AddBackupsDesc" );
-            TopBanner = (Image)Settings.Images.WizardSteps.Images[2];
+            TopBanner = Settings.Images.WizardSteps.Images[2];
 
             m_logFiles = new DataTable ();
             // The column name must match m_colFile.FieldName and the "FileName" lookups below.

@@ -32,7 +32,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.LoadLogWizard
 			base.StepName = "InitBackup";
 			base.BannerCaption = Settings.GetString("Wizard_LoadLog_BackupTitle");
 			base.BannerText = Settings.GetString("Wizard_LoadLog_BackupDesc");
-			base.TopBanner = (System.Drawing.Image)Settings.Images.WizardSteps.Images[2];
+			base.TopBanner = Settings.Images.WizardSteps.Images[2];
 			this.m_logFiles = new DataTable();
 			this.m_logFiles.Columns.Add("FileName", typeof(string));
 			this.m_grid.DataSource = this.m_logFiles;

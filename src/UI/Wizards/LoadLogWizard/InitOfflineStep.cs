@@ -43,7 +43,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.LoadLogWizard
          BannerText = Settings.GetString("Wizard_LoadLog_OfflineDesc");
          
          // Image index 2 picks this step's banner from the shared wizard step images.
-         TopBanner = (Image)Settings.Images.WizardSteps.Images[2];
+         TopBanner = Settings.Images.WizardSteps.Images[2];
          
          m_logFiles = new DataTable();
          m_logFiles.Columns.Add("Id", typeof(int));

@@ -22,7 +22,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.LoadLogWizard
 			base.StepName = "InitOnline";
 			base.BannerCaption = Settings.GetString("Wizard_LoadLog_OnlineTitle");
 			base.BannerText = Settings.GetString("Wizard_LoadLog_OnlineDesc");
-			base.TopBanner = (System.Drawing.Image)Settings.Images.WizardSteps.Images[0];            
+			base.TopBanner = Settings.Images.WizardSteps.Images[0];            
 		}
 
 		private void InitializeComponent()

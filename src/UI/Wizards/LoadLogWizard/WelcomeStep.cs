@@ -20,7 +20,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.LoadLogWizard
 			// shown; the title waits for OnFirstSelect because it needs WizardForm.
 			StepName = "Welcome";			
 			Description = Settings.GetString( "Wizard_LoadLog_WelcomeDesc" );
-			LeftBackground = (Image)Settings.Images.WizardLeft;
+			LeftBackground = Settings.Images.WizardLeft;
 		}
 
 		private void InitializeComponent()

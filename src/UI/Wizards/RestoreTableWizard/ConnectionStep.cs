@@ -27,7 +27,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.RestoreTableWizard
 			this.StepName = "Connection";
 			this.BannerCaption = Settings.GetString("Wizard_Recover_ConnText");
 			this.BannerText = Settings.GetString("Wizard_Recover_ConnDesc");
-			this.TopBanner = (Image)Settings.Images.WizardSteps.Images[0];
+			this.TopBanner = Settings.Images.WizardSteps.Images[0];
 		}
 
 		private void InitializeComponent()

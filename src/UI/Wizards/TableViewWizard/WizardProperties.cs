@@ -31,7 +31,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.TableViewWizard
         {
             try
             {
-                m_view = new LogPagedViewT<LogCommand, LogLSN>((LogPagedCollectionT<LogCommand, LogLSN>)m_reader.Commands);
+                m_view = new LogPagedViewT<LogCommand, LogLSN>(m_reader.Commands);
                 m_view.SetFilter(Filter, callback);
                 // A cancelled run leaves View null, so nothing partial is shown.
                 if (callback.IsCanceled)
