@@ -350,8 +350,7 @@ namespace Quest.LogReader.SqlServer.PL {
         return null;
       }
 
-      SPIDRecord found = m_spids.FindWithin(spid, activeTime);
-      return found;
+      return m_spids.FindWithin(spid, activeTime);
     }
 
     public LogTransaction FindTransaction(SQLXDES transactionID) {
@@ -360,8 +359,7 @@ namespace Quest.LogReader.SqlServer.PL {
         return null;
       }
 
-      LogTransaction trans = m_transactions.FindByKey(transactionID);
-      return trans;
+      return m_transactions.FindByKey(transactionID);
     }
 
     /// <summary>
@@ -622,8 +620,7 @@ namespace Quest.LogReader.SqlServer.PL {
 
     public ObjectInfo[] GetAllObjects() {
       lock (this) {
-        ObjectInfo[] result = m_systables.GetAllObjects();
-        return result;
+        return m_systables.GetAllObjects();
       }
     }
 
@@ -634,15 +631,13 @@ namespace Quest.LogReader.SqlServer.PL {
           return new SPIDRecord[0];
         }
 
-        SPIDRecord[] result = m_spids.GetAllValues();
-        return result;
+        return m_spids.GetAllValues();
       }
     }
 
     public SysUserRecord[] GetAllUsers() {
       lock (this) {
-        SysUserRecord[] users = m_systables.GetAllUsers();
-        return users;
+        return m_systables.GetAllUsers();
       }
     }
 

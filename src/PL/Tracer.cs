@@ -366,8 +366,7 @@ namespace Quest.LogReader.SqlServer.PL{
 			int retcode = Convert.ToInt32(cmd.Parameters["@retcode"].Value);
 			validateRetcode(retcode,"TraceCreate");
 			//retrieve and return traceid
-			int traceid = Convert.ToInt32(cmd.Parameters["@traceid"].Value);
-			return traceid;
+			return Convert.ToInt32(cmd.Parameters["@traceid"].Value);
 		}
 
 		//Used to exclude or include events to trace.

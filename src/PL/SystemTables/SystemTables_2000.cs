@@ -401,8 +401,7 @@ namespace Quest.LogReader.SqlServer.PL.SystemTables
             if (sysusersTable != null)
                 sysusers = sysusersTable.FindRow(uid, lsn);
 
-            Quest.DatabaseReader.SqlServer.PL.TypeInfo typeInfo = new TypeInfo_2000(types.Row, sysusers == null ? null : sysusers.Row);
-            return typeInfo; 
+            return new TypeInfo_2000(types.Row, sysusers == null ? null : sysusers.Row);
         }
 
         public override bool GetAuidInfo(LogLSN lsn, long allocUnitId, out long rowsetId, out int objectId, out int indexId)

@@ -746,8 +746,7 @@ namespace Quest.LogReader.SqlServer.PL.SystemTables
         }
       }
 
-      TypeInfo result = new TypeInfo_2005(typeRow.Row, schemaRow == null ? null : schemaRow.Row);
-      return result;
+      return new TypeInfo_2005(typeRow.Row, schemaRow == null ? null : schemaRow.Row);
     }
 
     public override bool GetAuidInfo(LogLSN lsn, long allocUnitId, out long rowsetId, 
@@ -823,8 +822,7 @@ namespace Quest.LogReader.SqlServer.PL.SystemTables
         object obj = row.Row["sid"];
         if (obj is byte[] && DataReader.IsEqual(sid, (byte[])obj))
         {
-          SysUserRecord info = new SysUserRecord_2005(row.Row);
-          return info;
+          return new SysUserRecord_2005(row.Row);
         }
       }
       return null;

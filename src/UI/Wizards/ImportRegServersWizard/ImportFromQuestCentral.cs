@@ -47,8 +47,7 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.ImportRegServersWizard
                         // For example, a folder value of D:\Tools gives D:\Tools\Plugins\SQL
                         // Server\DbAdmin\SQLServerGroups.xml.
                         string FileName=s_pathToFile+"\\"+s_localFilePath;
-                        bool exists=File.Exists(FileName);
-                        return exists;
+                        return File.Exists(FileName);
                 }
 
                 internal static void Deserialize(TreeView ServerTree)
