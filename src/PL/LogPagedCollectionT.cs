@@ -36,17 +36,17 @@ namespace Quest.LogReader.SqlServer.PL
 
     protected internal virtual int PageMinSize
     {
-      get { return 100000; }
+      get { return LogReaderSQL.PageMinSize; }
     }
 
     protected internal virtual int PageMaxSize
     {
-      get { return 175000; }
+      get { return LogReaderSQL.PageMaxSize; }
     }
 
     protected internal virtual int MaxLoadedPages
     {
-      get { return 10; }
+      get { return LogReaderSQL.MaxLoadedPages; }
     }
 
     public LogReaderSQL Reader

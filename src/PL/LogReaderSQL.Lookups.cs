@@ -481,7 +481,7 @@ namespace Quest.LogReader.SqlServer.PL {
             // Only a data page formatted at the full 8192-byte length is taken as the start of the
             // row's history. Any other format ends the search.
             if (prec.LOP_FORMAT_PAGE_PageType == PageType.PAGE_DATA &&
-                prec.LOP_FORMAT_PAGE_PageLength == 8192) {
+                prec.LOP_FORMAT_PAGE_PageLength == Page.Size) {
               record = prec;
               recordId = prevRecordId;
               return true;

@@ -573,7 +573,7 @@ namespace Quest.LogReader.SqlServer.PL
 				fileInfo.Size = stream.Length;
 
 				//read first page and get header
-				byte[] dataRow = new byte[8192];
+				byte[] dataRow = new byte[Page.Size];
 				stream.Read(dataRow, 0, dataRow.Length);
 				Page page = new Page(dataRow);
 				FileHeaderRow headerRow = new FileHeaderRow(page.GetRow(0));

@@ -115,7 +115,7 @@ namespace Quest.LogReader.SqlServer.PL
                     {
                         // A page stored in two fragments is reported at the full 8192 bytes,
                         // because GetPage fills an 8192-byte buffer whatever the fragment lengths.
-                        return 8192;
+                        return Page.Size;
                     }
 
                     return 0;
@@ -148,7 +148,7 @@ namespace Quest.LogReader.SqlServer.PL
                     byte[] pageData = getElement(pageLengthOffset, 0);
                     // A single-fragment image is accepted only when it is exactly 8192 bytes; a
                     // shorter image gives null rather than a partial page.
-                    if (pageData == null || pageData.Length != 8192)
+                    if (pageData == null || pageData.Length != Page.Size)
                         return null;
 
                     return new Page(pageData);
@@ -158,7 +158,7 @@ namespace Quest.LogReader.SqlServer.PL
                 {
                     // The two fragments are laid at opposite ends of one 8192-byte buffer; any gap
                     // between them stays zero.
-                    byte[] pageData = new byte[8192];
+                    byte[] pageData = new byte[Page.Size];
                     // The first fragment is copied from byte 0 onward; it is used without a null
                     // check, unlike the single-fragment branch.
                     byte[] firstHalf = getElement(pageLengthOffset, 0);

@@ -63,7 +63,7 @@ namespace Quest.LogReader.SqlServer.PL
 			{
 				if (Reader.MinimalMemoryUsage)
 					return 17500;
-				return 175000;
+				return LogReaderSQL.PageMaxSize;
 			}
 		}
 		protected internal override int PageMinSize
@@ -72,7 +72,7 @@ namespace Quest.LogReader.SqlServer.PL
 			{
 				if (Reader.MinimalMemoryUsage)
 					return 10000;
-				return 100000;
+				return LogReaderSQL.PageMinSize;
 			}
 		}
 	}
