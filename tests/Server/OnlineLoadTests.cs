@@ -80,7 +80,7 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 		[Fact]
 		public void LiveMonitoringShowsTheRecordsTheLogGoesOnWithOnceUntilStopped()
 		{
-			// Job 8: after an online read, the container's tracer thread polls DBCC LOG for what
+			// After an online read, the container's tracer thread polls DBCC LOG for what
 			// follows the last record read and appends it to the shown mode.
 			string folder = StandIn.CopyOfSample("live");
 			TimeSpan interval = Settings.RefreshInterval;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Quest.LogReader.SqlServer.Tests.UI
 {
-	// Job 23: help for the shown mode goes to a host that takes it, else to the help file, whose absence is told in a message box;
+	// Help for the shown mode goes to a host that takes it, else to the help file, whose absence is told in a message box;
 	// ShowAbout, which a host issues, shows the About window.
 	public class HelpTests
 	{

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Quest.LogReader.SqlServer.Tests.UI
 {
-	// Job 25: a hosted container's read-log wizard starts from the connection its host hands it.
+	// A hosted container's read-log wizard starts from the connection its host hands it.
 	public class HostedContainerTests
 	{
 		[Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Quest.LogReader.SqlServer.Tests.UI
 {
-	// Job 21: the Options dialog stores the options in the registry and tells the modes.
+	// The Options dialog stores the options in the registry and tells the modes.
 	public class OptionsTests
 	{
 		[Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Quest.LogReader.SqlServer.Tests.Wrappers
 {
-	// Job 24: the scripting wrappers over a loaded log and over a config file of servers.
+	// The scripting wrappers over a loaded log and over a config file of servers.
 	public class ScriptingTests
 	{
 		[Fact]
