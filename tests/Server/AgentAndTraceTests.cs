@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.IO;
 using System.Windows.Forms;
 using Quest.LogReader.SqlServer.PL;
 using Quest.LogReader.SqlServer.UI.Dialogs;
@@ -61,6 +62,33 @@ namespace Quest.LogReader.SqlServer.Tests.Server
 				Ui.WaitFor(() => Modal.Done);
 				Assert.Equal(Settings.GetString("Button_Install"), install.Text);
 				Assert.False(agentRegistered(server));
+			}
+		}
+
+		[Fact]
+		public void AFailedInstallWithAnAccountLeavesNoInstallerOnTheServer()
+		{
+			string folder = StandIn.CopyOfSample("failed install");
+			using (StandIn server = new StandIn(folder))
+			using (InstallAgentForm form = new InstallAgentForm(server.Connect("master")))
+			{
+				form.Show();
+				Button install = Ui.Find<Button>(form, "btnInstall");
+				Ui.Find<Button>(form, "buttonCheckStatus").PerformClick();
+				Ui.WaitFor(() => install.Enabled);
+				// The installer that the account's password is written into can't run on the stand-in.
+				Modal.When(delegate(RemoteCredentialForm prompt)
+				{
+					((TextBox)Ui.Field(prompt, "m_boxUser")).Text = @"SERVER\admin";
+					((TextBox)Ui.Field(prompt, "m_boxPassword")).Text = "secret";
+					prompt.DialogResult = DialogResult.OK;
+				});
+				string error = null;
+				Modal.When(Modal.IsMessageBox, delegate(Form box) { error = Modal.CloseMessageBox(box); });
+				install.PerformClick();
+				Ui.WaitFor(() => error != null);
+				Assert.Contains("xp_Install.exe", error);
+				Assert.Empty(Directory.GetFiles(Path.Combine(folder, "files"), "*", SearchOption.AllDirectories));
 			}
 		}
 
