@@ -158,7 +158,7 @@ namespace Quest.LogReader.SqlServer.PL
 
                         // Only full 8192-byte data pages carry rows that can be read back by slot.
                         if (record.LOP_FORMAT_PAGE_PageType == PageType.DATA &&
-                            record.LOP_FORMAT_PAGE_PageLength == 8192ul)
+                            record.LOP_FORMAT_PAGE_PageLength == Page.Size)
                             {
                             Page page = record.LOP_FORMAT_PAGE_GetPage();
                             if (recordId.SlotID < page.Header.SlotCount)
@@ -330,7 +330,7 @@ namespace Quest.LogReader.SqlServer.PL
                             return null;
 
                         if (record.LOP_FORMAT_PAGE_PageType == PageType.DATA &&
-                            record.LOP_FORMAT_PAGE_PageLength == 8192ul)
+                            record.LOP_FORMAT_PAGE_PageLength == Page.Size)
                         {
                             Page page = record.LOP_FORMAT_PAGE_GetPage();
                             if (recordId.SlotID < page.Header.SlotCount)
