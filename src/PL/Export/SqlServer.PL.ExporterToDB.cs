@@ -155,30 +155,21 @@ namespace Quest.LogReader.SqlServer.PL.Export
 		/// </summary>
 		protected override void EndExport()
 		{
-			if (m_transaction != null)
+			try
 			{
-				try
-				{
-					// Commit errors are passed on to the caller once the connection is released.
+				// Commit errors are passed on to the caller once the connection is released.
+				if (m_transaction != null)
 					m_transaction.Commit();
-				}
-				catch
-				{
-					m_transaction = null;
-					if (m_connection != null)
-					{
-						m_connection.Dispose();
-						m_connection = null;
-					}
-					throw;
-				}
-				m_transaction = null;
 			}
-			// Disposing the connection also ends any transaction still open on it.
-			if (m_connection != null)
+			finally
 			{
-				m_connection.Dispose();
-				m_connection = null;
+				m_transaction = null;
+				// Disposing the connection also ends any transaction still open on it.
+				if (m_connection != null)
+				{
+					m_connection.Dispose();
+					m_connection = null;
+				}
 			}
 		}
 

@@ -1166,15 +1166,12 @@ namespace Quest.LogReader.SqlServer.UI.Modes
                     {
                         try
                         {
-                            try
-                            {
-                                m_view.SetFilter(filter, dlg);
-                                m_view.ActivePageIndex = m_view.PageCount - 1;
-                            }
-                            catch (Exception e)
-                            {
-                                exception = e;
-                            }
+                            m_view.SetFilter(filter, dlg);
+                            m_view.ActivePageIndex = m_view.PageCount - 1;
+                        }
+                        catch (Exception e)
+                        {
+                            exception = e;
                         }
                         finally
                         {

@@ -84,16 +84,15 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.UndoRedoWizard
 							  Environment.NewLine +
 							  Settings.GetString("Wizard_UndoRedo_FinishErrors", errorcount);
 
-					// With errors, Finish is enabled and the report link stays visible,
+					// Finish is enabled either way. With errors the report link stays visible,
 					// pointing the user to the report.
+					wizard.SetButtonEnabled(Quest.Windows.UI.WizardButtonType.FinishButton, true);
 					if (errorcount > 0)
 					{
 						TopText = Settings.GetString("Wizard_UndoRedo_FinishViewReportInfo", Settings.GetString("Button_ViewReport"));
-						wizard.SetButtonEnabled(Quest.Windows.UI.WizardButtonType.FinishButton, true);
 					}
 					else
 					{
-						wizard.SetButtonEnabled(Quest.Windows.UI.WizardButtonType.FinishButton, true);
 						AdvancedLinkShow = false;
 					}
 				}
