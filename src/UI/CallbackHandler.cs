@@ -113,6 +113,10 @@ namespace Quest.LogReader.SqlServer.UI
 
 		private object m_sync = new object();
 
+		// Held by a worker while it waits on the UI thread for a prompt or warning. The cancel
+		// question takes m_sync alone, so the UI thread never waits for a worker that waits for it.
+		private object m_promptSync = new object();
+
 		private Dictionary<string, bool> m_queryContinue = new Dictionary<string, bool>();
 
 		private delegate bool QueryContinueDelegate(string type, bool repeat, string message);
@@ -132,7 +136,7 @@ namespace Quest.LogReader.SqlServer.UI
 				if (m_owner.InvokeRequired)
 				{
 					// Only one worker at a time can wait on a prompt.
-					lock (m_sync)
+					lock (m_promptSync)
 					{
 						canceled = (bool)m_owner.Invoke(new QueryContinueDelegate(QueryContinue), new object[] { type, repeat, message });
 					}
@@ -158,7 +162,7 @@ namespace Quest.LogReader.SqlServer.UI
 		{
 			if (m_owner.InvokeRequired)
 			{
-				lock (m_sync)
+				lock (m_promptSync)
 				{
 					password = (string)m_owner.Invoke(new QueryPasswordDelegate(queryPassword), new object[] { target });
 				}
@@ -200,7 +204,7 @@ namespace Quest.LogReader.SqlServer.UI
 			{
 				if (m_owner.InvokeRequired)
 				{
-					lock (m_sync)
+					lock (m_promptSync)
 					{
 						m_queryData = (bool)m_owner.Invoke(new QueryDataDelegate(QueryData));
 					}
@@ -254,7 +258,7 @@ namespace Quest.LogReader.SqlServer.UI
 
 		public void ShowWarning(string message)
 		{
-			lock (m_sync)
+			lock (m_promptSync)
 			{
 				if (m_owner.InvokeRequired)
 				{

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
@@ -154,6 +155,90 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 		}
 
 		[Fact]
+		public void LogBackupsOfAnotherPrimaryFileAreDroppedWhenItIsChangedBeforeGoingBack()
+		{
+			using (MainWindow window = new MainWindow())
+			{
+				window.ReadLog(delegate(LoadLogWizard wizard)
+				{
+					ChooseSource(wizard, "Wizard_LoadLog_OfflineTitle");
+					chooseFiles(wizard, SampleData.GetFile("sample2008.mdf"), SampleData.GetFile("sample2008_log.ldf"));
+					assertBackupsDroppedWithAnotherSource(wizard, delegate
+					{
+						chooseFiles(wizard, SampleData.GetFile("sample2005.mdf"), SampleData.GetFile("sample2005_log.ldf"));
+					});
+				});
+			}
+		}
+
+		[Fact]
+		public void LogBackupsOfAnotherDatabaseAreDroppedWhenItIsChangedBeforeGoingBack()
+		{
+			using (StandIn server = new StandIn())
+			using (MainWindow window = new MainWindow())
+			{
+				Server.OnlineLoadTests.AddAgent(server);
+				window.ReadLog(delegate(LoadLogWizard wizard)
+				{
+					ChooseSource(wizard, "Wizard_LoadLog_OnlineTitle");
+					Ui.Find<ComboBox>(wizard, "m_ServerName").Text = server.Server;
+					Ui.Find<RadioButton>(wizard, "m_checkSql").Checked = true;
+					Ui.Find<TextBox>(wizard, "m_login").Text = "sa";
+					Ui.Find<TextBox>(wizard, "m_password").Text = "x";
+					ComboBox database = Ui.Find<ComboBox>(wizard, "m_dbList");
+					database.Text = StandIn.Database;
+					assertBackupsDroppedWithAnotherSource(wizard, delegate { database.Text = "master"; });
+				});
+			}
+		}
+
+		/// <summary>
+		/// From the source's init step: a log backup is listed, then the source is changed on the way back
+		/// to the source step, and the backups step reached again lists none.
+		/// </summary>
+		private static void assertBackupsDroppedWithAnotherSource(LoadLogWizard wizard, Action changeSource)
+		{
+			Press(wizard, "btnNext");
+			AddBackupsStep step = Ui.Find<AddBackupsStep>(wizard, "AddBackupsStep");
+			DataTable backups = (DataTable)Ui.Find<GridControl>(step, "m_grid").DataSource;
+			backups.Rows.Add(SampleData.GetFile("sample2008r2_dbareports.bak"));
+			Press(wizard, "btnBack");
+			changeSource();
+			Press(wizard, "btnBack");
+			Press(wizard, "btnNext");
+			Press(wizard, "btnNext");
+			Assert.True(step.Visible);
+			Assert.Equal(0, backups.Rows.Count);
+			Modal.Cancel(wizard);
+		}
+
+		[Fact]
+		public void CancelAskedWhileTheLoadWaitsOnItsOwnQuestionIsAnsweredWithIt()
+		{
+			using (Form owner = new Form())
+			{
+				owner.Show();
+				CallbackHandler callback = new CallbackHandler(owner, null);
+				Thread load = new Thread(delegate() { callback.QueryContinue("Warning", true, "Go on?"); });
+				load.IsBackground = true;
+				load.Start();
+				// The load waits until the window has asked its question.
+				while ((load.ThreadState & ThreadState.WaitSleepJoin) == 0)
+					Thread.Sleep(10);
+				for (int i = 0; i < 2; i++)
+					Modal.When(delegate(Form form) { return Modal.IsMessageBox(form) && form.DialogResult == DialogResult.None; },
+						delegate(Form box) { box.DialogResult = DialogResult.Yes; });
+				// A hang in the cancel is ended after a while, so that the test fails instead.
+				Thread ui = Thread.CurrentThread;
+				using (new System.Threading.Timer(delegate { ui.Interrupt(); }, null, 10000, Timeout.Infinite))
+					callback.QueryCancel("Cancel?");
+				Assert.True(load.Join(10000));
+				Assert.True(Modal.Done);
+				Assert.True(callback.IsCanceled);
+			}
+		}
+
+		[Fact]
 		public void BackupStepRefusesOtherFilesAndAFailedLoadGoesBack()
 		{
 			string broken = Path.GetTempFileName();
@@ -206,19 +291,24 @@ namespace Quest.LogReader.SqlServer.Tests.UI
 			window.ReadLog(delegate(LoadLogWizard wizard)
 			{
 				ChooseSource(wizard, "Wizard_LoadLog_OfflineTitle");
-				InitOfflineStep step = Ui.Find<InitOfflineStep>(wizard, "InitOfflineStep");
-				ButtonEdit primary = Ui.Find<ButtonEdit>(step, "m_boxFullDetach");
-				Modal.ChooseFile(primaryFile);
-				primary.PerformClick(primary.Properties.Buttons[0]);
-				// The log file is found where it was when the database was detached; the user
-				// gives its place here.
-				GridControl grid = Ui.Find<GridControl>(step, "m_grid");
-				Assert.Equal(1, ((GridView)grid.MainView).DataRowCount);
-				((DataTable)grid.DataSource).Rows[0]["FileName"] = logFile;
+				chooseFiles(wizard, primaryFile, logFile);
 				Press(wizard, "btnNext");
 				Press(wizard, "btnNext");
 				Finish(wizard);
 			});
+		}
+
+		private static void chooseFiles(LoadLogWizard wizard, string primaryFile, string logFile)
+		{
+			InitOfflineStep step = Ui.Find<InitOfflineStep>(wizard, "InitOfflineStep");
+			ButtonEdit primary = Ui.Find<ButtonEdit>(step, "m_boxFullDetach");
+			Modal.ChooseFile(primaryFile);
+			primary.PerformClick(primary.Properties.Buttons[0]);
+			// The log file is found where it was when the database was detached; the user
+			// gives its place here.
+			GridControl grid = Ui.Find<GridControl>(step, "m_grid");
+			Assert.Equal(1, ((GridView)grid.MainView).DataRowCount);
+			((DataTable)grid.DataSource).Rows[0]["FileName"] = logFile;
 		}
 
 		/// <summary>

@@ -314,14 +314,14 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.LoadLogWizard
                MessageBoxAdv.ShowError(this, ex.Message);
                return;
             }
+         }
 
-            // Only a change of primary file drops the chosen log backups, so going back and
-            // forward with the same primary keeps them.
-            if(Wizard.Properties.Offline.PrimaryDataFile != m_boxFullDetach.Text.Trim())
-            {
-               //erase the log list after the primary file change
-               Wizard.Properties.Offline.LogBackupFiles.Clear();
-            }
+         // Only a change of primary file drops the chosen log backups, in either direction, as the
+         // primary is saved in both; going back and forward with the same primary keeps them.
+         if(Wizard.Properties.Offline.PrimaryDataFile != m_boxFullDetach.Text.Trim())
+         {
+            //erase the log list after the primary file change
+            Wizard.Properties.Offline.LogBackupFiles.Clear();
          }
             
          //set detach properties

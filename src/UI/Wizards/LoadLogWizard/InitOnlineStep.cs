@@ -103,13 +103,13 @@ namespace Quest.LogReader.SqlServer.UI.Wizards.LoadLogWizard
                     e.Cancel = true;
                     return;
                 }
-                // A different server or database makes the collected log backup list stale, so it
-                // is cleared before the new values are stored.
-                if (Wizard.Properties.Online.ConnectParams.Server != this.m_setConnectionControl.ServerName ||
-                    Wizard.Properties.Online.ConnectParams.Database != this.m_dbList.Text)
-                {
-                    Wizard.Properties.Online.LogBackupFiles.Clear();
-                }
+            }
+            // A different server or database makes the collected log backup list stale, so it
+            // is cleared before the new values are stored, in either direction.
+            if (Wizard.Properties.Online.ConnectParams.Server != this.m_setConnectionControl.ServerName ||
+                Wizard.Properties.Online.ConnectParams.Database != this.m_dbList.Text)
+            {
+                Wizard.Properties.Online.LogBackupFiles.Clear();
             }
             // The values are stored in both directions, so going Back also keeps what was typed,
             // without validation.
